@@ -1,0 +1,130 @@
+using System;
+using EnvDTE;
+using EnvDTE80;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.TemplateWizard;
+using System.ComponentModel.Design;
+using Devart.Common.Vs;
+using Devart.EntityDeveloper.Vs;
+using EntityDeveloper.NHibernate;
+using EntityDeveloper;
+using System.Linq;
+using Devart.Common.Design;
+
+namespace Devart.EntityDeveloper.Vs
+{
+  /// <summary>
+  /// Item wizard for NHibernate models. It presets the default namespace and assembly from the
+  /// active project and runs a NuGet install after the wizard finishes.
+  /// </summary>
+  class HibernateAddItemWizard : AddItemWizard
+  {
+    private global::EntityDeveloper.r itemWizardStarting;
+    private global::EntityDeveloper.r itemWizardFinished;
+
+    protected override global::EntityDeveloper.ModelDescriptor GetModelDescriptor()
+    {
+      return global::EntityDeveloper.EdConfiguration.GetHibernateDescriptor();
+    }
+
+    protected override void SetModelSettings(global::EntityDeveloper.ContextModel model, DTE dte)
+    {
+      base.SetModelSettings(model, dte);
+      Project project = null;
+
+      // Only the first active solution project is used. With none active, the model keeps the base
+      // settings.
+      Array projects = (Array) dte.ActiveSolutionProjects;
+      if (projects.Length > 0)
+      {
+        string ns = string.Empty;
+        string assembly = string.Empty;
+
+        // Some project types lack these properties and the lookup throws. The catch leaves the
+        // values empty, so they are skipped below.
+        try
+        {
+          project = (Project) projects.GetValue(0);
+          ns = project.Properties.Item("DefaultNamespace").Value as string;
+          assembly = project.Properties.Item("AssemblyName").Value as string;
+        }
+        catch
+        {
+          // Warn: Some project types do not have "DefaultNamespace" and "AssemblyName" properties.          
+        }
+
+        // The project namespace goes through NamesValidator before it becomes the model's default
+        // namespace.
+        if (!string.IsNullOrEmpty(ns))
+          ((HibernateContextModel) model).DefaultNamespace = NamesValidator.GetValidIdentifier(ns);
+
+        if (!string.IsNullOrEmpty(assembly))
+          ((HibernateContextModel) model).DefaultAssembly = assembly;
+      }
+    }
+
+    protected override void UpdateWizardStarting(global::EntityDeveloper.q wizard)
+    {
+      // The delegates are kept in fields so that UpdateWizardFinished passes the same instances
+      // back to the wizard.
+      this.itemWizardStarting = new global::EntityDeveloper.r(this.OnItemWizardStarting);
+      wizard.a(this.itemWizardStarting);
+      this.itemWizardFinished = new global::EntityDeveloper.r(this.OnItemWizardFinished);
+      wizard.c(this.itemWizardFinished);
+    }
+
+    protected override void UpdateWizardFinished(global::EntityDeveloper.q wizard)
+    {
+      wizard.b(this.itemWizardStarting);
+      wizard.d(this.itemWizardFinished);
+    }
+
+    private void OnItemWizardStarting(object sender, global::EntityDeveloper.s args)
+    {
+      var model = (global::EntityDeveloper.NHibernate.HibernateContextModel) args.a();
+
+      // Change options for FluentNHibernate.
+      if (model.Settings.Templates.Any(t => t.Name.Contains("Fluent") && t.Enabled))
+      {
+        args.a("FluentNHibernate");
+        args.b(true);
+        args.b(null);
+        args.c(false);
+
+        args.a(NuGetLoader.IsAvailable(this.dte));
+
+        return;
+      }
+
+      // Set options for NHibernate with XML.
+      args.a("NHibernate");
+      args.b(true);
+      args.b(null);
+      args.c(false);
+
+      args.a(NuGetLoader.IsAvailable(this.dte));
+    }
+
+    /// <summary>
+    /// Nothing is installed when args.c() is false, no project is active, or NuGet is not
+    /// registered.
+    /// </summary>
+    private void OnItemWizardFinished(object sender, global::EntityDeveloper.s args)
+    {
+      if (!args.c())
+        return;
+
+      Project project = GetActiveProject();
+      if (project == null)
+        return;
+
+      if (NuGetLoader.IsAvailable(this.dte))
+      {
+        // Only the project name is passed as the target, not its full path.
+        string projectFullName = project.Name;
+        NuGetLoader.InstallPackage(this.dte, args.d(), args.e(), args.f(), projectFullName);
+      }
+    }
+  }
+}
