@@ -30,7 +30,7 @@ namespace Devart.Shell.Controls
 
 			int i = 0;
 			long numberOfChecks = this.TotalCount;
-			CheckEdit repository = this.CheckColumnGridView.GetCheckEdit(this.Column);
+			CheckEdit repository = CheckColumnGridView.GetCheckEdit(this.Column);
 			if(repository == null)
 				return;
 			view.OnBeforeHeaderCheckToggle(column, this.State == CheckState.Checked);
@@ -141,7 +141,7 @@ namespace Devart.Shell.Controls
 			this.objectState = ObjectState.Normal;
 			int i = 0;
 			long numberOfChecks = this.TotalCount;
-			CheckEdit repository = this.CheckColumnGridView.GetCheckEdit(this.Column);
+			CheckEdit repository = CheckColumnGridView.GetCheckEdit(this.Column);
 			if (repository == null)
 				return;
 

@@ -3143,7 +3143,7 @@ namespace Devart.Shell.Controls
 			}
 		}
 
-		private void HierarchyControl_AfterExpand(TreeControl tc, NodeEventArgs e)
+		private void HierarchyControl_AfterExpand(TreeControl tc, Crownwood.DotNetMagic.Controls.NodeEventArgs e)
 		{
 			Node treeNode = e.Node;
 			INode node = (INode)treeNode.Tag;
@@ -3168,7 +3168,7 @@ namespace Devart.Shell.Controls
 				toMixed = true;
 		}
 
-		private void HierarchyControl_AfterCheck(TreeControl tc, NodeEventArgs e)
+		private void HierarchyControl_AfterCheck(TreeControl tc, Crownwood.DotNetMagic.Controls.NodeEventArgs e)
 		{
 			if (updatingState)
 				return;
@@ -3214,7 +3214,7 @@ namespace Devart.Shell.Controls
 			}
 		}
 
-		private void HierarchyControl_BeforeLabelEdit(TreeControl tc, LabelEditEventArgs e)
+		private void HierarchyControl_BeforeLabelEdit(TreeControl tc, Crownwood.DotNetMagic.Controls.LabelEditEventArgs e)
 		{
 			// The editor starts from EditText, which may differ from the shown text.
 			e.Cancel = this.Locked || readOnly;
@@ -3226,7 +3226,7 @@ namespace Devart.Shell.Controls
 			}
 		}
 
-		private void HierarchyControl_AfterLabelEdit(TreeControl tc, LabelEditEventArgs e)
+		private void HierarchyControl_AfterLabelEdit(TreeControl tc, Crownwood.DotNetMagic.Controls.LabelEditEventArgs e)
 		{
 			INode node = (INode)e.Node.Tag;
 			// Empty or unchanged text cancels. On an exception the editor reopens, and the node
@@ -3287,7 +3287,7 @@ namespace Devart.Shell.Controls
 			this.selectedTreeNode = null;
 		}
 
-		private void HierarchyControl_AfterSelect(TreeControl tc, NodeEventArgs e)
+		private void HierarchyControl_AfterSelect(TreeControl tc, Crownwood.DotNetMagic.Controls.NodeEventArgs e)
 		{
 			this.EndEditLabel();
 			
@@ -3314,7 +3314,7 @@ namespace Devart.Shell.Controls
 			}
 		}
 
-		private void HierarchyControl_AfterCollapse(TreeControl tc, NodeEventArgs e)
+		private void HierarchyControl_AfterCollapse(TreeControl tc, Crownwood.DotNetMagic.Controls.NodeEventArgs e)
 		{
 			Node selTreeNode = GetSelectedTreeNode();
 			Node nodeToSelect = e.Node;
@@ -3328,7 +3328,7 @@ namespace Devart.Shell.Controls
 					this.FocusNode = null;
 					return;
 				}
-				this.SelectNode(nodeToSelect);
+				this.SelectTreeNode(nodeToSelect, true);
 			}
 
 		}

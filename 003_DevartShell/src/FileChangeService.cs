@@ -83,8 +83,8 @@ namespace Devart.Shell
 
 			lock (watchers.SyncRoot)
 			{
-				// The name is lowercased, so the watcher filter uses the lowercased file name.
-				FileInfo fileInfo = GetFileInfoInstance(fileName.ToLower());
+				// The name keeps its case: lowercasing it breaks watching on case-sensitive file systems.
+				FileInfo fileInfo = GetFileInfoInstance(fileName);
 
 				foreach (FileInfo info in watchers.Keys)
 					if (EqualsFileInfo(fileInfo, info))
@@ -349,7 +349,7 @@ namespace Devart.Shell
 				keyStr = ((FileSystemEventArgs)fileEventArgs).FullPath;
 			else if (fileEventArgs is RenamedEventArgs)
 				keyStr = ((RenamedEventArgs)fileEventArgs).FullPath;
-			if (fileEventArgs.Equals(String.Empty))
+			if (keyStr.Equals(String.Empty))
 				return;
 			lock (changes.SyncRoot)
 			{

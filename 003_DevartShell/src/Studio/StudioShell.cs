@@ -245,7 +245,7 @@ namespace Devart.Shell.Studio
 		/// </summary>
 		private int RunCommandLineProvider()
 		{
-			ICommandLineProvider provider = GetCommandLineProvider();
+			ICommandLineProvider provider = GetCommandLineProvider(mainArgument);
 			if (provider != null && provider.IsGUIModeSupported(GUIMode))
 			{
 				if (!provider.DoWork(GUIMode.Console, (Devart.Shell.Utils.ICommandLine)commandLine))
@@ -263,7 +263,7 @@ namespace Devart.Shell.Studio
 		/// error. The loaded module must implement ICommandLineSupport, because the result of the
 		/// `as` cast is dereferenced directly.
 		/// </summary>
-		private ICommandLineProvider GetCommandLineProvider()
+		private ICommandLineProvider GetCommandLineProvider(string mainArgument)
 		{
 			ICommandLineProvider provider = null;
 			if (!string.IsNullOrEmpty(mainArgument) )
@@ -636,7 +636,7 @@ namespace Devart.Shell.Studio
 		{
 			// the options with empty values exist in a command line 
 			// only when no /console:... option specified for a built-in command
-			for (int i = 0; i < commandLine.Options.Count; ++i)
+			for (int i = commandLine.Options.Count - 1; i >= 0; --i)
 			{
 				if (commandLine.Options[i].Name.ToLowerInvariant() == CmdLineOptionConsole)
 				{
@@ -898,7 +898,7 @@ namespace Devart.Shell.Studio
 			}
 			else
 			{
-				ICommandLineProvider provider = GetCommandLineProvider();
+				ICommandLineProvider provider = GetCommandLineProvider(argument);
 				if (provider != null)
 				{
 					// Sorted so that switches are listed alphabetically.

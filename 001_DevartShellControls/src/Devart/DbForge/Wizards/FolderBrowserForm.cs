@@ -53,7 +53,7 @@ namespace Devart.DbForge.Wizards
 			}
 
 			Devart.Shell.IVisualStyleService visualStyle = Devart.Shell.ServiceManager.TryGetService<Devart.Shell.IVisualStyleService>();
-            if (visualStyle != null && visualStyle.Style == Shell.VisualStyle.GDI)
+            if (visualStyle != null && visualStyle.Style == Shell.Controls.VisualStyle.GDI)
             {
                 this.treePanel.BorderStyle = DevExpress.XtraEditors.Controls.BorderStyles.NoBorder;
                 this.tvDirectories.BorderStyle = Crownwood.DotNetMagic.Controls.TreeBorderStyle.Theme;
@@ -347,12 +347,12 @@ namespace Devart.DbForge.Wizards
 
         private void InitializeStrings()
         {
-            this.lbSelectFolder.Text = Shell.ControlsRes.FolderBrowserForm_lbSelectFolder_Text;
-            this.lbSelectedPath.Text = Shell.ControlsRes.FolderBrowserForm_lbSelectedPath_Text;
-            this.btnOk.Text = Shell.ControlsRes.FolderBrowserForm_btnOk_Text;
-            this.lbLoading.Text = Shell.ControlsRes.FolderBrowserForm_lbLoading_Text;
-            this.Text = Shell.ControlsRes.FolderBrowserForm_this_Text;
-            this.btnCancel.Text = Shell.ControlsRes.FolderBrowserForm_btnCancel_Text;
+            this.lbSelectFolder.Text = Shell.Controls.ControlsRes.FolderBrowserForm_lbSelectFolder_Text;
+            this.lbSelectedPath.Text = Shell.Controls.ControlsRes.FolderBrowserForm_lbSelectedPath_Text;
+            this.btnOk.Text = Shell.Controls.ControlsRes.FolderBrowserForm_btnOk_Text;
+            this.lbLoading.Text = Shell.Controls.ControlsRes.FolderBrowserForm_lbLoading_Text;
+            this.Text = Shell.Controls.ControlsRes.FolderBrowserForm_this_Text;
+            this.btnCancel.Text = Shell.Controls.ControlsRes.FolderBrowserForm_btnCancel_Text;
         }
 
 		#region Wait node

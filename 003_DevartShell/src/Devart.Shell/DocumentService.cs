@@ -1,0 +1,369 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Devart.Shell.Data.Controls;
+using Devart.Shell.Utils;
+
+namespace Devart.Shell
+{
+	#region IEditorFactory
+	/// <summary>
+	/// Creates the documents of one editor. A module hands it out from GetService for the
+	/// factory's GUID, registered under HKLM\&lt;RegistryRoot&gt;Editors\{factory}.
+	/// </summary>
+	public interface IEditorFactory
+	{
+		IDocument CreateDocument(string moniker, Encoding encoding, IHierarchy hierarchy, INode node, bool isNew);
+	}
+	#endregion
+
+	#region AbstractDocumentService
+	/// <summary>
+	/// Keeps the open documents. A document is created by the editor factory registered under
+	/// HKLM\&lt;RegistryRoot&gt;Editors\{factory} with the values "Module" (owning module),
+	/// "Extensions" (";"-separated, such as ".txt;.log") and "Filter" (a file dialog filter); the
+	/// factory is chosen by its id or, for Guid.Empty, by the moniker's extension.
+	/// </summary>
+	public abstract class AbstractDocumentService : IDocumentService, IEnumerable, IService
+	{
+		private const string EditorsKey = "Editors";
+
+		private List<IDocument> documents = new List<IDocument>();
+		private string defaultFileDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+
+		public event DocumentSavedEventHandler DocumentSaved;
+
+		#region Documents
+		public int Count
+		{
+			get { return documents.Count; }
+		}
+
+		/// <summary>
+		/// The document of the active document window.
+		/// </summary>
+		public IDocument ActiveDocument
+		{
+			get
+			{
+				if (!ServiceManager.IsServiceLoaded(typeof(IWindowService)))
+					return null;
+				IDocumentWindow window = ServiceManager.Windows.ActiveDocumentWindow;
+				return window != null ? window.Document : null;
+			}
+		}
+
+		public IDocument FindDocument(string moniker)
+		{
+			foreach (IDocument document in documents)
+				if (string.Compare(document.Moniker, moniker, StringComparison.OrdinalIgnoreCase) == 0)
+					return document;
+			return null;
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return documents.ToArray().GetEnumerator();
+		}
+
+		public void AddDocument(IDocument document)
+		{
+			if (document != null && !documents.Contains(document))
+				documents.Add(document);
+		}
+
+		public void RemoveDocument(IDocument document)
+		{
+			documents.Remove(document);
+		}
+
+		/// <summary>
+		/// Returns the open document with the moniker, or creates it with the editor factory.
+		/// viewName comes back as the document's name for the view to show, when one was asked
+		/// for. Unless silent, a failure is reported and null returned.
+		/// </summary>
+		public IDocument InternalCreateDocument(string moniker, ref string viewName, Guid factoryId, bool isNew, Encoding encoding, IHierarchy hierarchy, INode node, bool silent)
+		{
+			IDocument document = FindDocument(moniker);
+			try
+			{
+				if (document == null)
+				{
+					IEditorFactory factory = FindEditorFactory(factoryId, moniker);
+					if (factory == null)
+						throw new MessageException(string.Format(CultureInfo.CurrentCulture, "No editor is registered for \"{0}\".", moniker));
+					document = factory.CreateDocument(moniker, encoding, hierarchy, node, isNew);
+					AddDocument(document);
+				}
+				if (document != null && !string.IsNullOrEmpty(viewName))
+					viewName = document.MapLogicalView(viewName);
+				return document;
+			}
+			catch (Exception ex)
+			{
+				if (!silent)
+					ServiceManager.HandleException(this, ex);
+				return null;
+			}
+		}
+		#endregion
+
+		#region Editor factories
+		/// <summary>
+		/// The id of the factory registered for the moniker's extension, or Guid.Empty.
+		/// </summary>
+		public Guid FindEditorFactoryId(string moniker)
+		{
+			string extension = Path.GetExtension(moniker ?? string.Empty);
+			foreach (KeyValuePair<Guid, RegistryKey> entry in OpenEditorKeys())
+			{
+				try
+				{
+					string extensions = entry.Value.GetValue("Extensions") as string;
+					if (!string.IsNullOrEmpty(extension) && extensions != null)
+						foreach (string registered in extensions.Split(';'))
+							if (string.Compare(registered.Trim(), extension, StringComparison.OrdinalIgnoreCase) == 0)
+								return entry.Key;
+				}
+				finally
+				{
+					entry.Value.Close();
+				}
+			}
+			return Guid.Empty;
+		}
+
+		private IEditorFactory FindEditorFactory(Guid factoryId, string moniker)
+		{
+			if (factoryId == Guid.Empty)
+				factoryId = FindEditorFactoryId(moniker);
+			if (factoryId == Guid.Empty)
+				return null;
+			RegistryKey key = Registry.LocalMachine.OpenSubKey(ServiceManager.Shell.RegistryRoot + EditorsKey + @"\" + factoryId.ToString("B"), false);
+			if (key == null)
+				return null;
+			try
+			{
+				string module = key.GetValue("Module") as string;
+				IModule owner = string.IsNullOrEmpty(module) ? null : ServiceManager.Modules.LoadModule(new Guid(module));
+				return owner != null ? owner.GetService(factoryId) as IEditorFactory : null;
+			}
+			finally
+			{
+				key.Close();
+			}
+		}
+
+		private static List<KeyValuePair<Guid, RegistryKey>> OpenEditorKeys()
+		{
+			List<KeyValuePair<Guid, RegistryKey>> result = new List<KeyValuePair<Guid, RegistryKey>>();
+			RegistryKey editors = Registry.LocalMachine.OpenSubKey(ServiceManager.Shell.RegistryRoot + EditorsKey, false);
+			if (editors == null)
+				return result;
+			try
+			{
+				foreach (string name in editors.GetSubKeyNames())
+				{
+					Guid id;
+					try
+					{
+						id = new Guid(name);
+					}
+					catch (FormatException ex)
+					{
+						Tracer.WriteException(ex);
+						continue;
+					}
+					RegistryKey key = editors.OpenSubKey(name, false);
+					if (key != null)
+						result.Add(new KeyValuePair<Guid, RegistryKey>(id, key));
+				}
+			}
+			finally
+			{
+				editors.Close();
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// The filters of the registered editors, then All Files.
+		/// </summary>
+		public string GetOpenDialogFilter(FilterUsages usages)
+		{
+			StringBuilder filter = new StringBuilder();
+			foreach (KeyValuePair<Guid, RegistryKey> entry in OpenEditorKeys())
+			{
+				try
+				{
+					string editorFilter = entry.Value.GetValue("Filter") as string;
+					if (!string.IsNullOrEmpty(editorFilter))
+						filter.Append(editorFilter).Append('|');
+				}
+				finally
+				{
+					entry.Value.Close();
+				}
+			}
+			filter.Append("All Files (*.*)|*.*");
+			return filter.ToString();
+		}
+		#endregion
+
+		#region Saving
+		public string DefaultFileDirectory
+		{
+			get { return defaultFileDirectory; }
+			set { defaultFileDirectory = value; }
+		}
+
+		/// <summary>
+		/// A rooted path is a file; other monikers name virtual documents.
+		/// </summary>
+		public bool IsFileDocument(string moniker)
+		{
+			if (string.IsNullOrEmpty(moniker) || moniker.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
+				return false;
+			return Path.IsPathRooted(moniker);
+		}
+
+		/// <summary>
+		/// Writes a document that supports IPersistFileFormat; a new document, SaveAs or a virtual
+		/// moniker asks for the file name. Returns false when the user cancels.
+		/// </summary>
+		public bool SaveDocument(IDocument document, SaveOptions saveOptions, string newMoniker)
+		{
+			IPersistFileFormat persist = document as IPersistFileFormat;
+			if (persist == null)
+				return true;
+			if ((saveOptions & SaveOptions.PromptToSave) != 0 && !ServiceManager.Messages.AskQuestion(null, ShellSR.DocumentModification))
+				return true;
+			string oldMoniker = document.Moniker;
+			string fileName = newMoniker;
+			int formatIndex = 0;
+			if (fileName == null && ((saveOptions & SaveOptions.SaveAs) != 0 || document.IsNew || !IsFileDocument(oldMoniker)))
+			{
+				fileName = AskFileName(document, persist, out formatIndex);
+				if (fileName == null)
+					return false;
+			}
+			persist.Save(fileName ?? oldMoniker, formatIndex, false);
+			OnDocumentSaved(document, oldMoniker);
+			return true;
+		}
+
+		private string AskFileName(IDocument document, IPersistFileFormat persist, out int formatIndex)
+		{
+			ArrayList formats = new ArrayList();
+			formatIndex = 0;
+			persist.GetFormatList(formats, ref formatIndex);
+			using (CustomFileDialog dialog = new CustomFileDialog())
+			{
+				dialog.FileDialogType = FileDialogType.SaveDialog;
+				dialog.Filter = formats.Count > 0 ? string.Join("|", (string[])formats.ToArray(typeof(string))) : "All Files (*.*)|*.*";
+				dialog.FilterIndex = formatIndex + 1;
+				dialog.InitialDirectory = defaultFileDirectory;
+				dialog.FileName = document.Name;
+				if (dialog.ShowDialog(ServiceManager.MainWindow) != DialogResult.OK)
+					return null;
+				formatIndex = dialog.FilterIndex - 1;
+				defaultFileDirectory = Path.GetDirectoryName(dialog.FileName);
+				return dialog.FileName;
+			}
+		}
+
+		protected virtual void OnDocumentSaved(IDocument document, string oldMoniker)
+		{
+			if (DocumentSaved != null)
+				DocumentSaved(document, oldMoniker);
+		}
+
+		/// <summary>
+		/// Saves the items that need it (modified or new). With prompt the user is asked first:
+		/// No skips saving, Cancel returns false. With close the documents are closed afterwards.
+		/// </summary>
+		public bool SaveItems(ArrayList itemInfos, SaveOptions saveOptions, bool prompt, bool close)
+		{
+			List<ItemSaveInfo> toSave = new List<ItemSaveInfo>();
+			foreach (ItemSaveInfo info in itemInfos)
+				if (NeedsSaving(info.Item) || (info.SaveOptions & SaveOptions.SaveAs) != 0)
+					toSave.Add(info);
+			bool save = true;
+			if (prompt && toSave.Count > 0)
+			{
+				StringBuilder names = new StringBuilder(ShellSR.DocumentModification);
+				foreach (ItemSaveInfo info in toSave)
+					names.AppendLine().Append(ItemName(info.Item));
+				DialogResult answer = MessageBox.Show(ServiceManager.MainWindow, names.ToString(),
+					ServiceManager.Messages != null ? ServiceManager.Messages.DefaultCaption : Application.ProductName,
+					MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+				if (answer == DialogResult.Cancel)
+					return false;
+				save = answer == DialogResult.Yes;
+			}
+			if (save)
+				foreach (ItemSaveInfo info in toSave)
+				{
+					IDocument document = info.Item as IDocument;
+					if (document != null)
+					{
+						if (!SaveDocument(document, info.SaveOptions & ~SaveOptions.PromptToSave, info.NewMoniker))
+							return false;
+					}
+					else if (info.Item is IPersistFileFormat)
+						((IPersistFileFormat)info.Item).Save(info.NewMoniker ?? ItemName(info.Item), 0, false);
+				}
+			if (close)
+				foreach (ItemSaveInfo info in itemInfos)
+				{
+					IDocument document = info.Item as IDocument;
+					if (document == null)
+						continue;
+					RemoveDocument(document);
+					IDisposable disposable = document as IDisposable;
+					if (disposable != null)
+						disposable.Dispose();
+				}
+			return true;
+		}
+
+		private static bool NeedsSaving(object item)
+		{
+			IDocument document = item as IDocument;
+			if (document != null)
+				return document.Modified || document.IsNew;
+			IProject project = item as IProject;
+			return project != null && (project.Modified || project.IsNew);
+		}
+
+		private static string ItemName(object item)
+		{
+			IDocument document = item as IDocument;
+			if (document != null)
+				return document.IsNew ? document.Name : document.Moniker;
+			IProject project = item as IProject;
+			return project != null ? project.Name : Convert.ToString(item, CultureInfo.CurrentCulture);
+		}
+		#endregion
+
+		public virtual void Unload()
+		{
+			documents.Clear();
+		}
+	}
+	#endregion
+
+	#region DocumentService
+	/// <summary>
+	/// The Studio shell's document service.
+	/// </summary>
+	public class DocumentService : AbstractDocumentService
+	{
+	}
+	#endregion
+}
