@@ -586,7 +586,7 @@ namespace Devart.Shell.Controls
 								foreach (SearchResult searchResult in searchResults)
 								{
 									searchResult.Moniker = DocumentMoniker;
-									searchResult.ViewLocation = this.currentPosition.viewLocation;
+									searchResult.ViewLocation = new List<int>(this.currentPosition.viewLocation);
 									searchResult.ColumnNumber = column;
 									searchResult.LocationInfo = locationInfo;
 									searchResult.TextSpan = null;

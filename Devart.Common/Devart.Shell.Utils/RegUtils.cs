@@ -43,7 +43,8 @@ namespace Devart.Shell.Utils
 
 		/// <summary>
 		/// Applies the saved layout; without a saved one the form keeps its own and gets the default
-		/// state when State is asked for. The size saved at another font scale is not rescaled.
+		/// state when State is asked for. A size saved with font scale factors is divided by them,
+		/// since the window is scaled again when its handle is created.
 		/// </summary>
 		public static void LoadRegistryWindowInfo(string keyName, Form form, LayoutInfo info, FormWindowState defaultState, RegistryInfoHandler handler)
 		{
@@ -75,6 +76,8 @@ namespace Devart.Shell.Utils
 				{
 					bounds.Width = ReadInt(key, "Width", bounds.Width);
 					bounds.Height = ReadInt(key, "Height", bounds.Height);
+					bounds.Width = (int)Math.Round(bounds.Width / ReadScale(key, "ScaleX"));
+					bounds.Height = (int)Math.Round(bounds.Height / ReadScale(key, "ScaleY"));
 				}
 				if ((info & LayoutInfo.AllowSuperMaximize) == 0)
 				{
@@ -145,6 +148,13 @@ namespace Devart.Shell.Utils
 			{
 				key.Close();
 			}
+		}
+
+		private static float ReadScale(RegistryKey key, string name)
+		{
+			float scale;
+			string value = key.GetValue(name) as string;
+			return value != null && float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out scale) && scale > 0 ? scale : 1f;
 		}
 
 		private static int ReadInt(RegistryKey key, string name, int defaultValue)

@@ -330,8 +330,10 @@ namespace Devart.Shell
 			string pattern = Regex.Escape(what);
 			if ((options & TextSearchOptions.UseWildcards) != 0)
 				pattern = pattern.Replace(@"\*", ".*").Replace(@"\?", ".");
+			// No word character may touch the hit; \b would miss a text that starts or ends with a
+			// symbol, such as "c#".
 			if ((options & TextSearchOptions.WholeWord) != 0)
-				pattern = @"\b" + pattern + @"\b";
+				pattern = @"(?<!\w)" + pattern + @"(?!\w)";
 			return pattern;
 		}
 

@@ -40,10 +40,15 @@ namespace Devart.Shell.Utils
 		/// </summary>
 		public static string FormatOptionsDescription(IDictionary<string, string> options, string samples, Graphics graphics, Font font, int maxWidth)
 		{
-			return Format(options, samples, maxWidth, delegate(string text)
+			// The column is made of blanks, which MeasureString leaves out unless told otherwise.
+			using (StringFormat format = new StringFormat(StringFormat.GenericDefault))
 			{
-				return (int)Math.Ceiling(graphics.MeasureString(text, font).Width);
-			});
+				format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+				return Format(options, samples, maxWidth, delegate(string text)
+				{
+					return (int)Math.Ceiling(graphics.MeasureString(text, font, int.MaxValue, format).Width);
+				});
+			}
 		}
 
 		private static string Format(IDictionary<string, string> options, string samples, int maxWidth, Converter<string, int> measure)
@@ -58,7 +63,7 @@ namespace Devart.Shell.Utils
 				foreach (KeyValuePair<string, string> option in options)
 				{
 					string prefix = option.Key.PadRight(nameWidth) + ColumnGap;
-					List<string> lines = Wrap(option.Value ?? string.Empty, maxWidth - measure(indent), measure);
+					List<string> lines = Wrap(option.Value ?? string.Empty, maxWidth - Math.Max(measure(prefix), measure(indent)), measure);
 					for (int i = 0; i < lines.Count; i++)
 					{
 						if (sb.Length > 0)

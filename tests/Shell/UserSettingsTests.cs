@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Devart.Shell;
+using Xunit;
+
+namespace Program.Tests.Shell
+{
+	[Collection("Shell")]
+	public class UserSettingsTests : IDisposable
+	{
+		private readonly string file = Path.Combine(Path.GetTempPath(), "ProgramTestsShell_" + Guid.NewGuid().ToString("N") + ".settings");
+		private readonly List<Exception> errors = new List<Exception>();
+
+		public void Dispose()
+		{
+			File.Delete(file);
+		}
+
+		private void OnError(UserSettingInfo info, IUserSettings controller, Exception exception, ref bool handled)
+		{
+			errors.Add(exception);
+		}
+
+		private static List<UserSettingInfo> Categories(params string[] names)
+		{
+			List<UserSettingInfo> list = new List<UserSettingInfo>();
+			foreach (string name in names)
+				list.Add(new UserSettingInfo(Guid.Empty, name));
+			return list;
+		}
+
+		private static void Set(string group, string name, object value)
+		{
+			ServiceManager.Options.StartEditGroup(group).SetValue(name, value);
+			ServiceManager.Options.FinishEditGroup(group, true);
+		}
+
+		[Fact]
+		public void ExportThenImportRestoresAValue()
+		{
+			using (ShellHost host = ShellHost.Start())
+			{
+				Set("Shell", "WindowMenuItemsCount", 7);
+				Assert.True(UserSettingsManager.ExportSettings(file, Categories("Shell"), OnError));
+				Set("Shell", "WindowMenuItemsCount", 3);
+
+				Assert.True(UserSettingsManager.ImportSettings(file, Categories("Shell"), OnError));
+
+				Assert.Equal(7, ServiceManager.Options.GetValue("Shell", "WindowMenuItemsCount"));
+				Assert.Empty(errors);
+			}
+		}
+
+		[Fact]
+		public void ImportAppliesOnlyTheSelectedCategoriesWithTheirTypes()
+		{
+			using (ShellHost host = ShellHost.Start())
+			{
+				Set("Shell", "ShowSplash", false);
+				Set("Other", "ShowSplash", false);
+				Assert.True(UserSettingsManager.ExportSettings(file, Categories("Shell", "Other"), OnError));
+				Set("Shell", "ShowSplash", true);
+				Set("Other", "ShowSplash", true);
+
+				Assert.True(UserSettingsManager.ImportSettings(file, Categories("Other"), OnError));
+
+				Assert.Equal(true, ServiceManager.Options.GetValue("Shell", "ShowSplash"));
+				Assert.Equal(false, ServiceManager.Options.GetValue("Other", "ShowSplash"));
+				Assert.Equal(2, UserSettingsManager.GetSettingsFromFile(file).Count);
+				Assert.Empty(errors);
+			}
+		}
+
+		[Fact]
+		public void NothingSelectedExportsNothing()
+		{
+			using (ShellHost host = ShellHost.Start())
+			{
+				Assert.False(UserSettingsManager.ExportSettings(file, Categories(), OnError));
+				Assert.False(File.Exists(file));
+				Assert.False(UserSettingsManager.ImportSettings(file, Categories(), OnError));
+			}
+		}
+
+		[Fact]
+		public void ResetReturnsTheCategoryToItsDefaults()
+		{
+			using (ShellHost host = ShellHost.Start())
+			{
+				Set("Shell", "WindowMenuItemsCount", 4);
+
+				Assert.True(UserSettingsManager.ResetSettings(Categories("Shell"), OnError));
+
+				Assert.Equal(10, ServiceManager.Options.GetValue("Shell", "WindowMenuItemsCount"));
+				Assert.Equal(10, new OptionService().GetValue("Shell", "WindowMenuItemsCount"));
+			}
+		}
+	}
+}
