@@ -14,7 +14,6 @@ namespace Devart.Shell
   using System.Text.RegularExpressions;
 
   using Devart.Common;
-  using Devart.Common.Collections;
   using Devart.Shell.Utils;
   using QWhale.Common;
   using QWhale.Editor;
@@ -1294,13 +1293,13 @@ namespace Devart.Shell
 
     public virtual bool Find(string what, TextSearchOptions options, Regex expression)
     {
-      return base.Find(what, options, expression);
+      return base.Find(what, (QWhale.Editor.TextSource.SearchOptions)options, expression);
     }
 
     public virtual bool FindAll(string text, TextSearchOptions options, Regex expression, IList<ISearchResult> results)
     {
       List<IRange> list = new List<IRange>();
-      bool result = this.Find(text, options, expression, list);
+      bool result = this.Find(text, (QWhale.Editor.TextSource.SearchOptions)options, expression, list);
       
       foreach (IRange r in list)
 			{                  
@@ -1325,17 +1324,17 @@ namespace Devart.Shell
 
     public virtual int MarkAll(string str, TextSearchOptions options, Regex expression, bool clearPrevious)
     {
-      return base.MarkAll(str, options, expression, clearPrevious);
+      return base.MarkAll(str, (QWhale.Editor.TextSource.SearchOptions)options, expression, clearPrevious);
     }
     TextSearchOptions ISearchable.Options
     {
       get
       {
-        return this.SearchOptions;
+        return (TextSearchOptions)this.SearchOptions;
       }
       set
       {
-        this.SearchOptions = value;
+        this.SearchOptions = (QWhale.Editor.TextSource.SearchOptions)value;
       }
     }
 
@@ -1353,7 +1352,7 @@ namespace Devart.Shell
       try
       {
         List<Point> positions = new List<Point>();
-        int result = this.DoReplaceAll(replaceWhat, replaceWith, options, expression, positions);
+        int result = this.DoReplaceAll(replaceWhat, replaceWith, (QWhale.Editor.TextSource.SearchOptions)options, expression, positions);
         foreach (Point position in positions)
         {
           SearchResult searchResult = new SearchResult(this.Document.Moniker,
@@ -1383,7 +1382,7 @@ namespace Devart.Shell
       else
         match = this.searchMatch;
 
-      return base.ReplaceCurrent(replaceWith, options, match);
+      return base.ReplaceCurrent(replaceWith, (QWhale.Editor.TextSource.SearchOptions)options, match);
     }
 
     public virtual void SearchIncremental(bool reverse, bool searchFromBegin)
@@ -1919,7 +1918,7 @@ namespace Devart.Shell
       this.Source.BeginUpdate();
       try
       {
-        TextEditor textEdit = this.parentEditor as TextEditor;
+        TextEditor.TextEditor textEdit = this.parentEditor as TextEditor.TextEditor;
         SortedList elements = (SortedList)ServiceManager.Options.GetValue("Text", "FontColorsOptions");
         ICodeLexer cLexer = this.Lexer as ICodeLexer;
         // Option colours override the scheme only when the lexer does not paint with its own

@@ -233,7 +233,7 @@ namespace Devart.Shell {
       // A nonzero return keeps the enumeration going.
       return 1;
     }
-    public override string HelpKeyword { get { return Shell.Utils.CommonHelpKeywords.OptionsTextEditorFontColors; } }
+    public override string HelpKeyword { get { return Devart.Shell.Utils.CommonHelpKeywords.OptionsTextEditorFontColors; } }
     public override string OptionGroupId { get { return "Text"; } }
 
     public override void LoadToControls() {

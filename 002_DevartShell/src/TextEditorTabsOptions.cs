@@ -12,7 +12,6 @@ using DevExpress.XtraEditors;
 
 using Devart.Shell;
 using Devart.Shell.Utils;
-using Devart.Shell.Utils.Xml;
 using Devart.Shell.Controls;
 
 #endregion

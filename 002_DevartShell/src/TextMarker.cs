@@ -194,7 +194,7 @@ namespace Devart.Shell
     public event EventHandler<TextMarkerEventArgs> TextMarkerDeleted;
 
     private CollectionItemsComparer searchComparer;
-    private TextEditor textEditor;
+    private TextEditor.TextEditor textEditor;
 
     private class CollectionItemsComparer : IComparer
     {
@@ -209,7 +209,7 @@ namespace Devart.Shell
       }
     }
 
-    public TextMarkerCollection(TextEditor textEditor)
+    public TextMarkerCollection(TextEditor.TextEditor textEditor)
     {
       this.textEditor = textEditor;
       searchComparer = new CollectionItemsComparer();

@@ -59,7 +59,7 @@ namespace Devart.Shell
       PositionChangedEventArgs pe = e as PositionChangedEventArgs;
       if (pe != null)
       {
-        ((TextEditor)this.edit.ParentEditor).OnTextChanged(this.edit.ParentEditor, pe);
+        ((TextEditor.TextEditor)this.edit.ParentEditor).OnTextChanged(this.edit.ParentEditor, pe);
         
         // An insert adds the Edit flag to the reason already there. Deletes and line joins
         // overwrite the reason with Reload.

@@ -12,6 +12,8 @@ using Devart.Shell.Controls;
 using Devart.Shell.Utils;
 using Devart.Shell.Interfaces;
 using DevExpress.XtraEditors.Controls;
+using ImageListBoxItem = Devart.Shell.Controls.ImageListBoxItem;
+using ListBox = System.Windows.Forms.ListBox;
 
 namespace Devart.Shell {
 	internal class ChooseFolderForm : SizeableDialog	{

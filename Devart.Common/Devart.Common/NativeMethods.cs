@@ -16,6 +16,7 @@ namespace Devart.Common
 		public const int WM_SYSCOMMAND = 0x0112;
 		public const int WM_SYSCOLORCHANGE = 0x0015;
 		public const int WM_GETMINMAXINFO = 0x0024;
+		public const int WM_KEYDOWN = 0x0100;
 		public const int WM_CHAR = 0x0102;
 		public const int WM_LBUTTONUP = 0x0202;
 
@@ -205,6 +206,11 @@ namespace Devart.Common
 			public POINT ptMinPosition;
 			public POINT ptMaxPosition;
 			public RECT rcNormalPosition;
+
+			public int rcNormalPosition_left { get { return rcNormalPosition.left; } }
+			public int rcNormalPosition_top { get { return rcNormalPosition.top; } }
+			public int rcNormalPosition_right { get { return rcNormalPosition.right; } }
+			public int rcNormalPosition_bottom { get { return rcNormalPosition.bottom; } }
 		}
 
 		[StructLayout(LayoutKind.Sequential)]
@@ -219,6 +225,17 @@ namespace Devart.Common
 	/// <summary>
 	/// Win32 constants of the Visual Studio interop headers.
 	/// </summary>
+	/// <summary>
+	/// The show commands of ShowWindow (SW_*).
+	/// </summary>
+	public enum ShowWindowReason
+	{
+		Hide = 0,
+		Show = 5,
+		Minimize = 6,
+		Restore = 9
+	}
+
 	public static class VSNativeMethods
 	{
 		public const int SC_MINIMIZE = 0xF020;
@@ -339,6 +356,14 @@ namespace Devart.Common
 				control.Visible = true;
 			}
 			return wasVisible;
+		}
+
+		public static bool ShowWindow(IntPtr hWnd, ShowWindowReason reason)
+		{
+			System.Windows.Forms.Form form = hasWin32 ? null : System.Windows.Forms.Control.FromHandle(hWnd) as System.Windows.Forms.Form;
+			if (reason == ShowWindowReason.Restore && form != null && form.WindowState == System.Windows.Forms.FormWindowState.Minimized)
+				form.WindowState = System.Windows.Forms.FormWindowState.Normal;
+			return ShowWindow(hWnd, (int)reason);
 		}
 
 		[DllImport("user32.dll", EntryPoint = "GetWindowPlacement")]
@@ -500,14 +525,63 @@ namespace Devart.Common
 		[DllImport("user32.dll")]
 		public static extern bool IsWindowUnicode(IntPtr hWnd);
 
-		[DllImport("user32.dll")]
-		public static extern bool IsWindowEnabled(IntPtr hWnd);
+		[DllImport("user32.dll", EntryPoint = "IsWindowEnabled")]
+		private static extern bool IsWindowEnabledNative(IntPtr hWnd);
 
-		[DllImport("user32.dll")]
-		public static extern IntPtr GetFocus();
+		/// <summary>
+		/// Without user32 a control is enabled when it is, and a form also only while no other
+		/// form is shown modally.
+		/// </summary>
+		public static bool IsWindowEnabled(IntPtr hWnd)
+		{
+			if (hasWin32)
+				return IsWindowEnabledNative(hWnd);
+			System.Windows.Forms.Control control = System.Windows.Forms.Control.FromHandle(hWnd);
+			if (control == null || !control.Enabled)
+				return false;
+			if (control is System.Windows.Forms.Form)
+				foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms)
+					if (form != control && form.Modal && form.Visible)
+						return false;
+			return true;
+		}
 
-		[DllImport("user32.dll")]
-		public static extern IntPtr SetFocus(IntPtr hWnd);
+		[DllImport("user32.dll", EntryPoint = "GetFocus")]
+		private static extern IntPtr GetFocusNative();
+
+		/// <summary>
+		/// Without user32 the innermost active control of the active form.
+		/// </summary>
+		public static IntPtr GetFocus()
+		{
+			if (hasWin32)
+				return GetFocusNative();
+			System.Windows.Forms.Control control = System.Windows.Forms.Form.ActiveForm;
+			System.Windows.Forms.ContainerControl container = control as System.Windows.Forms.ContainerControl;
+			while (container != null && container.ActiveControl != null)
+			{
+				control = container.ActiveControl;
+				container = control as System.Windows.Forms.ContainerControl;
+			}
+			return control != null && control.IsHandleCreated ? control.Handle : IntPtr.Zero;
+		}
+
+		[DllImport("user32.dll", EntryPoint = "SetFocus")]
+		private static extern IntPtr SetFocusNative(IntPtr hWnd);
+
+		/// <summary>
+		/// Without user32 the control of the handle takes the focus; returns the handle that had it.
+		/// </summary>
+		public static IntPtr SetFocus(IntPtr hWnd)
+		{
+			if (hasWin32)
+				return SetFocusNative(hWnd);
+			IntPtr previous = GetFocus();
+			System.Windows.Forms.Control control = System.Windows.Forms.Control.FromHandle(hWnd);
+			if (control != null)
+				control.Focus();
+			return previous;
+		}
 
 		[DllImport("user32.dll")]
 		public static extern bool SetForegroundWindow(IntPtr hWnd);
@@ -518,11 +592,24 @@ namespace Devart.Common
 		[DllImport("user32.dll")]
 		public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, int flags);
 
-		[DllImport("user32.dll")]
-		public static extern bool DestroyWindow(IntPtr hWnd);
+		[DllImport("user32.dll", EntryPoint = "DestroyWindow")]
+		private static extern bool DestroyWindowNative(IntPtr hWnd);
 
-		[DllImport("user32.dll", CharSet = CharSet.Unicode)]
-		public static extern IntPtr FindWindowW(string className, string windowName);
+		public static bool DestroyWindow(IntPtr hWnd)
+		{
+			return hasWin32 && DestroyWindowNative(hWnd);
+		}
+
+		[DllImport("user32.dll", EntryPoint = "FindWindowW", CharSet = CharSet.Unicode)]
+		private static extern IntPtr FindWindowWNative(string className, string windowName);
+
+		/// <summary>
+		/// Without user32 no native window is found.
+		/// </summary>
+		public static IntPtr FindWindowW(string className, string windowName)
+		{
+			return hasWin32 ? FindWindowWNative(className, windowName) : IntPtr.Zero;
+		}
 
 		[DllImport("user32.dll")]
 		public static extern int GetSystemMetrics(int index);
@@ -532,8 +619,25 @@ namespace Devart.Common
 
 		public delegate bool EnumWindowsCallback2(IntPtr hWnd, ref object data);
 
-		[DllImport("user32.dll")]
-		public static extern bool EnumThreadWindows(int threadId, EnumWindowsCallback2 callback, ref object data);
+		[DllImport("user32.dll", EntryPoint = "EnumThreadWindows")]
+		private static extern bool EnumThreadWindowsNative(int threadId, EnumWindowsCallback2 callback, ref object data);
+
+		/// <summary>
+		/// Without user32 the open forms are the thread's top-level windows; the callback stops
+		/// the walk by returning false.
+		/// </summary>
+		public static bool EnumThreadWindows(int threadId, EnumWindowsCallback2 callback, ref object data)
+		{
+			if (hasWin32)
+				return EnumThreadWindowsNative(threadId, callback, ref data);
+			System.Collections.Generic.List<System.Windows.Forms.Form> forms = new System.Collections.Generic.List<System.Windows.Forms.Form>();
+			foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms)
+				forms.Add(form);
+			foreach (System.Windows.Forms.Form form in forms)
+				if (form.IsHandleCreated && !callback(form.Handle, ref data))
+					return false;
+			return true;
+		}
 
 		[DllImport("user32.dll")]
 		public static extern bool UpdateLayeredWindow(IntPtr hWnd, IntPtr hdcDst, ref NativeMethods.POINT pptDst, ref NativeMethods.SIZE psize,
@@ -556,8 +660,13 @@ namespace Devart.Common
 		[DllImport("shell32.dll")]
 		public static extern void DragFinish(IntPtr hDrop);
 
-		[DllImport("kernel32.dll")]
-		public static extern int GetCurrentThreadId();
+		[DllImport("kernel32.dll", EntryPoint = "GetCurrentThreadId")]
+		private static extern int GetCurrentThreadIdNative();
+
+		public static int GetCurrentThreadId()
+		{
+			return hasWin32 ? GetCurrentThreadIdNative() : System.Threading.Thread.CurrentThread.ManagedThreadId;
+		}
 
 		[DllImport("kernel32.dll")]
 		public static extern bool AttachConsole(int processId);

@@ -32,6 +32,10 @@ namespace Devart.Shell
 		/// Runs the node's default action; returns true when it handled the double click.
 		/// </summary>
 		bool OnDoubleClick();
+		/// <summary>
+		/// The object the node shows (such as a code template), or null.
+		/// </summary>
+		object NodeObject { get; }
 	}
 
 	/// <summary>

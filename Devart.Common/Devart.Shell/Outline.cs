@@ -51,9 +51,34 @@ namespace Devart.Shell
 			get { return start.X; }
 		}
 
+		/// <summary>
+		/// The first line; setting it moves the span to that line, keeping its line count.
+		/// </summary>
 		public int Top
 		{
 			get { return start.Y; }
+			set
+			{
+				end.Y += value - start.Y;
+				start.Y = value;
+			}
+		}
+
+		/// <summary>
+		/// The column of End.
+		/// </summary>
+		public int Right
+		{
+			get { return end.X; }
+			set { end.X = value; }
+		}
+
+		/// <summary>
+		/// The line of End.
+		/// </summary>
+		public int Bottom
+		{
+			get { return end.Y; }
 		}
 
 		/// <summary>

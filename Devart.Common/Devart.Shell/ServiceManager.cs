@@ -355,6 +355,11 @@ namespace Devart.Shell
 			get { return GetService<IStatusBarService>(); }
 		}
 
+		public static IDebuggerService Debugger
+		{
+			get { return GetService<IDebuggerService>(); }
+		}
+
 		public static IWaitService Wait
 		{
 			get { return GetService<IWaitService>(); }

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Windows.Forms;
 using Devart.Shell.Controls;
 
@@ -84,13 +85,35 @@ namespace Devart.Shell
 	public interface IWindow
 	{
 		string Caption { get; set; }
+		bool Visible { get; set; }
+		/// <summary>
+		/// The objects the property browser shows while the window is active.
+		/// </summary>
+		ICollection SelectedObjects { get; set; }
 		void Activate();
+		/// <summary>
+		/// Shows the window and gives the focus back to the control that had it.
+		/// </summary>
+		void ShowNoActivate();
+		void Close();
 	}
 
 	public interface IToolWindow : IWindow
 	{
 		IHelpContext HelpContext { get; set; }
+		/// <summary>
+		/// The hosted control; reading it creates the control.
+		/// </summary>
 		Control HostedControl { get; }
+		Guid Id { get; }
+		bool IsControlCreated { get; }
+		bool IsFloating { get; set; }
+		/// <summary>
+		/// True when the window docks; false when it is a tab in the document area.
+		/// </summary>
+		bool Linkable { get; set; }
+		bool AutoHides { get; set; }
+		WindowVisibility Visibility { get; set; }
 	}
 
 	/// <summary>
@@ -102,14 +125,26 @@ namespace Devart.Shell
 		/// <summary>
 		/// The control showing the view.
 		/// </summary>
-		Control Control { get; }
+		IDocumentViewControl Control { get; }
 		bool Visible { get; set; }
+		/// <summary>
+		/// The UI context active while the view is.
+		/// </summary>
+		string UIContext { get; }
 	}
 
 	public interface IDocumentWindow : IWindow
 	{
 		IDocument Document { get; }
 		IDocumentView ActiveView { get; set; }
+		/// <summary>
+		/// The document's name, modified or read-only state changed.
+		/// </summary>
+		void OnDocumentStateChanged();
+		/// <summary>
+		/// The document was closed; the window goes.
+		/// </summary>
+		void OnDocumentClosed();
 	}
 
 	/// <summary>
@@ -119,7 +154,10 @@ namespace Devart.Shell
 	{
 		string Moniker { get; }
 		Guid EditorFactoryId { get; }
-		IDocumentWindow Window { get; }
+		/// <summary>
+		/// The window showing the document; the window sets itself here when it opens.
+		/// </summary>
+		IDocumentWindow Window { get; set; }
 		string Name { get; }
 		bool IsNew { get; }
 		bool Modified { get; }
@@ -131,7 +169,7 @@ namespace Devart.Shell
 		/// <summary>
 		/// The project item of the document, or null.
 		/// </summary>
-		object Item { get; }
+		INode Item { get; }
 		IHierarchy Hierarchy { get; }
 		/// <summary>
 		/// The document's OLE undo manager, or null when it keeps its own undo list.
@@ -141,6 +179,23 @@ namespace Devart.Shell
 		bool CanRedo { get; }
 		void Undo();
 		void Redo();
+		bool ReadOnly { get; }
+		/// <summary>
+		/// The name of the view shown first.
+		/// </summary>
+		string InitialView { get; }
+		/// <summary>
+		/// The image of the document's tab; negative for none.
+		/// </summary>
+		int ImageId { get; }
+		/// <summary>
+		/// The control the document outline window shows for the document, or null.
+		/// </summary>
+		Control OutlineControl { get; }
+		/// <summary>
+		/// Creates the view's control if needed and shows the view.
+		/// </summary>
+		void OpenView(IDocumentView view);
 	}
 
 	public delegate void WindowEventHandler(IWindow window);
@@ -148,7 +203,7 @@ namespace Devart.Shell
 	public delegate void DocumentWindowEventHandler(IDocumentWindow window, IDocumentView view, IDocumentView oldView);
 
 	[Guid("9D779CCC-A89F-51F6-829F-B6C69152FB87")]
-	public interface IWindowService
+	public interface IWindowService : IEnumerable
 	{
 		/// <summary>
 		/// The owner for modal dialogs.
@@ -192,10 +247,25 @@ namespace Devart.Shell
 	}
 
 	[Guid("752698D9-F048-54AD-93DE-C56127690B5C")]
-	public interface IDocumentService
+	public interface IDocumentService : IEnumerable
 	{
-		IDocument ActiveDocument { get; }
+		/// <summary>
+		/// The document of the active document window; the window service sets it on activation.
+		/// </summary>
+		IDocument ActiveDocument { get; set; }
 		int Count { get; }
+		/// <summary>
+		/// Returns the open document with the moniker or creates it with the editor factory
+		/// (Guid.Empty: the one registered for the extension); null when that fails.
+		/// </summary>
+		IDocument CreateDocument(string moniker, string viewName, Guid factoryId, bool isNew, Encoding encoding, IHierarchy hierarchy, INode node);
+		IDocument FindDocument(string moniker);
+		/// <summary>
+		/// Closes all documents, asking to save the modified ones; false when the user cancels.
+		/// </summary>
+		bool CloseDocuments();
+		bool CloseDocuments(ICollection documents);
+		bool CloseDocuments(ICollection documents, SaveOptions saveOptions);
 		/// <summary>
 		/// Saves the document (under newMoniker when given); false when the save was cancelled.
 		/// </summary>
@@ -208,6 +278,13 @@ namespace Devart.Shell
 		/// Raised after a document is saved, with the moniker it had before.
 		/// </summary>
 		event DocumentSavedEventHandler DocumentSaved;
+		event DocumentEventHandler DocumentActivated;
+		event DocumentEventHandler DocumentClosed;
+		/// <summary>
+		/// Raised after a document read its file again.
+		/// </summary>
+		event DocumentEventHandler DocumentReloaded;
+		event EventHandler ActiveDocumentChanged;
 	}
 
 	#endregion
@@ -318,6 +395,10 @@ namespace Devart.Shell
 		void ShowMessageFormatted(IWin32Window owner, string format, params object[] args);
 		void ShowWarning(IWin32Window owner, string text, params object[] args);
 		void ShowError(IWin32Window owner, string text, params object[] args);
+		/// <summary>
+		/// Shows the exception's message as an error.
+		/// </summary>
+		void ShowError(IWin32Window owner, Exception exception);
 		bool AskQuestion(IWin32Window owner, string text, params object[] args);
 		/// <summary>
 		/// Shows the buttons given and returns the index of the one chosen; closing the box
@@ -367,8 +448,12 @@ namespace Devart.Shell
 	/// The command bars of the shell; the popup part is IPopupService.
 	/// </summary>
 	[Guid("2CF774FC-4FE6-5CF2-A313-6FD150A9BE95")]
-	public interface ICommandBarService
+	public interface ICommandBarService : IEnumerable<ICommandBar>
 	{
+		/// <summary>
+		/// The bar with the name, or null.
+		/// </summary>
+		ICommandBar this[string name] { get; }
 		void AddCommandBar(CommandBarType type, string name, string displayName, string parentName, int order, bool visible, string commandName, string commandGroup);
 		/// <summary>
 		/// menuId names the bar for hosts that know menus by GUID; Guid.Empty for none.

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -228,7 +229,19 @@ namespace Devart.Shell
 		string Name { get; }
 		bool IsNew { get; }
 		bool Modified { get; }
+		/// <summary>
+		/// Adds the file to the project under the folder node (null: the project's top level); with
+		/// copyFile the file is copied into the project's folder, isNew marks a just created file.
+		/// </summary>
+		void AddFileItem(INode folder, string moniker, bool copyFile, bool isNew);
+		/// <summary>
+		/// The project's item with the moniker (compared ignoring case), or null; recursive also
+		/// searches the items of nested folders.
+		/// </summary>
+		object GetItemByMoniker(string moniker, bool recursive);
 	}
+
+	public delegate void ProjectEventHandler(IProject project);
 
 	/// <summary>
 	/// The shell's document and project operations with their UI.
@@ -296,8 +309,35 @@ namespace Devart.Shell
 	/// <summary>
 	/// A text editor control of the shell.
 	/// </summary>
-	public interface ITextEditor : IClipboardUser
+	public interface ITextEditor : IClipboardUser, ICommandTarget
 	{
+		string Text { get; set; }
+		/// <summary>
+		/// The caret as (column, line).
+		/// </summary>
+		Point CaretPosition { get; set; }
+		int LinesCount { get; }
+		bool IsEmpty { get; }
+		bool Modified { get; set; }
+		bool ReadOnly { get; set; }
+		/// <summary>
+		/// The document whose view the editor shows, or null.
+		/// </summary>
+		IDocument Document { get; set; }
+		/// <summary>
+		/// The editor's OLE undo manager, or null.
+		/// </summary>
+		object UndoManager { get; }
+		ITextMarkerCollection Markers { get; }
+		void AppendText(string text);
+		/// <summary>
+		/// Edits up to the matching FinishCompoundAction undo as one step named name.
+		/// </summary>
+		void StartCompoundAction(string name);
+		void FinishCompoundAction();
+		event EventHandler<TextChangedEventArgs> TextChanged;
+		event EventHandler<CaretPositionChangedEventArgs> CaretPositionChanged;
+		event EventHandler<TextMouseEventArgs> MouseAction;
 	}
 
 	[Guid("E7A30263-D12A-521D-9B5D-54CF8343BCC4")]
@@ -306,7 +346,9 @@ namespace Devart.Shell
 		/// <summary>
 		/// The editor of the active document view, or null.
 		/// </summary>
-		ITextEditor ActiveEditor { get; }
+		ITextEditor ActiveEditor { get; set; }
+		ITextEditor CreateEditor(TextEditorType editorType);
+		event EventHandler ActiveEditorChanged;
 	}
 	#endregion
 
@@ -334,20 +376,53 @@ namespace Devart.Shell
 		/// when the file is no project.
 		/// </summary>
 		IProject CreateProject(Guid projectType, string fileName, bool isNew);
+		event ProjectEventHandler ProjectAdded;
+		event ProjectEventHandler ProjectRemoved;
 	}
 	#endregion
 
 	#region Tool window services
+	/// <summary>
+	/// Raised with the new and the previous selection of the property browser.
+	/// </summary>
+	public delegate void BrowseObjectChangedEventHandler(object curSelection, object prevSelection);
+
 	[Guid("0DA7C977-FB7A-535E-B519-8FDC20A83B6B")]
 	public interface IPropertyBrowserService
 	{
-		IToolWindow Window { get; }
+		IWindow Window { get; }
+		bool AllowShowDescription { get; }
+		ICollection SelectedObjects { get; }
+		void ClearSelectedObject();
+		/// <summary>
+		/// Takes the selection of the active window; with force the grid is refreshed even when the
+		/// selection is the same.
+		/// </summary>
+		void UpdateSelectedObject(bool force);
+		event BrowseObjectChangedEventHandler SelectionChanged;
 	}
 
+	/// <summary>
+	/// The output window's named panes ("General", ...). Calls from other threads are queued to
+	/// the UI thread.
+	/// </summary>
 	[Guid("D92023A4-B966-5CC2-828C-324916377986")]
 	public interface IOutputService
 	{
 		IToolWindow Window { get; }
+		/// <summary>
+		/// The name of the pane shown; empty when none is.
+		/// </summary>
+		string ActivePane { get; set; }
+		/// <summary>
+		/// Writes the text as a line of the pane; with activatePane the pane is shown first.
+		/// </summary>
+		void OutputString(string paneName, string text, bool activatePane);
+		/// <summary>
+		/// Writes the text as a line of the pane that leads to the error.
+		/// </summary>
+		void OutputErrorString(string paneName, string text, IError error);
+		void Clear(string paneName);
 	}
 	#endregion
 

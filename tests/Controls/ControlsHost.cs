@@ -143,6 +143,7 @@ namespace Program.Tests.Controls
 		public void AdjustControlsStyle(Control control) { }
 		public void EnterModalMode(IntPtr handle) { }
 		public void LeaveModalMode() { }
+		public System.Collections.IEnumerator GetEnumerator() { return new IWindow[0].GetEnumerator(); }
 		public event WindowEventHandler WindowActivated { add { } remove { } }
 		public event DocumentWindowEventHandler WindowActiveViewChanged { add { } remove { } }
 	}

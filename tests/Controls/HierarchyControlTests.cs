@@ -143,6 +143,7 @@ namespace Program.Tests.Controls
 			}
 
 			public string Text { get { return text; } }
+			public object NodeObject { get { return this; } }
 			public string ToolTip { get { return text; } }
 			public string EditText { get { return text; } set { text = value; } }
 			public bool CanEditText { get { return false; } }

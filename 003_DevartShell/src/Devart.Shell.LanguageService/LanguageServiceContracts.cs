@@ -9,6 +9,10 @@ namespace Devart.Shell.LanguageService
 	/// </summary>
 	public interface ILanguageService : IDisposable
 	{
+		/// <summary>
+		/// Formats the block of the editor's text that starts at position.
+		/// </summary>
+		void FormatBlock(ITextEditor editor, System.Drawing.Point position);
 	}
 
 	/// <summary>

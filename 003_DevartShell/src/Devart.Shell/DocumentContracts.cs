@@ -8,6 +8,7 @@ namespace Devart.Shell
 	/// </summary>
 	public interface IPersistFileFormat
 	{
+		string FileName { get; }
 		void Load(string fileName);
 		/// <summary>
 		/// Writes the document in the format of GetFormatList at formatIndex; with saveCopy the

@@ -29,14 +29,20 @@ namespace Devart.Shell
 	/// "Extensions" (";"-separated, such as ".txt;.log") and "Filter" (a file dialog filter); the
 	/// factory is chosen by its id or, for Guid.Empty, by the moniker's extension.
 	/// </summary>
-	public abstract class AbstractDocumentService : IDocumentService, IEnumerable, IService
+	public abstract partial class AbstractDocumentService : IDocumentService, IEnumerable, IService
 	{
 		private const string EditorsKey = "Editors";
 
 		private List<IDocument> documents = new List<IDocument>();
 		private string defaultFileDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
+		private IDocument activeDocument;
+
 		public event DocumentSavedEventHandler DocumentSaved;
+		public event DocumentEventHandler DocumentActivated;
+		public event DocumentEventHandler DocumentClosed;
+		public event DocumentEventHandler DocumentReloaded;
+		public event EventHandler ActiveDocumentChanged;
 
 		#region Documents
 		public int Count
@@ -45,17 +51,36 @@ namespace Devart.Shell
 		}
 
 		/// <summary>
-		/// The document of the active document window.
+		/// The document last activated (the window service sets it when a document window
+		/// activates); before any, the document of the active document window.
 		/// </summary>
 		public IDocument ActiveDocument
 		{
 			get
 			{
+				if (activeDocument != null)
+					return activeDocument;
 				if (!ServiceManager.IsServiceLoaded(typeof(IWindowService)))
 					return null;
 				IDocumentWindow window = ServiceManager.Windows.ActiveDocumentWindow;
 				return window != null ? window.Document : null;
 			}
+			set
+			{
+				if (value != null && !documents.Contains(value))
+					return;
+				bool changed = activeDocument != value;
+				activeDocument = value;
+				if (value != null && DocumentActivated != null)
+					DocumentActivated(value);
+				if (changed && ActiveDocumentChanged != null)
+					ActiveDocumentChanged(this, EventArgs.Empty);
+			}
+		}
+
+		public IDocument CreateDocument(string moniker, string viewName, Guid factoryId, bool isNew, Encoding encoding, IHierarchy hierarchy, INode node)
+		{
+			return InternalCreateDocument(moniker, ref viewName, factoryId, isNew, encoding, hierarchy, node, false);
 		}
 
 		public IDocument FindDocument(string moniker)
@@ -80,6 +105,67 @@ namespace Devart.Shell
 		public void RemoveDocument(IDocument document)
 		{
 			documents.Remove(document);
+			if (activeDocument == document)
+			{
+				activeDocument = null;
+				if (ActiveDocumentChanged != null)
+					ActiveDocumentChanged(this, EventArgs.Empty);
+			}
+		}
+
+		public bool CloseDocuments()
+		{
+			return CloseDocuments(documents.ToArray(), SaveOptions.PromptToSave);
+		}
+
+		public bool CloseDocuments(ICollection documents)
+		{
+			return CloseDocuments(documents, SaveOptions.PromptToSave);
+		}
+
+		/// <summary>
+		/// With PromptToSave the user is asked about the modified ones first (Cancel keeps all
+		/// open and returns false); then each document is told, removed, disposed, and
+		/// DocumentClosed raised.
+		/// </summary>
+		public bool CloseDocuments(ICollection documents, SaveOptions saveOptions)
+		{
+			if (documents == null)
+				return true;
+			ArrayList itemInfos = new ArrayList();
+			foreach (IDocument document in documents)
+				if (document != null)
+					itemInfos.Add(new ItemSaveInfo(document, saveOptions & ~SaveOptions.PromptToSave, null));
+			if (!SaveItems(itemInfos, saveOptions, (saveOptions & SaveOptions.PromptToSave) != 0, false))
+				return false;
+			foreach (ItemSaveInfo info in itemInfos)
+			{
+				IDocument document = (IDocument)info.Item;
+				Document own = document as Document;
+				if (own != null)
+					own.OnClose();
+				RemoveDocument(document);
+				OnDocumentClosed(document);
+				IDisposable disposable = document as IDisposable;
+				if (disposable != null)
+					disposable.Dispose();
+			}
+			return true;
+		}
+
+		protected virtual void OnDocumentClosed(IDocument document)
+		{
+			if (DocumentClosed != null)
+				DocumentClosed(document);
+		}
+
+		/// <summary>
+		/// Raises DocumentReloaded for a document that read its file again.
+		/// </summary>
+		public void OnDocumentReloaded(IDocument document)
+		{
+			if (DocumentReloaded != null)
+				DocumentReloaded(document);
 		}
 
 		/// <summary>

@@ -58,6 +58,11 @@ namespace Devart.Shell
 			Show(owner, Format(text, args), MessageBoxButtons.OK, MessageBoxIcon.Error);
 		}
 
+		public void ShowError(IWin32Window owner, Exception exception)
+		{
+			Show(owner, exception.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
+
 		public bool AskQuestion(IWin32Window owner, string text, params object[] args)
 		{
 			return Show(owner, Format(text, args), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;

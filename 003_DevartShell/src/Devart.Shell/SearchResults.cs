@@ -44,22 +44,23 @@ namespace Devart.Shell
 	}
 
 	/// <summary>
-	/// The results found in one document, with the editor and view they belong to.
+	/// The results found in one document, with the editor and the name of the view they belong to
+	/// (what opening the document again needs).
 	/// </summary>
 	public class SearchResultList : List<ISearchResult>
 	{
 		private Guid editorFactoryId;
-		private IDocumentView documentView;
+		private string view;
 
-		public SearchResultList(Guid editorFactoryId, IDocumentView documentView, IEnumerable<ISearchResult> results)
+		public SearchResultList(Guid editorFactoryId, string view, IEnumerable<ISearchResult> results)
 			: base(results)
 		{
 			this.editorFactoryId = editorFactoryId;
-			this.documentView = documentView;
+			this.view = view;
 		}
 
 		public Guid EditorFactoryId { get { return editorFactoryId; } }
-		public IDocumentView DocumentView { get { return documentView; } }
+		public string View { get { return view; } }
 	}
 
 	/// <summary>

@@ -468,5 +468,33 @@ namespace Devart.Shell {
 		internal static string SettingsSelectionPage_lbHelpSelect_Text {
 			get { return ResourceManager.GetString("SettingsSelectionPage_lbHelpSelect_Text", resourceCulture); }
 		}
+
+		internal static string Wizard_FileNotFound {
+			get { return ResourceManager.GetString("Wizard_FileNotFound", resourceCulture); }
+		}
+
+		internal static string Wizard_btnBack_Text {
+			get { return ResourceManager.GetString("Wizard_btnBack_Text", resourceCulture); }
+		}
+
+		internal static string Wizard_btnCancel_Text {
+			get { return ResourceManager.GetString("Wizard_btnCancel_Text", resourceCulture); }
+		}
+
+		internal static string Wizard_btnClose_Text {
+			get { return ResourceManager.GetString("Wizard_btnClose_Text", resourceCulture); }
+		}
+
+		internal static string Wizard_btnFinish_Text {
+			get { return ResourceManager.GetString("Wizard_btnFinish_Text", resourceCulture); }
+		}
+
+		internal static string Wizard_btnHelp_Text {
+			get { return ResourceManager.GetString("Wizard_btnHelp_Text", resourceCulture); }
+		}
+
+		internal static string Wizard_btnNext_Text {
+			get { return ResourceManager.GetString("Wizard_btnNext_Text", resourceCulture); }
+		}
 	}
 }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
 using Devart.Shell;
+using Devart.Shell.Controls;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors.Repository;
 

@@ -138,7 +138,7 @@ namespace Devart.Shell.Studio
 
 			// FindWindowW with a null class matches on window title only. The shadow window is
 			// looked for only when the base popup was found.
-			if (windowStack.Count == 0)
+			if (windowStack != null && windowStack.Count == 0)
 			{
 				IntPtr hPopupBase = UnsafeNativeMethods.FindWindowW(null, "PopupBase");
 				if (hPopupBase != IntPtr.Zero)

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Crownwood.DotNetMagic.Controls;
-using Devart.Shell.UI;
+using Devart.Shell.Wizard;
 using Devart.Shell.Utils;
 using Microsoft.Win32;
 using CheckState = Crownwood.DotNetMagic.Controls.CheckState;
@@ -332,13 +332,13 @@ namespace Devart.Shell.Wizards
       }
     }
 
-    private void tcSettings_AfterSelect(TreeControl tc, NodeEventArgs e)
+    private void tcSettings_AfterSelect(TreeControl tc, Crownwood.DotNetMagic.Controls.NodeEventArgs e)
     {
       NodeState state = (NodeState)e.Node.Tag;
       lbSettingsDescription.Text = state.Description;
     }
 
-    private void tcSettings_AfterCheck(TreeControl tc, NodeEventArgs e)
+    private void tcSettings_AfterCheck(TreeControl tc, Crownwood.DotNetMagic.Controls.NodeEventArgs e)
     {
       if (suppressCheckStateChanges)
         return;

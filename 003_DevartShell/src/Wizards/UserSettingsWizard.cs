@@ -87,7 +87,7 @@ namespace Devart.Shell.Wizards
     /// </summary>
     public bool ShowSettingsDialog(DialogType dialogType, string path, string fileName)
     {
-      FileDialog fileDialog = dialogType == DialogType.Open ?
+      FileDialog fileDialog = dialogType == DialogType.OpenDialog ?
          (FileDialog)new OpenFileDialog() : new SaveFileDialog() ;
 
       fileDialog.InitialDirectory = path;
@@ -113,7 +113,7 @@ namespace Devart.Shell.Wizards
       }
       if (dlgResult == DialogResult.OK)
       {
-        if (dialogType == DialogType.Open)
+        if (dialogType == DialogType.OpenDialog)
           FileUtils.DecomposePath(fileDialog.FileName, out this.newSettingsPath, out this.newSettingsFileName);
         else
           FileUtils.DecomposePath(fileDialog.FileName, out this.currentSettingsPath, out this.currentSettingsFileName);

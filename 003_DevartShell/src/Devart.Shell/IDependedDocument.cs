@@ -1,4 +1,4 @@
-namespace Devart.Shell.Designer
+namespace Devart.Shell
 {
 	/// <summary>
 	/// A document shown inside another one (such as a designer's code view): undo and redo apply
@@ -9,3 +9,7 @@ namespace Devart.Shell.Designer
 		IDocument ParentDocument { get; }
 	}
 }
+
+// Shell.cs and MainForm.cs name this namespace in their usings; IDependedDocument, which they use,
+// sits in Devart.Shell, where StudioShell, FindResultsControl and StudioWindowService find it.
+namespace Devart.Shell.Designer { }
