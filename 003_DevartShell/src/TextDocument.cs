@@ -125,14 +125,14 @@ namespace Devart.Shell
       Name = Path.GetFileName(fileName);
       try
       {
-        // Memory is reserved at four times the file length before reading. An empty file requests
-        // 1, because MemoryFailPoint rejects a size of zero.
+        // Memory is reserved at four times the file length before reading (MemoryFailPoint counts
+        // megabytes, and rejects a size of zero). Mono has no MemoryFailPoint, so it reads unchecked.
         int length = FileUtils.GetFileLength(fileName);
         if (length > 0)
           length = length * 4;
         else
           length = 1;
-        using (new MemoryFailPoint(length))
+        using (Type.GetType("Mono.Runtime") == null ? new MemoryFailPoint(length / (1024 * 1024) + 1) : null)
         {
           Encoding fileEncoding = encoding;
           if (fileEncoding == null)

@@ -501,8 +501,30 @@ namespace Devart.Common
 			return hasWin32 ? SendMessageNative(hWnd, msg, wParam, ref data) : IntPtr.Zero;
 		}
 
-		[DllImport("user32.dll")]
-		public static extern bool PostMessage(IntPtr hWnd, int msg, int wParam, int lParam);
+		[DllImport("user32.dll", EntryPoint = "PostMessage")]
+		private static extern bool PostMessageNative(IntPtr hWnd, int msg, int wParam, int lParam);
+
+		/// <summary>
+		/// Without user32 the message is queued through BeginInvoke and handed to the control's
+		/// WndProc.
+		/// </summary>
+		public static bool PostMessage(IntPtr hWnd, int msg, int wParam, int lParam)
+		{
+			if (hasWin32)
+				return PostMessageNative(hWnd, msg, wParam, lParam);
+			System.Windows.Forms.Control control = System.Windows.Forms.Control.FromHandle(hWnd);
+			if (control == null || !control.IsHandleCreated)
+				return false;
+			control.BeginInvoke((System.Windows.Forms.MethodInvoker)delegate
+			{
+				if (control.IsDisposed)
+					return;
+				System.Windows.Forms.Message m = System.Windows.Forms.Message.Create(hWnd, msg, new IntPtr(wParam), new IntPtr(lParam));
+				typeof(System.Windows.Forms.Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+					.Invoke(control, new object[] { m });
+			});
+			return true;
+		}
 
 		[DllImport("user32.dll")]
 		public static extern bool PeekMessage(ref NativeMethods.Message msg, int hWnd, int filterMin, int filterMax, int remove);
@@ -586,8 +608,16 @@ namespace Devart.Common
 		[DllImport("user32.dll")]
 		public static extern bool SetForegroundWindow(IntPtr hWnd);
 
-		[DllImport("user32.dll")]
-		public static extern IntPtr SetParent(IntPtr hWndChild, IntPtr hWndNewParent);
+		[DllImport("user32.dll", EntryPoint = "SetParent")]
+		private static extern IntPtr SetParentNative(IntPtr hWndChild, IntPtr hWndNewParent);
+
+		/// <summary>
+		/// Without user32 windows are not re-parented.
+		/// </summary>
+		public static IntPtr SetParent(IntPtr hWndChild, IntPtr hWndNewParent)
+		{
+			return hasWin32 ? SetParentNative(hWndChild, hWndNewParent) : IntPtr.Zero;
+		}
 
 		[DllImport("user32.dll")]
 		public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, int flags);
@@ -611,8 +641,25 @@ namespace Devart.Common
 			return hasWin32 ? FindWindowWNative(className, windowName) : IntPtr.Zero;
 		}
 
-		[DllImport("user32.dll")]
-		public static extern int GetSystemMetrics(int index);
+		[DllImport("user32.dll", EntryPoint = "GetSystemMetrics")]
+		private static extern int GetSystemMetricsNative(int index);
+
+		/// <summary>
+		/// Without user32 the frame (32, 33) and edge (45, 46) sizes come from SystemInformation.
+		/// </summary>
+		public static int GetSystemMetrics(int index)
+		{
+			if (hasWin32)
+				return GetSystemMetricsNative(index);
+			switch (index)
+			{
+				case 32: return System.Windows.Forms.SystemInformation.FrameBorderSize.Width;
+				case 33: return System.Windows.Forms.SystemInformation.FrameBorderSize.Height;
+				case 45: return System.Windows.Forms.SystemInformation.Border3DSize.Width;
+				case 46: return System.Windows.Forms.SystemInformation.Border3DSize.Height;
+			}
+			return 0;
+		}
 
 		[DllImport("user32.dll")]
 		public static extern int GetCaretPos(out Point point);
@@ -647,8 +694,17 @@ namespace Devart.Common
 
 		#region shell32 and kernel32
 
-		[DllImport("shell32.dll")]
-		public static extern void DragAcceptFiles(IntPtr hWnd, bool accept);
+		[DllImport("shell32.dll", EntryPoint = "DragAcceptFiles")]
+		private static extern void DragAcceptFilesNative(IntPtr hWnd, bool accept);
+
+		/// <summary>
+		/// Without shell32 no files are dropped on windows (WM_DROPFILES never comes).
+		/// </summary>
+		public static void DragAcceptFiles(IntPtr hWnd, bool accept)
+		{
+			if (hasWin32)
+				DragAcceptFilesNative(hWnd, accept);
+		}
 
 		/// <summary>
 		/// With index -1 returns the number of files dropped; with a null buffer, the length of the
@@ -668,14 +724,27 @@ namespace Devart.Common
 			return hasWin32 ? GetCurrentThreadIdNative() : System.Threading.Thread.CurrentThread.ManagedThreadId;
 		}
 
-		[DllImport("kernel32.dll")]
-		public static extern bool AttachConsole(int processId);
+		[DllImport("kernel32.dll", EntryPoint = "AttachConsole")]
+		private static extern bool AttachConsoleNative(int processId);
+
+		/// <summary>
+		/// Without kernel32 the process already writes to the terminal that started it.
+		/// </summary>
+		public static bool AttachConsole(int processId)
+		{
+			return hasWin32 ? AttachConsoleNative(processId) : true;
+		}
 
 		[DllImport("kernel32.dll")]
 		public static extern bool AllocConsole();
 
-		[DllImport("kernel32.dll")]
-		public static extern bool FreeConsole();
+		[DllImport("kernel32.dll", EntryPoint = "FreeConsole")]
+		private static extern bool FreeConsoleNative();
+
+		public static bool FreeConsole()
+		{
+			return hasWin32 ? FreeConsoleNative() : true;
+		}
 
 		#endregion
 

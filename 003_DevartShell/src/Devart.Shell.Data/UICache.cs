@@ -127,6 +127,27 @@ namespace Devart.Shell.Data
 			return new MemoryStream(ReadBytes(stream, length), false);
 		}
 
+		/// <summary>
+		/// Writes the length (-1 for null) and the UTF-8 bytes of the text.
+		/// </summary>
+		public static void WriteString(Stream stream, string value)
+		{
+			if (value == null)
+			{
+				WriteInt(stream, -1);
+				return;
+			}
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(value);
+			WriteInt(stream, bytes.Length);
+			stream.Write(bytes, 0, bytes.Length);
+		}
+
+		public static string ReadString(Stream stream)
+		{
+			int length = ReadInt(stream);
+			return length < 0 ? null : System.Text.Encoding.UTF8.GetString(ReadBytes(stream, length));
+		}
+
 		private static byte[] ReadBytes(Stream stream, int count)
 		{
 			byte[] bytes = new byte[count];

@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
+using Devart.Shell.Data;
 
 namespace Devart.Shell.Studio
 {
@@ -14,7 +16,7 @@ namespace Devart.Shell.Studio
 	/// popup service: popups for hierarchy nodes come from the provider registered for the nodes'
 	/// hierarchy type.
 	/// </summary>
-	public sealed class StudioCommandBarService : ICommandBarService, IPopupService, IService
+	public sealed class StudioCommandBarService : ICommandBarService, IPopupService, IService, ICacheable
 	{
 		private class PopupProvider
 		{
@@ -28,6 +30,11 @@ namespace Devart.Shell.Studio
 		private BarManager barManager;
 		private bool idleHooked;
 		private int popupShowing;
+		/// <summary>
+		/// The AddCommandBar and AddBarControl calls made so far (their arguments), which the UI
+		/// cache keeps and replays.
+		/// </summary>
+		private readonly List<object[]> setupCalls = new List<object[]>();
 
 		/// <summary>
 		/// The main form's bar manager; without a main form the service keeps its own.
@@ -76,6 +83,7 @@ namespace Devart.Shell.Studio
 				throw new ArgumentNullException("name");
 			if (bars.ContainsKey(name))
 				return;
+			setupCalls.Add(new object[] { type, name, displayName, parentName, order, visible, commandName, commandGroup, menuId });
 			ICommand command = null;
 			if (commandName != null)
 				command = ServiceManager.Commands.FindCommand(commandName, commandGroup);
@@ -123,6 +131,7 @@ namespace Devart.Shell.Studio
 			CommandBarBase bar;
 			if (barName == null || !bars.TryGetValue(barName, out bar))
 				return;
+			setupCalls.Add(new object[] { type, commandName, commandGroup, barName, order, tag as string });
 			ICommand command = ServiceManager.Commands.FindCommand(commandName, commandGroup);
 			if (command == null)
 				return;
@@ -254,6 +263,64 @@ namespace Devart.Shell.Studio
 			bars.Clear();
 			barList.Clear();
 			popupProviders.Clear();
+			setupCalls.Clear();
 		}
+
+		#region ICacheable
+		/// <summary>
+		/// Each call is written as its argument count and its arguments: nine for a bar, six for a
+		/// control (whose tag is kept when it is a string).
+		/// </summary>
+		public void SaveToCache(Stream stream)
+		{
+			StreamHelper.WriteInt(stream, setupCalls.Count);
+			foreach (object[] call in setupCalls)
+			{
+				StreamHelper.WriteInt(stream, call.Length);
+				StreamHelper.WriteInt(stream, Convert.ToInt32(call[0]));
+				for (int i = 1; i < 4; i++)
+					StreamHelper.WriteString(stream, (string)call[i]);
+				StreamHelper.WriteInt(stream, (int)call[4]);
+				if (call.Length == 9)
+				{
+					StreamHelper.WriteInt(stream, (bool)call[5] ? 1 : 0);
+					StreamHelper.WriteString(stream, (string)call[6]);
+					StreamHelper.WriteString(stream, (string)call[7]);
+					StreamHelper.WriteString(stream, call[8].ToString());
+				}
+				else
+					StreamHelper.WriteString(stream, (string)call[5]);
+			}
+		}
+
+		public void LoadFromCache(Stream stream)
+		{
+			int count = StreamHelper.ReadInt(stream);
+			for (int i = 0; i < count; i++)
+			{
+				int length = StreamHelper.ReadInt(stream);
+				int type = StreamHelper.ReadInt(stream);
+				string s1 = StreamHelper.ReadString(stream);
+				string s2 = StreamHelper.ReadString(stream);
+				string s3 = StreamHelper.ReadString(stream);
+				int order = StreamHelper.ReadInt(stream);
+				if (length == 9)
+				{
+					bool visible = StreamHelper.ReadInt(stream) != 0;
+					string commandName = StreamHelper.ReadString(stream);
+					string commandGroup = StreamHelper.ReadString(stream);
+					Guid menuId = new Guid(StreamHelper.ReadString(stream));
+					AddCommandBar((CommandBarType)type, s1, s2, s3, order, visible, commandName, commandGroup, menuId);
+				}
+				else
+					AddBarControl((CommandBarControlType)type, s1, s2, s3, order, StreamHelper.ReadString(stream));
+			}
+		}
+
+		public void DiscardLoadedData()
+		{
+			Unload();
+		}
+		#endregion
 	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using Devart.Shell.Data;
 
 namespace Devart.Shell
 {
@@ -119,7 +121,7 @@ namespace Devart.Shell
 	/// first target that does not answer NotSupported decides; filters on those targets act
 	/// inside their own CommandTargetHelper.
 	/// </summary>
-	public class CommandService : ICommandService, IService
+	public class CommandService : ICommandService, IService, ICacheable
 	{
 		private Dictionary<string, Command> commands = new Dictionary<string, Command>(StringComparer.Ordinal);
 		private List<ICommand> commandList = new List<ICommand>();
@@ -260,6 +262,58 @@ namespace Devart.Shell
 			commandList.Clear();
 			groups.Clear();
 		}
+
+		#region ICacheable
+		/// <summary>
+		/// The commands and command groups set up by the modules' SetupUI, kept in the UI cache.
+		/// </summary>
+		public void SaveToCache(Stream stream)
+		{
+			StreamHelper.WriteInt(stream, commandList.Count);
+			foreach (Command command in commandList)
+			{
+				StreamHelper.WriteString(stream, command.Name);
+				StreamHelper.WriteString(stream, command.Group);
+				StreamHelper.WriteString(stream, command.Category);
+				StreamHelper.WriteString(stream, command.Text);
+				StreamHelper.WriteString(stream, command.ToolTip);
+				StreamHelper.WriteInt(stream, command.ImageIndex);
+				StreamHelper.WriteInt(stream, (int)command.Behaviour);
+			}
+			StreamHelper.WriteInt(stream, groups.Count);
+			foreach (KeyValuePair<string, Guid> group in groups)
+			{
+				StreamHelper.WriteString(stream, group.Key);
+				StreamHelper.WriteString(stream, group.Value.ToString());
+			}
+		}
+
+		public void LoadFromCache(Stream stream)
+		{
+			int count = StreamHelper.ReadInt(stream);
+			for (int i = 0; i < count; i++)
+			{
+				string name = StreamHelper.ReadString(stream);
+				string group = StreamHelper.ReadString(stream);
+				string category = StreamHelper.ReadString(stream);
+				string text = StreamHelper.ReadString(stream);
+				string toolTip = StreamHelper.ReadString(stream);
+				int imageIndex = StreamHelper.ReadInt(stream);
+				AddCommand(name, group, category, text, toolTip, imageIndex, (CommandBehaviour)StreamHelper.ReadInt(stream));
+			}
+			count = StreamHelper.ReadInt(stream);
+			for (int i = 0; i < count; i++)
+			{
+				string group = StreamHelper.ReadString(stream);
+				RegisterCommandGroup(group, new Guid(StreamHelper.ReadString(stream)));
+			}
+		}
+
+		public void DiscardLoadedData()
+		{
+			Unload();
+		}
+		#endregion
 	}
 	#endregion
 }

@@ -124,9 +124,9 @@ namespace Devart.Shell
 		}
 
 		/// <summary>
-		/// With PromptToSave the user is asked about the modified ones first (Cancel keeps all
-		/// open and returns false); then each document is told, removed, disposed, and
-		/// DocumentClosed raised.
+		/// The user is asked about the modified ones first (Cancel keeps all open and returns
+		/// false), and they are saved with saveOptions; then each document is told, removed,
+		/// disposed, and DocumentClosed raised.
 		/// </summary>
 		public bool CloseDocuments(ICollection documents, SaveOptions saveOptions)
 		{
@@ -136,7 +136,7 @@ namespace Devart.Shell
 			foreach (IDocument document in documents)
 				if (document != null)
 					itemInfos.Add(new ItemSaveInfo(document, saveOptions & ~SaveOptions.PromptToSave, null));
-			if (!SaveItems(itemInfos, saveOptions, (saveOptions & SaveOptions.PromptToSave) != 0, false))
+			if (!SaveItems(itemInfos, saveOptions, true, false))
 				return false;
 			foreach (ItemSaveInfo info in itemInfos)
 			{

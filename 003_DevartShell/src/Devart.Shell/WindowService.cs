@@ -151,8 +151,13 @@ namespace Devart.Shell
 					return;
 				IWindow oldWindow = activeWindow;
 				activeWindow = value;
-				SetUIContextActive(GetUIContext(oldWindow), false);
-				SetUIContextActive(GetUIContext(value), true);
+				string oldContext = GetUIContext(oldWindow);
+				string newContext = GetUIContext(value);
+				if (oldContext != newContext)
+				{
+					SetUIContextActive(oldContext, false);
+					SetUIContextActive(newContext, true);
+				}
 
 				IDocumentWindow documentWindow = value as IDocumentWindow;
 				if (documentWindow != null)

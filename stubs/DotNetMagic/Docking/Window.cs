@@ -168,6 +168,8 @@ namespace Crownwood.DotNetMagic.Docking
 					pages.Add(page);
 					if (c.Control != null)
 					{
+						// Hidden while it moves in, so showing it raises VisibleChanged.
+						c.Control.Visible = false;
 						c.Control.Dock = DockStyle.Fill;
 						page.Controls.Add(c.Control);
 						c.Control.Visible = true;
@@ -180,6 +182,7 @@ namespace Crownwood.DotNetMagic.Docking
 			{
 				if (tabControl != null)
 					tabControl.Visible = false;
+				list[0].Control.Visible = false;
 				list[0].Control.Dock = DockStyle.Fill;
 				body.Controls.Add(list[0].Control);
 				list[0].Control.Visible = true;
