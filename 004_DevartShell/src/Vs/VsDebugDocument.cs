@@ -25,7 +25,7 @@ namespace Devart.Shell.Vs
 		/// Every gnType yields the same name, which comes from SaveLastMoniker for the context's
 		/// document.
 		/// </summary>
-		public int GetName(uint gnType, out string pbstrFileName)
+		public int GetName(enum_GETNAME_TYPE gnType, out string pbstrFileName)
 		{
 			pbstrFileName = VsDebuggerService.SaveLastMoniker(context.Document);
             return VsDebugConstants.S_OK;

@@ -26,7 +26,7 @@ namespace Devart.Shell.Vs
 			return VsDebugConstants.S_OK;
 		}
 
-		public int GetName(uint gnType, out string pbstrFileName)
+		public int GetName(enum_GETNAME_TYPE gnType, out string pbstrFileName)
 		{
 			pbstrFileName = VsDebuggerService.SaveLastMoniker(documentContext.Document);
 			return VsDebugConstants.S_OK;
@@ -53,7 +53,7 @@ namespace Devart.Shell.Vs
 			return VsDebugConstants.S_OK;
 		}
 
-		public int Compare(uint Compare, IDebugDocumentContext2[] rgpDocContextSet, uint dwDocContextSetLen, out uint pdwDocContext)
+		public int Compare(enum_DOCCONTEXT_COMPARE Compare, IDebugDocumentContext2[] rgpDocContextSet, uint dwDocContextSetLen, out uint pdwDocContext)
 		{
 			pdwDocContext = 0;
 			return VsDebugConstants.E_NOTIMPL;

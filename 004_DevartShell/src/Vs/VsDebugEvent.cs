@@ -402,12 +402,12 @@ namespace Devart.Shell.Vs
 		/// This can be a value from the BP_UNBOUND_REASON enumeration.</param>
 		/// <returns>S_OK if successful, or an error code otherwise.</returns>
 		/// <remarks>This method may be called at any time.</remarks>
-		int IDebugBreakpointUnboundEvent2.GetReason(out uint pdwUnboundReason)
+		int IDebugBreakpointUnboundEvent2.GetReason(enum_BP_UNBOUND_REASON[] pdwUnboundReason)
 		{
 			Out("IDebugBreakpointUnboundEvent2.GetReason");
 			// Slot 1 must hold a boxed uint. Unboxing a boxed int or any other type throws
 			// InvalidCastException, and nothing here catches it. A missing slot gives 0.
-			pdwUnboundReason = (uint)(this.objects != null && this.objects.Length > 1 ? (uint)this.objects[1] : 0);
+			pdwUnboundReason[0] = (enum_BP_UNBOUND_REASON)(this.objects != null && this.objects.Length > 1 ? (uint)this.objects[1] : 0);
 			return 0;
 		}
 		#endregion
@@ -479,10 +479,10 @@ namespace Devart.Shell.Vs
 		/// that describe where the stepping operation stopped. May be zero.</param>
 		/// <returns>S_OK if successful, or an error code otherwise.</returns>
 		/// <remarks>This method may be called at any time.</remarks>
-		int IDebugCanStopEvent2.GetReason(out uint pcr)
+		int IDebugCanStopEvent2.GetReason(enum_CANSTOP_REASON[] pcr)
 		{
 			Out("IDebugCanStopEvent2.GetReason");
-			pcr = 0;
+			pcr[0] = 0;
 			return 0;
 		}
 		#endregion
@@ -598,11 +598,11 @@ namespace Devart.Shell.Vs
 		/// <param name="pdwHelpId">A Help file ID.</param>
 		/// <returns>S_OK if successful, or an error code otherwise.</returns>
 		/// <remarks>This method may be called at any time.</remarks>
-		int IDebugErrorEvent2.GetErrorMessage(out uint pMessageType, out string pbstrErrorFormat, 
+		int IDebugErrorEvent2.GetErrorMessage(enum_MESSAGETYPE[] pMessageType, out string pbstrErrorFormat, 
 			out int phrErrorReason, out uint pdwType, out string pbstrHelpFileName, out uint pdwHelpId)
 		{
 			Out("IDebugErrorEvent2.GetErrorMessage");
-			pMessageType = (uint)(this.objects != null && this.objects.Length > 0 ? (uint)this.objects[0] : 0);
+			pMessageType[0] = (enum_MESSAGETYPE)(this.objects != null && this.objects.Length > 0 ? (uint)this.objects[0] : 0);
 			// Layout for this event: 0 message type (uint), 1 format (string), 2 reason (int), 3
 			// type (uint), 4 help file (string), 5 help id (uint). A missing string slot gives an
 			// empty string, but a present non-string slot gives null. The numeric slots must hold
@@ -759,14 +759,14 @@ namespace Devart.Shell.Vs
 		/// <param name="pdwHelpId">A Help file ID.</param>
 		/// <returns>S_OK if successful, or an error code otherwise.</returns>
 		/// <remarks>This method may be called at any time.</remarks>
-		int IDebugMessageEvent2.GetMessage(out uint pMessageType, out string pbstrMessage, 
+		int IDebugMessageEvent2.GetMessage(enum_MESSAGETYPE[] pMessageType, out string pbstrMessage, 
 			out uint pdwType, out string pbstrHelpFileName, out uint pdwHelpId)
 		{
 			Out("IDebugMessageEvent2.GetMessage");
 			// Layout for this event: 0 message type, 1 message, 2 type, 3 help file, 4 help id.
 			// From slot 2 on, the indexes are one lower than in GetErrorMessage, because there is
 			// no reason code. Numeric slots must be boxed uint.
-			pMessageType = (uint)(this.objects != null && this.objects.Length > 0 ? (uint)this.objects[0] : 0);
+			pMessageType[0] = (enum_MESSAGETYPE)(this.objects != null && this.objects.Length > 0 ? (uint)this.objects[0] : 0);
 			pbstrMessage = this.objects != null && this.objects.Length > 1 ? this.objects[1] as string : string.Empty;
 			pdwType = (uint)(this.objects != null && this.objects.Length > 2 ? (uint)this.objects[2] : 0);
 			pbstrHelpFileName = this.objects != null && this.objects.Length > 3 ? this.objects[3] as string : string.Empty;
@@ -910,14 +910,14 @@ namespace Devart.Shell.Vs
 		/// <param name="pdwModuleInfoFlags">[out] Pointer to a member of the MODULE_INFO_FLAGS.. enumeration type.</param>
 		/// <returns>S_OK if successful, or an error code otherwise.</returns>
 		/// <remarks>This method may be called at any time.</remarks>
-		int IDebugSymbolSearchEvent2.GetSymbolSearchInfo(out IDebugModule3 pModule, ref string pbstrDebugMessage, out uint pdwModuleInfoFlags)
+		int IDebugSymbolSearchEvent2.GetSymbolSearchInfo(out IDebugModule3 pModule, ref string pbstrDebugMessage, enum_MODULE_INFO_FLAGS[] pdwModuleInfoFlags)
 		{
 			// Ignores the payload and overwrites the caller's message with an empty string. Flags
 			// are always 0.
 			pModule = null;
 			Out("IDebugSymbolSearchEvent2.GetSymbolSearchInfo");
 			pbstrDebugMessage = "";
-			pdwModuleInfoFlags = 0;
+			pdwModuleInfoFlags[0] = 0;
 			return 0;
 		}
 		#endregion

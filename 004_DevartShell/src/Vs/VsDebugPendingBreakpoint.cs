@@ -29,19 +29,19 @@ namespace Devart.Shell.Vs
 			debugEngine = engine;
 			request = bpRequest;
 
-			uint locationType;
+			enum_BP_LOCATION_TYPE[] locationType = new enum_BP_LOCATION_TYPE[1];
 			// The type is checked before the location is read, because the union members below are
 			// read as a file name and a document position only for file-line requests.
-			if (request.GetLocationType(out locationType) != VsDebugConstants.S_OK
-				|| locationType != (uint)enum_BP_LOCATION_TYPE.BPLT_CODE_FILE_LINE)
+			if (request.GetLocationType(locationType) != VsDebugConstants.S_OK
+				|| locationType[0] != enum_BP_LOCATION_TYPE.BPLT_CODE_FILE_LINE)
 				throw new Exception("PBP: Invalid breakpoint type or location type!");
 			BP_REQUEST_INFO[] res = new BP_REQUEST_INFO[1];
-			if (request.GetRequestInfo((uint)enum_BPREQI_FIELDS.BPREQI_BPLOCATION, res) != VsDebugConstants.S_OK)
+			if (request.GetRequestInfo(enum_BPREQI_FIELDS.BPREQI_BPLOCATION, res) != VsDebugConstants.S_OK)
 				throw new Exception("PBP: Couldn't retrieve BP request info!");
-			if ((res[0].dwFields & (uint)enum_BPREQI_FIELDS.BPREQI_BPLOCATION) == 0)
+			if ((res[0].dwFields & enum_BPREQI_FIELDS.BPREQI_BPLOCATION) == 0)
 				throw new Exception("PBP: There is no 'Location' field in the request!");
 			// The location held in the request info must agree with the type reported above.
-			if (res[0].bpLocation.bpLocationType != locationType)
+			if (res[0].bpLocation.bpLocationType != (uint)locationType[0])
 				throw new Exception("PBP: Invalid breakpoint type or location type!");
 			Marshal.PtrToStringUni(res[0].bpLocation.unionmember1);
 			IDebugDocumentPosition2 bpDocMarker = Marshal.GetObjectForIUnknown(res[0].bpLocation.unionmember2) as IDebugDocumentPosition2;
@@ -77,7 +77,7 @@ namespace Devart.Shell.Vs
 		{
 			// A deleted pending breakpoint returns E_BP_DELETED and does nothing else.
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 			{
 				// Binding is tried only from Unbound. The status is then read again, so a
 				// breakpoint already Bound or Error is recorded without rebinding.
@@ -86,7 +86,7 @@ namespace Devart.Shell.Vs
 				// Any status other than Bound or Error returns E_FAIL before any event is sent,
 				// and the lists stay unchanged.
 				if (breakpoint.Status == BreakpointStatus.Bound)
-					boundBP.Add(new VsDebugBoundBreakpoint(debugEngine.DebugProgram, this, breakpoint, request, debugEngine, state.state));
+					boundBP.Add(new VsDebugBoundBreakpoint(debugEngine.DebugProgram, this, breakpoint, request, debugEngine, (uint)state.state));
 				else if (breakpoint.Status == BreakpointStatus.Error)
 					errorBP.Add(new VsDebugErrorBreakpoint(debugEngine.DebugProgram, this, request));
 				else
@@ -109,7 +109,7 @@ namespace Devart.Shell.Vs
 		{
 			ppErrorEnum = null;
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 				result = VsDebugConstants.E_NOTIMPL;
 			return result;
 		}
@@ -117,7 +117,7 @@ namespace Devart.Shell.Vs
 		public int Delete()
 		{
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 			{
 				// Bound breakpoints are deleted first, because Dispose below empties and drops the
 				// list.
@@ -127,7 +127,7 @@ namespace Devart.Shell.Vs
 
 				// Set last. After this, every guarded method, including a second Delete, returns
 				// E_BP_DELETED without touching anything.
-				state.state = (uint)enum_PENDING_BP_STATE.PBPS_DELETED;
+				state.state = enum_PENDING_BP_STATE.PBPS_DELETED;
 				result = VsDebugConstants.S_OK;
 			}
 			return result;
@@ -137,7 +137,7 @@ namespace Devart.Shell.Vs
 		{
 			ppEnum = null;
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 			{
 				// The enumerator shares this list rather than copying it. Later Bind results
 				// therefore appear in it, and Delete leaves it empty.
@@ -147,11 +147,11 @@ namespace Devart.Shell.Vs
 			return result;
 		}
 
-		public int EnumErrorBreakpoints(uint bpErrorType, out IEnumDebugErrorBreakpoints2 ppEnum)
+		public int EnumErrorBreakpoints(enum_BP_ERROR_TYPE bpErrorType, out IEnumDebugErrorBreakpoints2 ppEnum)
 		{
 			ppEnum = null;
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 			{
 				ppEnum = new VsDebugBreakpointEnumerator(errorBP);
 				result = VsDebugConstants.S_OK;
@@ -176,7 +176,7 @@ namespace Devart.Shell.Vs
 		public int SetCondition(BP_CONDITION bpCondition)
 		{
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 				result = VsDebugConstants.E_NOTIMPL;
 			return result;
 		}
@@ -184,7 +184,7 @@ namespace Devart.Shell.Vs
 		public int SetPassCount(BP_PASSCOUNT bpPassCount)
 		{
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 				result = VsDebugConstants.E_NOTIMPL;
 			return result;
 		}
@@ -192,15 +192,15 @@ namespace Devart.Shell.Vs
 		public int Enable(int fEnable)
 		{
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 			{
 				// The pending state changes first. The engine breakpoint is written only when its
 				// flag differs, and the bound breakpoints share that same object, so their own
 				// checks find it already set.
 				if (fEnable != 0)
-					state.state = (uint)enum_PENDING_BP_STATE.PBPS_ENABLED;
+					state.state = enum_PENDING_BP_STATE.PBPS_ENABLED;
 				else
-					state.state = (uint)enum_PENDING_BP_STATE.PBPS_DISABLED;
+					state.state = enum_PENDING_BP_STATE.PBPS_DISABLED;
 
 				bool bitFlag = (fEnable != 0) ? true : false;
 				if (bitFlag != breakpoint.Enabled)
@@ -216,13 +216,13 @@ namespace Devart.Shell.Vs
 		public int Virtualize(int fVirtualize)
 		{
 			int result = VsDebugConstants.E_BP_DELETED;
-			if (state.state != (uint)enum_PENDING_BP_STATE.PBPS_DELETED)
+			if (state.state != enum_PENDING_BP_STATE.PBPS_DELETED)
 			{
 				// Only the flag is recorded. Bind does not read it.
 				if (fVirtualize != 0)
-					state.Flags |= (uint)enum_PENDING_BP_STATE_FLAGS.PBPSF_VIRTUALIZED;
+					state.Flags |= enum_PENDING_BP_STATE_FLAGS.PBPSF_VIRTUALIZED;
 				else
-					state.Flags &= ~(uint)enum_PENDING_BP_STATE_FLAGS.PBPSF_VIRTUALIZED;
+					state.Flags &= ~enum_PENDING_BP_STATE_FLAGS.PBPSF_VIRTUALIZED;
 				result = VsDebugConstants.S_OK;
 			}
 			return result;
@@ -337,9 +337,9 @@ namespace Devart.Shell.Vs
 			return result;
 		}
 
-		public int GetState(out uint pState)
+		public int GetState(enum_BP_STATE[] pState)
 		{
-			pState = state;
+			pState[0] = (enum_BP_STATE)state;
             return VsDebugConstants.S_OK;
         }
 
@@ -392,11 +392,11 @@ namespace Devart.Shell.Vs
 
 		#region IDebugBreakpointResolution2 Members
 
-		public int GetBreakpointType(out uint pBPType)
+		public int GetBreakpointType(enum_BP_TYPE[] pBPType)
 		{
-			uint type;
-			int result = request.GetLocationType(out type);
-			pBPType = type & (uint)enum_BP_LOCATION_TYPE.BPLT_TYPE_MASK;
+			enum_BP_LOCATION_TYPE[] type = new enum_BP_LOCATION_TYPE[1];
+			int result = request.GetLocationType(type);
+			pBPType[0] = (enum_BP_TYPE)(type[0] & enum_BP_LOCATION_TYPE.BPLT_TYPE_MASK);
 			return result;
 		}
 
@@ -405,36 +405,36 @@ namespace Devart.Shell.Vs
 		/// request returned. Program and thread fall back to the stored program when the request
 		/// lacks them. The method always returns S_OK; if the lookup fails, dwFields stays 0.
 		/// </summary>
-		public int GetResolutionInfo(uint dwFields, BP_RESOLUTION_INFO[] pBPResolutionInfo)
+		public int GetResolutionInfo(enum_BPRESI_FIELDS dwFields, BP_RESOLUTION_INFO[] pBPResolutionInfo)
 		{
-			uint requestInfo = 0;
+			enum_BPREQI_FIELDS requestInfo = 0;
 			pBPResolutionInfo[0].dwFields = 0;
-			if ((dwFields & (uint)enum_BPRESI_FIELDS.BPRESI_BPRESLOCATION) != 0)
-				requestInfo |= (uint)enum_BPREQI_FIELDS.BPREQI_BPLOCATION;
-			if ((dwFields & (uint)enum_BPRESI_FIELDS.BPRESI_PROGRAM) != 0)
-				requestInfo |= (uint)enum_BPREQI_FIELDS.BPREQI_PROGRAM;
-			if ((dwFields & (uint)enum_BPRESI_FIELDS.BPRESI_THREAD) != 0)
-				requestInfo |= (uint)enum_BPREQI_FIELDS.BPREQI_THREAD;
+			if ((dwFields & enum_BPRESI_FIELDS.BPRESI_BPRESLOCATION) != 0)
+				requestInfo |= enum_BPREQI_FIELDS.BPREQI_BPLOCATION;
+			if ((dwFields & enum_BPRESI_FIELDS.BPRESI_PROGRAM) != 0)
+				requestInfo |= enum_BPREQI_FIELDS.BPREQI_PROGRAM;
+			if ((dwFields & enum_BPRESI_FIELDS.BPRESI_THREAD) != 0)
+				requestInfo |= enum_BPREQI_FIELDS.BPREQI_THREAD;
 			BP_REQUEST_INFO[] res = new BP_REQUEST_INFO[1];
 			if (request.GetRequestInfo(requestInfo, res) == VsDebugConstants.S_OK)
 			{
-				if ((res[0].dwFields & (uint)enum_BPREQI_FIELDS.BPREQI_PROGRAM) != 0)
+				if ((res[0].dwFields & enum_BPREQI_FIELDS.BPREQI_PROGRAM) != 0)
 				{
 					pBPResolutionInfo[0].pProgram = res[0].pProgram;
-					pBPResolutionInfo[0].dwFields |= (uint)enum_BPRESI_FIELDS.BPRESI_PROGRAM;
+					pBPResolutionInfo[0].dwFields |= enum_BPRESI_FIELDS.BPRESI_PROGRAM;
 				}
 				else
 				{
 					if (program != null)
 					{
 						pBPResolutionInfo[0].pProgram = program;
-						pBPResolutionInfo[0].dwFields |= (uint)enum_BPRESI_FIELDS.BPRESI_PROGRAM;
+						pBPResolutionInfo[0].dwFields |= enum_BPRESI_FIELDS.BPRESI_PROGRAM;
 					}
 				}
-				if ((res[0].dwFields & (uint)enum_BPREQI_FIELDS.BPREQI_THREAD) != 0)
+				if ((res[0].dwFields & enum_BPREQI_FIELDS.BPREQI_THREAD) != 0)
 				{
 					pBPResolutionInfo[0].pThread = res[0].pThread;
-					pBPResolutionInfo[0].dwFields |= (uint)enum_BPRESI_FIELDS.BPRESI_THREAD;
+					pBPResolutionInfo[0].dwFields |= enum_BPRESI_FIELDS.BPRESI_THREAD;
 				}
 				else
 				{
@@ -443,10 +443,10 @@ namespace Devart.Shell.Vs
 						// The program object itself is offered as the thread. The as cast yields
 						// null when it does not implement IDebugThread2.
 						pBPResolutionInfo[0].pThread = program as IDebugThread2;
-						pBPResolutionInfo[0].dwFields |= (uint)enum_BPRESI_FIELDS.BPRESI_THREAD;
+						pBPResolutionInfo[0].dwFields |= enum_BPRESI_FIELDS.BPRESI_THREAD;
 					}
 				}
-				if ((res[0].dwFields & (uint)enum_BPREQI_FIELDS.BPREQI_BPLOCATION) != 0)
+				if ((res[0].dwFields & enum_BPREQI_FIELDS.BPREQI_BPLOCATION) != 0)
 				{
 					pBPResolutionInfo[0].bpResLocation.bpType = res[0].bpLocation.bpLocationType & (uint)enum_BP_LOCATION_TYPE.BPLT_TYPE_MASK;
 					pBPResolutionInfo[0].bpResLocation.unionmember1 = res[0].bpLocation.unionmember1;
@@ -456,7 +456,7 @@ namespace Devart.Shell.Vs
 					// uint. A value of 7 stays 7, and -1 becomes 4294967295 through the unchecked
 					// int-to-uint cast.
 					pBPResolutionInfo[0].bpResLocation.unionmember4 = (uint)(int)res[0].bpLocation.unionmember4;
-					pBPResolutionInfo[0].dwFields |= (uint)enum_BPRESI_FIELDS.BPRESI_BPRESLOCATION;
+					pBPResolutionInfo[0].dwFields |= enum_BPRESI_FIELDS.BPRESI_BPRESLOCATION;
 				}
 			}
 			return VsDebugConstants.S_OK;
@@ -530,11 +530,11 @@ namespace Devart.Shell.Vs
 
 		#region IDebugErrorBreakpointResolution2 Members
 
-		public int GetBreakpointType(out uint pBPType)
+		public int GetBreakpointType(enum_BP_TYPE[] pBPType)
 		{
-			uint type;
-			int result = request.GetLocationType(out type);
-			pBPType = type & (uint)enum_BP_LOCATION_TYPE.BPLT_TYPE_MASK;
+			enum_BP_LOCATION_TYPE[] type = new enum_BP_LOCATION_TYPE[1];
+			int result = request.GetLocationType(type);
+			pBPType[0] = (enum_BP_TYPE)(type[0] & enum_BP_LOCATION_TYPE.BPLT_TYPE_MASK);
             return result;
 		}
 
@@ -542,65 +542,65 @@ namespace Devart.Shell.Vs
 		/// Uses the same field mapping as the bound resolution. Type and message do not depend on
 		/// the request, so they are filled even when the lookup fails.
 		/// </summary>
-		public int GetResolutionInfo(uint dwFields, BP_ERROR_RESOLUTION_INFO[] pErrorResolutionInfo)
+		public int GetResolutionInfo(enum_BPERESI_FIELDS dwFields, BP_ERROR_RESOLUTION_INFO[] pErrorResolutionInfo)
 		{
-			uint requestInfo = 0;
+			enum_BPREQI_FIELDS requestInfo = 0;
 			pErrorResolutionInfo[0].dwFields = 0;
-			if ((dwFields & (uint)enum_BPERESI_FIELDS.BPERESI_BPRESLOCATION) != 0)
-				requestInfo |= (uint)enum_BPREQI_FIELDS.BPREQI_BPLOCATION;
-			if ((dwFields & (uint)enum_BPERESI_FIELDS.BPERESI_PROGRAM) != 0)
-				requestInfo |= (uint)enum_BPREQI_FIELDS.BPREQI_PROGRAM;
-			if ((dwFields & (uint)enum_BPERESI_FIELDS.BPERESI_THREAD) != 0)
-				requestInfo |= (uint)enum_BPREQI_FIELDS.BPREQI_THREAD;
+			if ((dwFields & enum_BPERESI_FIELDS.BPERESI_BPRESLOCATION) != 0)
+				requestInfo |= enum_BPREQI_FIELDS.BPREQI_BPLOCATION;
+			if ((dwFields & enum_BPERESI_FIELDS.BPERESI_PROGRAM) != 0)
+				requestInfo |= enum_BPREQI_FIELDS.BPREQI_PROGRAM;
+			if ((dwFields & enum_BPERESI_FIELDS.BPERESI_THREAD) != 0)
+				requestInfo |= enum_BPREQI_FIELDS.BPREQI_THREAD;
 			BP_REQUEST_INFO[] res = new BP_REQUEST_INFO[1];
 			if (request.GetRequestInfo(requestInfo, res) == VsDebugConstants.S_OK)
 			{
-				if ((res[0].dwFields & (uint)enum_BPREQI_FIELDS.BPREQI_PROGRAM) != 0)
+				if ((res[0].dwFields & enum_BPREQI_FIELDS.BPREQI_PROGRAM) != 0)
 				{
 					pErrorResolutionInfo[0].pProgram = res[0].pProgram;
-					pErrorResolutionInfo[0].dwFields |= (uint)enum_BPERESI_FIELDS.BPERESI_PROGRAM;
+					pErrorResolutionInfo[0].dwFields |= enum_BPERESI_FIELDS.BPERESI_PROGRAM;
 				}
 				else
 				{
 					if (program != null)
 					{
 						pErrorResolutionInfo[0].pProgram = program;
-						pErrorResolutionInfo[0].dwFields |= (uint)enum_BPERESI_FIELDS.BPERESI_PROGRAM;
+						pErrorResolutionInfo[0].dwFields |= enum_BPERESI_FIELDS.BPERESI_PROGRAM;
 					}
 				}
-				if ((res[0].dwFields & (uint)enum_BPREQI_FIELDS.BPREQI_THREAD) != 0)
+				if ((res[0].dwFields & enum_BPREQI_FIELDS.BPREQI_THREAD) != 0)
 				{
 					pErrorResolutionInfo[0].pThread = res[0].pThread;
-					pErrorResolutionInfo[0].dwFields |= (uint)enum_BPERESI_FIELDS.BPERESI_THREAD;
+					pErrorResolutionInfo[0].dwFields |= enum_BPERESI_FIELDS.BPERESI_THREAD;
 				}
 				else
 				{
 					if (program != null)
 					{
 						pErrorResolutionInfo[0].pThread = program as IDebugThread2;
-						pErrorResolutionInfo[0].dwFields |= (uint)enum_BPERESI_FIELDS.BPERESI_THREAD;
+						pErrorResolutionInfo[0].dwFields |= enum_BPERESI_FIELDS.BPERESI_THREAD;
 					}
 				}
-				if ((res[0].dwFields & (uint)enum_BPREQI_FIELDS.BPREQI_BPLOCATION) != 0)
+				if ((res[0].dwFields & enum_BPREQI_FIELDS.BPREQI_BPLOCATION) != 0)
 				{
 					pErrorResolutionInfo[0].bpResLocation.bpType = res[0].bpLocation.bpLocationType & (uint)enum_BP_LOCATION_TYPE.BPLT_TYPE_MASK;
 					pErrorResolutionInfo[0].bpResLocation.unionmember1 = res[0].bpLocation.unionmember1;
 					pErrorResolutionInfo[0].bpResLocation.unionmember2 = res[0].bpLocation.unionmember2;
 					pErrorResolutionInfo[0].bpResLocation.unionmember3 = res[0].bpLocation.unionmember3;
 					pErrorResolutionInfo[0].bpResLocation.unionmember4 = (uint)(int)res[0].bpLocation.unionmember4;
-					pErrorResolutionInfo[0].dwFields |= (uint)enum_BPERESI_FIELDS.BPERESI_BPRESLOCATION;
+					pErrorResolutionInfo[0].dwFields |= enum_BPERESI_FIELDS.BPERESI_BPRESLOCATION;
 				}
 			}
-			if ((dwFields & (uint)enum_BPERESI_FIELDS.BPERESI_TYPE) != 0)
+			if ((dwFields & enum_BPERESI_FIELDS.BPERESI_TYPE) != 0)
 			{
 				// The error is always reported as a general warning with a fixed message.
-				pErrorResolutionInfo[0].dwType = (uint)(enum_BP_ERROR_TYPE.BPET_SEV_GENERAL | enum_BP_ERROR_TYPE.BPET_TYPE_WARNING);
-				pErrorResolutionInfo[0].dwFields |= (uint)enum_BPERESI_FIELDS.BPERESI_TYPE;
+				pErrorResolutionInfo[0].dwType = (enum_BP_ERROR_TYPE.BPET_SEV_GENERAL | enum_BP_ERROR_TYPE.BPET_TYPE_WARNING);
+				pErrorResolutionInfo[0].dwFields |= enum_BPERESI_FIELDS.BPERESI_TYPE;
 			}
-			if ((dwFields & (uint)enum_BPERESI_FIELDS.BPERESI_MESSAGE) != 0)
+			if ((dwFields & enum_BPERESI_FIELDS.BPERESI_MESSAGE) != 0)
 			{
 				pErrorResolutionInfo[0].bstrMessage = "The breakpoint couldn't be set in current location.";
-				pErrorResolutionInfo[0].dwFields |= (uint)enum_BPERESI_FIELDS.BPERESI_MESSAGE;
+				pErrorResolutionInfo[0].dwFields |= enum_BPERESI_FIELDS.BPERESI_MESSAGE;
 			}
 			return VsDebugConstants.S_OK;
 		}

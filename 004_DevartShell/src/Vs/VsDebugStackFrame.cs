@@ -31,7 +31,7 @@ namespace Devart.Shell.Vs
 
 		#region IDebugStackFrame2 Members
 
-		public int EnumProperties(uint dwFields, uint nRadix, ref Guid guidFilter, uint dwTimeout, out uint pcelt, out IEnumDebugPropertyInfo2 ppEnum)
+		public int EnumProperties(enum_DEBUGPROP_INFO_FLAGS dwFields, uint nRadix, ref Guid guidFilter, uint dwTimeout, out uint pcelt, out IEnumDebugPropertyInfo2 ppEnum)
 		{
 			pcelt = 0;
 			ppEnum = null;
@@ -65,7 +65,7 @@ namespace Devart.Shell.Vs
 		/// <summary>
 		/// pFrameInfo is left untouched, and callers receive only E_NOTIMPL.
 		/// </summary>
-		public int GetInfo(uint dwFieldSpec, uint nRadix, FRAMEINFO[] pFrameInfo)
+		public int GetInfo(enum_FRAMEINFO_FLAGS dwFieldSpec, uint nRadix, FRAMEINFO[] pFrameInfo)
 		{
 			return VsDebugConstants.E_NOTIMPL;
 		}

@@ -1,0 +1,208 @@
+using System;
+using Microsoft.VisualStudio.Debugger.Interop;
+
+namespace Devart.Shell.Vs
+{
+	/// <summary>
+	/// The one program of a VsDebugEngine. It also serves as its only thread, so events and
+	/// breakpoint resolutions hand it out as both.
+	/// </summary>
+	public class VsDebugProgram : IDebugProgram2, IDebugThread2
+	{
+		private VsDebugEngine debugEngine;
+		private string name;
+		private Guid programId = Guid.NewGuid();
+
+		public VsDebugProgram(VsDebugEngine engine, string name)
+		{
+			this.debugEngine = engine;
+			this.name = name;
+		}
+
+		public int GetName(out string pbstrName)
+		{
+			pbstrName = name;
+			return VsDebugConstants.S_OK;
+		}
+
+		#region IDebugProgram2 Members
+
+		int IDebugProgram2.EnumThreads(out IEnumDebugThreads2 ppEnum)
+		{
+			ppEnum = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.GetProcess(out IDebugProcess2 ppProcess)
+		{
+			ppProcess = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.Terminate()
+		{
+			return debugEngine.DestroyProgram(this);
+		}
+
+		int IDebugProgram2.Attach(IDebugEventCallback2 pCallback)
+		{
+			debugEngine.DebugEventCallback = pCallback;
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugProgram2.CanDetach()
+		{
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugProgram2.Detach()
+		{
+			debugEngine.DebugEventCallback = null;
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugProgram2.GetProgramId(out Guid pguidProgramId)
+		{
+			pguidProgramId = programId;
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugProgram2.GetDebugProperty(out IDebugProperty2 ppProperty)
+		{
+			ppProperty = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.Execute()
+		{
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugProgram2.Continue(IDebugThread2 pThread)
+		{
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugProgram2.Step(IDebugThread2 pThread, enum_STEPKIND sk, enum_STEPUNIT Step)
+		{
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.CauseBreak()
+		{
+			return debugEngine.CauseBreak();
+		}
+
+		int IDebugProgram2.GetEngineInfo(out string pbstrEngine, out Guid pguidEngine)
+		{
+			pbstrEngine = debugEngine.DebugEngine.GetType().Name;
+			return debugEngine.GetEngineId(out pguidEngine);
+		}
+
+		int IDebugProgram2.EnumCodeContexts(IDebugDocumentPosition2 pDocPos, out IEnumDebugCodeContexts2 ppEnum)
+		{
+			ppEnum = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.GetMemoryBytes(out IDebugMemoryBytes2 ppMemoryBytes)
+		{
+			ppMemoryBytes = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.GetDisassemblyStream(enum_DISASSEMBLY_STREAM_SCOPE dwScope, IDebugCodeContext2 pCodeContext, out IDebugDisassemblyStream2 ppDisassemblyStream)
+		{
+			ppDisassemblyStream = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.EnumModules(out IEnumDebugModules2 ppEnum)
+		{
+			ppEnum = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.GetENCUpdate(out object ppUpdate)
+		{
+			ppUpdate = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.EnumCodePaths(string pszHint, IDebugCodeContext2 pStart, IDebugStackFrame2 pFrame, int fSource, out IEnumCodePaths2 ppEnum, out IDebugCodeContext2 ppSafety)
+		{
+			ppEnum = null;
+			ppSafety = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugProgram2.WriteDump(enum_DUMPTYPE DUMPTYPE, string pszDumpUrl)
+		{
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		#endregion
+
+		#region IDebugThread2 Members
+
+		int IDebugThread2.EnumFrameInfo(enum_FRAMEINFO_FLAGS dwFieldSpec, uint nRadix, out IEnumDebugFrameInfo2 ppEnum)
+		{
+			ppEnum = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugThread2.SetThreadName(string pszName)
+		{
+			name = pszName;
+			debugEngine.SendEvent(DebugEvent.ThreadNameChanged);
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugThread2.GetProgram(out IDebugProgram2 ppProgram)
+		{
+			ppProgram = this;
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugThread2.CanSetNextStatement(IDebugStackFrame2 pStackFrame, IDebugCodeContext2 pCodeContext)
+		{
+			return VsDebugConstants.S_FALSE;
+		}
+
+		int IDebugThread2.SetNextStatement(IDebugStackFrame2 pStackFrame, IDebugCodeContext2 pCodeContext)
+		{
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugThread2.GetThreadId(out uint pdwThreadId)
+		{
+			pdwThreadId = 1;
+			return VsDebugConstants.S_OK;
+		}
+
+		int IDebugThread2.Suspend(out uint pdwSuspendCount)
+		{
+			pdwSuspendCount = 0;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugThread2.Resume(out uint pdwSuspendCount)
+		{
+			pdwSuspendCount = 0;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugThread2.GetThreadProperties(enum_THREADPROPERTY_FIELDS dwFields, THREADPROPERTIES[] ptp)
+		{
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		int IDebugThread2.GetLogicalThread(IDebugStackFrame2 pStackFrame, out IDebugLogicalThread2 ppLogicalThread)
+		{
+			ppLogicalThread = null;
+			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		#endregion
+	}
+}
