@@ -1048,6 +1048,9 @@ namespace Devart.Shell.Studio
 				dockingManager.DoubleClickDock -= new Crownwood.DotNetMagic.Docking.DockingManager.DoubleClickDockHandler(dockingManager_DoubleClickDock);
 				dockingManager.FloatingFormActivated -= new Crownwood.DotNetMagic.Docking.DockingManager.FloatingFormHandler(dockingManager_FloatingFormActivated);
 				dockingManager.WindowActivated -= new Crownwood.DotNetMagic.Docking.DockingManager.WindowHandler(dockingManager_WindowActivated);
+				// Created with the first document window or caption update; closing may come first.
+				if (documentManager == null)
+					return;
 				documentManager.TabControlCreated -= new Crownwood.DotNetMagic.Controls.TabbedGroups.TabControlCreatedHandler(documentManager_TabControlCreated);
 				documentManager.TabControlRemoved -= new Crownwood.DotNetMagic.Controls.TabbedGroups.TabControlRemovedHandler(documentManager_TabControlRemoved);
 				documentManager.PageChanged -= new Crownwood.DotNetMagic.Controls.TabbedGroups.PageChangeHandler(documentManager_PageChanged);
