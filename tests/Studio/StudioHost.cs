@@ -142,6 +142,9 @@ namespace Program.Tests.Studio
 		public void Dispose()
 		{
 			Keys.Dispose();
+			// A started shell stays subscribed to the static ServiceCreated after it is disposed (the
+			// program starts one shell a process); later tests must not reach the disposed shell.
+			typeof(ServiceManager).GetField("ServiceCreated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ConfigFolderName);
 			if (Directory.Exists(folder))
 				Directory.Delete(folder, true);
