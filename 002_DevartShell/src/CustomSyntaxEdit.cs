@@ -931,7 +931,7 @@ namespace Devart.Shell
       // With a single border and a border colour set, the border is drawn here in the window's
       // full size, and the message is marked handled without reaching the base class.
       if (msg == 0x0085 && this.BorderStyle == EditBorderStyle.Single &&
-        this.BorderColor != Color.Empty)
+        this.BorderColor != Color.Empty && Type.GetType("Mono.Runtime") == null)
       {
         IntPtr hDc = OSUtils.GetWindowDC(this.Handle);
         try

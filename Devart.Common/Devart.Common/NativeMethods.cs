@@ -752,8 +752,33 @@ namespace Devart.Common
 
 		public delegate int FONTENUMPROC(ref NativeMethods.ENUMLOGFONT lpelf, IntPtr lpntm, int fontType, IntPtr lParam);
 
-		[DllImport("gdi32.dll", CharSet = CharSet.Auto)]
-		public static extern int EnumFontFamiliesEx(IntPtr hdc, ref NativeMethods.LogFont logFont, FONTENUMPROC callback, int lParam, int flags);
+		[DllImport("gdi32.dll", CharSet = CharSet.Auto, EntryPoint = "EnumFontFamiliesEx")]
+		private static extern int EnumFontFamiliesExNative(IntPtr hdc, ref NativeMethods.LogFont logFont, FONTENUMPROC callback, int lParam, int flags);
+
+		/// <summary>
+		/// Without gdi32 the installed families are listed through System.Drawing, each as fixed
+		/// pitch when "iii" and "WWW" measure the same.
+		/// </summary>
+		public static int EnumFontFamiliesEx(IntPtr hdc, ref NativeMethods.LogFont logFont, FONTENUMPROC callback, int lParam, int flags)
+		{
+			if (hasWin32)
+				return EnumFontFamiliesExNative(hdc, ref logFont, callback, lParam, flags);
+			using (Bitmap bitmap = new Bitmap(1, 1))
+			using (Graphics g = Graphics.FromImage(bitmap))
+				foreach (FontFamily family in FontFamily.Families)
+				{
+					if (!family.IsStyleAvailable(FontStyle.Regular))
+						continue;
+					NativeMethods.ENUMLOGFONT elf = new NativeMethods.ENUMLOGFONT();
+					elf.elfFullName = family.Name;
+					using (Font font = new Font(family, 10))
+						elf.elfLogFont.lfPitchAndFamily = (byte)(g.MeasureString("iii", font).Width == g.MeasureString("WWW", font).Width
+							? NativeMethods.PitchFlags.FIXED_PITCH : NativeMethods.PitchFlags.VARIABLE_PITCH);
+					if (callback(ref elf, IntPtr.Zero, 0, (IntPtr)lParam) == 0)
+						return 0;
+				}
+			return 1;
+		}
 
 		[DllImport("gdi32.dll")]
 		public static extern IntPtr CreateCompatibleDC(IntPtr hdc);

@@ -467,6 +467,14 @@ namespace Devart.Shell.TextEditor
 			syntaxEdit.Focus();
 		}
 
+		/// <summary>
+		/// A typed character without Alt is text, not a mnemonic (Mono offers it to the main menu).
+		/// </summary>
+		protected override bool ProcessDialogChar(char charCode)
+		{
+			return (ModifierKeys & Keys.Alt) != 0 && base.ProcessDialogChar(charCode);
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && ServiceManager.IsServiceLoaded(typeof(ITextEditorService)) && ServiceManager.TextEditors.ActiveEditor == this)

@@ -61,6 +61,9 @@ namespace Devart.Shell.TextEditor
 			get { return fontName; }
 			set
 			{
+				// No family chosen (the default one is not installed) keeps the current font.
+				if (string.IsNullOrEmpty(value))
+					return;
 				fontName = value;
 				foreach (TextElement element in styles.Values)
 					element.FontName = value;
@@ -212,13 +215,14 @@ namespace Devart.Shell.TextEditor
 
 		public IOptionPage CreateOptionPage(string id)
 		{
-			switch (id)
+			// Page ids compare ignoring case, as the registry's key names do (Mono keeps them lower case).
+			switch (id.ToLowerInvariant())
 			{
-				case "TextEditorGeneral":
+				case "texteditorgeneral":
 					return new TextEditorGeneralOptions();
-				case "TextEditorTabs":
+				case "texteditortabs":
 					return new TextEditorTabsOptions();
-				case "TextEditorFontColors":
+				case "texteditorfontcolors":
 					return new TextEditorFontColorsOptions();
 				default:
 					return null;

@@ -228,9 +228,9 @@ namespace Devart.Shell
 
 		public virtual void SetModified(bool modified)
 		{
-			bool changed = this.modified != modified;
+			// Notified also when the flag stays: a derived document may keep its own (an editor's).
 			this.modified = modified;
-			if (changed && window != null)
+			if (window != null)
 				window.OnDocumentStateChanged();
 		}
 

@@ -421,6 +421,7 @@ namespace Devart.Shell
 			Panel buttons = new Panel();
 			buttons.Dock = DockStyle.Bottom;
 			buttons.Height = 40;
+			buttons.Width = ClientSize.Width;
 			okButton.Text = GlossaryRes.OkButton;
 			okButton.Anchor = AnchorStyles.Top | AnchorStyles.Right;
 			okButton.Location = new Point(ClientSize.Width - 170, 8);
