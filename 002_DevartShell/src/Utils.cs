@@ -273,12 +273,11 @@ namespace Devart.Shell
 
       if (List.Count > 1)
       {
-        Point start = Point.Empty;
-        Point end = Point.Empty;
+        Point start = marker.TextSpan.Start;
+        Point end = marker.TextSpan.End;
 
-        // With several items, only the first sets the start and only the last sets the end, and
-        // the other end stays Point.Empty. A change to a middle item sets both ends to
-        // Point.Empty.
+        // With several items, only the first sets the start and only the last sets the end; the
+        // other end keeps its value. A change to a middle item leaves the span as it is.
         int index = List.IndexOf(bookMark);
         if (index == 0)
         {

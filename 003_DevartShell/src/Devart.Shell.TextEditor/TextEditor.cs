@@ -243,9 +243,9 @@ namespace Devart.Shell.TextEditor
 		{
 			if (compoundActions.Count == 0)
 				return;
-			compoundActions.Pop();
+			int undoCount = compoundActions.Pop();
 			syntaxEdit.Source.EndUpdate();
-			undoManager.FinishAction();
+			undoManager.FinishAction(syntaxEdit.Source.UndoList.Count > undoCount);
 		}
 
 		/// <summary>
@@ -558,14 +558,15 @@ namespace Devart.Shell.TextEditor
 		}
 
 		/// <summary>
-		/// The steps the outermost compound action added get its name.
+		/// The steps the outermost compound action added get its name; an action that added none
+		/// names nothing.
 		/// </summary>
-		internal void FinishAction()
+		internal void FinishAction(bool added)
 		{
 			if (actions.Count == 0)
 				return;
 			string name = actions.Pop();
-			if (actions.Count == 0 && Source.UndoList.Count > 0)
+			if (actions.Count == 0 && added)
 				names[Source.UndoList[Source.UndoList.Count - 1].UpdateCount] = name;
 		}
 

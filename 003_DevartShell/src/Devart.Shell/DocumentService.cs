@@ -385,9 +385,18 @@ namespace Devart.Shell
 				StringBuilder names = new StringBuilder(ShellSR.DocumentModification);
 				foreach (ItemSaveInfo info in toSave)
 					names.AppendLine().Append(ItemName(info.Item));
-				DialogResult answer = MessageBox.Show(ServiceManager.MainWindow, names.ToString(),
-					ServiceManager.Messages != null ? ServiceManager.Messages.DefaultCaption : Application.ProductName,
-					MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+				// Asked through the message service (Yes, No, Cancel), as the shell's other questions are.
+				IMessageService messages = ServiceManager.Messages;
+				DialogResult answer;
+				if (messages != null)
+				{
+					int button = messages.ShowCustomMessage(null, names.ToString(), null,
+						new string[] { GlossaryRes.YesButton, GlossaryRes.NoButton, GlossaryRes.CancelButton }, 0, 2, MessageBoxIcon.Question);
+					answer = button == 0 ? DialogResult.Yes : button == 1 ? DialogResult.No : DialogResult.Cancel;
+				}
+				else
+					answer = MessageBox.Show(ServiceManager.MainWindow, names.ToString(), Application.ProductName,
+						MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
 				if (answer == DialogResult.Cancel)
 					return false;
 				save = answer == DialogResult.Yes;

@@ -1,0 +1,33 @@
+using System.Drawing;
+using Devart.Shell;
+using Devart.Shell.TextEditor;
+using Xunit;
+
+namespace Program.Tests.Editor
+{
+	/// <summary>
+	/// The code editor dialog: its editor comes from the text editor service and takes snippets.
+	/// </summary>
+	[Collection("Shell")]
+	public class CodeEditorFormTests
+	{
+		[Fact]
+		public void FormsCodeEditorInsertsSnippetsAtTheCaretUnlessReadOnly()
+		{
+			using (EditorHost host = EditorHost.Start())
+			using (CodeEditorForm form = new CodeEditorForm())
+			{
+				ICodeEditorForm dialog = form;
+				CodeEditor editor = Assert.IsType<CodeEditor>(dialog.Editor);
+				editor.Text = "ab";
+				editor.CaretPosition = new Point(1, 0);
+				editor.InsertCodeSnippet("X");
+				Assert.Equal("aXb", editor.Text);
+
+				editor.ReadOnly = true;
+				editor.InsertCodeSnippet("Y");
+				Assert.Equal("aXb", editor.Text);
+			}
+		}
+	}
+}
