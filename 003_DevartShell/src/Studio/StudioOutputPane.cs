@@ -152,7 +152,12 @@ namespace Devart.Shell.Studio {
 		}
 
 		private void InternalClear(string paneName) {
-			((StudioOutputPane)panes[paneName]).Clear();
+			StudioOutputPane pane = (StudioOutputPane)panes[paneName];
+			// The buffer holds text written to the active pane that waits for the flush; it is
+			// part of what is cleared, or it would come back after the clear.
+			if(pane == activePane)
+				textBuffer.Length = 0;
+			pane.Clear();
 			OnUpdatePane();
 		}
         private void InternalOutputErrorString(string paneName, string text, IError error) {
@@ -280,8 +285,10 @@ namespace Devart.Shell.Studio {
             bool appendTime = ((bool)ServiceManager.Options.GetValue("Shell", "ShowEventTime")) && pane.ShowTime;
             if(appendTime && !pane.IsGroup) {
                 // The separator newline is skipped only for an empty pane that is not active, so
-                // the stamp does not open with a blank line.
-                if(activePane == pane || pane.Text.Length != 0) {
+                // the stamp does not open with a blank line. It is skipped as well for the
+                // displayed pane while neither it nor the buffer holds text: the flush trims that
+                // leading newline, and counting it would link errors one line too far down.
+                if(pane.Text.Length != 0 || (activePane == pane && (!displayedPane || destination.Length != 0))) {
                     destination.Append(System.Environment.NewLine);
                     pane.LinesCount++;
                 }

@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using System.Windows.Forms;
+using Devart.Shell;
+using Devart.Shell.Studio;
+using Program.Tests.Studio;
+using Xunit;
+
+namespace Program.Tests.Windows
+{
+	[Collection("Shell")]
+	public class OutputWindowTests
+	{
+		/// <summary>
+		/// A line the output service writes to the General pane appears in the Output window's
+		/// text once the service flushes it (its delay timer).
+		/// </summary>
+		[Fact]
+		public void ALineWrittenToThePaneShowsInTheOutputWindow()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				TextBox text = null;
+				StudioWindowRun.Run(host,
+					StudioWindowRun.Do(delegate
+					{
+						IToolWindow window = ServiceManager.Output.Window;
+						window.Activate();
+						text = StudioWindowRun.Find<TextBox>(window.HostedControl, "tbOutput");
+						ServiceManager.Output.OutputString(OutputService.GeneralPane, "probe line one", true);
+					}),
+					delegate { return text.Text.Contains("probe line one"); });
+			}
+		}
+
+		/// <summary>
+		/// Lines written while the Output window was never shown are in it when it is first shown;
+		/// Clear All on the window empties it and the pane.
+		/// </summary>
+		[Fact]
+		public void TextWrittenBeforeTheWindowExistsShowsAndClearAllEmptiesIt()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				TextBox text = null;
+				StudioWindowRun.Run(host,
+					StudioWindowRun.Do(delegate
+					{
+						IToolWindow window = ServiceManager.Output.Window;
+						window.Close();
+						Assert.False(window.IsControlCreated);
+						ServiceManager.Output.OutputString(OutputService.GeneralPane, "early line", false);
+						window.Activate();
+						text = StudioWindowRun.Find<TextBox>(window.HostedControl, "tbOutput");
+					}),
+					delegate { return text.Text.Contains("early line"); },
+					StudioWindowRun.Do(delegate
+					{
+						ServiceManager.Commands.InvokeCommand("ClearAll", "Standard", null);
+						Assert.Equal(string.Empty, text.Text);
+						ServiceManager.Output.OutputString(OutputService.GeneralPane, "after clear", false);
+					}),
+					delegate { return text.Text.Contains("after clear"); },
+					StudioWindowRun.Do(delegate
+					{
+						Assert.DoesNotContain("early line", text.Text);
+					}));
+			}
+		}
+			/// <summary>
+		/// Clearing the displayed pane drops also the text written to it just before, which waits
+		/// for the delayed flush: it does not come back after the clear.
+		/// </summary>
+		[Fact]
+		public void ClearingThePaneDropsTextWaitingForTheFlush()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				TextBox text = null;
+				StudioWindowRun.Run(host,
+					StudioWindowRun.Do(delegate
+					{
+						IToolWindow window = ServiceManager.Output.Window;
+						window.Activate();
+						text = StudioWindowRun.Find<TextBox>(window.HostedControl, "tbOutput");
+					}),
+					delegate { return text.Text.Length > 0; },
+					StudioWindowRun.Do(delegate
+					{
+						ServiceManager.Output.OutputString(OutputService.GeneralPane, "before clear", false);
+						ServiceManager.Output.Clear(OutputService.GeneralPane);
+						ServiceManager.Output.OutputString(OutputService.GeneralPane, "after clear", false);
+					}),
+					delegate { return text.Text.Contains("after clear"); },
+					StudioWindowRun.Do(delegate
+					{
+						Assert.DoesNotContain("before clear", text.Text);
+					}));
+			}
+		}
+
+		/// <summary>
+		/// An error written to the Output window is linked (for the double click that navigates to
+		/// it) to the line of the window that shows it, also when the Shell option ShowEventTime
+		/// stamps the first write of a cleared pane. (The double click itself is not raised here:
+		/// Mono's TextBox.GetLineFromCharIndex counts lines from 1.)
+		/// </summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void AnErrorIsLinkedToTheLineThatShowsIt(bool showEventTime)
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				TextBox text = null;
+				Error error = new Error(null, ErrorCategory.Error, "bad thing", "probe.sql", new TextSpan());
+				int shownLine = -1;
+				List<int> linkedLines = new List<int>();
+				StudioWindowRun.Run(host,
+					StudioWindowRun.Do(delegate
+					{
+						ServiceManager.Options.StartEditGroup("Shell").SetValue("ShowEventTime", showEventTime);
+						ServiceManager.Options.FinishEditGroup("Shell", true);
+						IToolWindow window = ServiceManager.Output.Window;
+						window.Activate();
+						text = StudioWindowRun.Find<TextBox>(window.HostedControl, "tbOutput");
+						ServiceManager.Output.Clear(OutputService.GeneralPane);
+						ServiceManager.Output.OutputErrorString(OutputService.GeneralPane, "bad thing", error);
+					}),
+					delegate { return text.Text.Contains("bad thing"); },
+					StudioWindowRun.Do(delegate
+					{
+						string shown = text.Text;
+						shownLine = shown.Substring(0, shown.IndexOf("bad thing")).Split('\n').Length - 1;
+						foreach (OutputPane pane in ((StudioOutputService)ServiceManager.Output).Panes)
+							if (pane.Name == OutputService.GeneralPane)
+								foreach (KeyValuePair<int, IError> link in ((StudioOutputPane)pane).Errors)
+									if (link.Value == error)
+										linkedLines.Add(link.Key);
+					}));
+				Assert.Equal(new[] { shownLine }, linkedLines.ToArray());
+			}
+		}
+	}
+}

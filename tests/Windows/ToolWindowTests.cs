@@ -1,0 +1,126 @@
+using System.IO;
+using Devart.Shell;
+using Devart.Shell.Studio;
+using Program.Tests.Studio;
+using Xunit;
+
+namespace Program.Tests.Windows
+{
+	[Collection("Shell")]
+	public class ToolWindowTests
+	{
+		/// <summary>
+		/// View > Output shows the Output tool window of the window service; closing it hides it,
+		/// and the menu item shows it again.
+		/// </summary>
+		[Fact]
+		public void ViewOutputShowsTheOutputWindowAgainAfterItIsClosed()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					IToolWindow output = ServiceManager.Windows.FindToolWindow(ToolWindows.Output);
+					output.Close();
+					Assert.False(output.Visible);
+
+					StudioWindowRun.Click(StudioWindowRun.FindItem("CRViewMenu", "Standard", "ShowOutput"));
+					Assert.True(output.Visible);
+					Assert.Same(output, ServiceManager.Windows.ActiveWindow);
+
+					output.Close();
+					Assert.False(output.Visible);
+					StudioWindowRun.Click(StudioWindowRun.FindItem("CRViewMenu", "Standard", "ShowOutput"));
+					Assert.True(output.Visible);
+				}));
+			}
+		}
+
+		/// <summary>
+		/// Closing Studio writes Layout.xml to the configuration folder; the next start loads it and
+		/// shows the tool windows that were shown (Error List) and not those that were hidden
+		/// (Output).
+		/// </summary>
+		[Fact]
+		public void TheNextStartShowsTheToolWindowsShownWhenStudioClosed()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Activate();
+					ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Close();
+				}));
+				Assert.True(File.Exists(Path.Combine(LayoutFolder(host), "Layout.xml")));
+
+				bool outputVisible = true, errorListVisible = false;
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					outputVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Visible;
+					errorListVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Visible;
+				}));
+				Assert.False(outputVisible);
+				Assert.True(errorListVisible);
+
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Close();
+					ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Activate();
+				}));
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					outputVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Visible;
+					errorListVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Visible;
+				}));
+				Assert.True(outputVisible);
+				Assert.False(errorListVisible);
+			}
+		}
+
+		/// <summary>
+		/// A Layout.xml cut short is not applied: the next start shows the default tool windows, as
+		/// a first start does, and reports no error.
+		/// </summary>
+		[Fact]
+		public void ABrokenLayoutFileGivesTheDefaultLayout()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				bool defaultOutput = false, defaultErrorList = false;
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					defaultOutput = ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Visible;
+					defaultErrorList = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Visible;
+					Flip(ToolWindows.Output);
+					Flip(ToolWindows.ErrorList);
+				}));
+				string file = Path.Combine(LayoutFolder(host), "Layout.xml");
+				string xml = File.ReadAllText(file);
+				File.WriteAllText(file, xml.Substring(0, xml.Length * 2 / 3));
+
+				bool output = !defaultOutput, errorList = !defaultErrorList;
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					output = ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Visible;
+					errorList = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Visible;
+				}));
+				Assert.Equal(defaultOutput, output);
+				Assert.Equal(defaultErrorList, errorList);
+			}
+		}
+
+		private static void Flip(System.Guid windowId)
+		{
+			IToolWindow window = ServiceManager.Windows.FindToolWindow(windowId);
+			if (window.Visible)
+				window.Close();
+			else
+				window.Activate();
+		}
+
+		private static string LayoutFolder(StudioHost host)
+		{
+			return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), host.ConfigFolderName);
+		}
+	}
+}
