@@ -120,7 +120,7 @@ namespace Program.Tests.Controls
 			}
 		}
 
-		private class Product : IProductInfo, ILaysenseInfo
+		private class Product : IProductInfo
 		{
 			private readonly Version version;
 			private readonly BuildType buildType;
@@ -134,7 +134,6 @@ namespace Program.Tests.Controls
 			public Version Version { get { return version; } }
 			public BuildType BuildType { get { return buildType; } }
 			public Icon Icon { get { return null; } }
-			public int LaysenseStatus { get { return 0; } }
 
 			public string GetString(ProductInfoString id)
 			{
