@@ -174,6 +174,22 @@ namespace Devart.Shell.Studio
 			ClearLinks();
 		}
 
+		/// <summary>
+		/// The controls a menu holds: buttons and sub-menus.
+		/// </summary>
+		protected IInternalBarControl CreateMenuControl(ICommand command, CommandBarControlType type, int position)
+		{
+			switch (type)
+			{
+				case CommandBarControlType.Button:
+					return new CommandBarButton(this, type, command, position);
+				case CommandBarControlType.SubMenu:
+					return new SubMenuControl(this, type, command, position);
+				default:
+					throw UnsupportedControl(type);
+			}
+		}
+
 		protected static ArgumentException UnsupportedControl(CommandBarControlType type)
 		{
 			return new ArgumentException(String.Format(CultureInfo.CurrentCulture, "Controls of type '{0}' are not supported.", type.ToString()));
@@ -303,15 +319,7 @@ namespace Devart.Shell.Studio
 
 		protected override IInternalBarControl CreateBarControl(ICommand command, CommandBarControlType type, int position)
 		{
-			switch (type)
-			{
-				case CommandBarControlType.Button:
-					return new CommandBarButton(this, type, command, position);
-				case CommandBarControlType.SubMenu:
-					return new SubMenuControl(this, type, command, position);
-				default:
-					throw UnsupportedControl(type);
-			}
+			return CreateMenuControl(command, type, position);
 		}
 
 		protected override void ClearLinks()
@@ -420,15 +428,7 @@ namespace Devart.Shell.Studio
 
 		protected override IInternalBarControl CreateBarControl(ICommand command, CommandBarControlType type, int position)
 		{
-			switch (type)
-			{
-				case CommandBarControlType.Button:
-					return new CommandBarButton(this, type, command, position);
-				case CommandBarControlType.SubMenu:
-					return new SubMenuControl(this, type, command, position);
-				default:
-					throw UnsupportedControl(type);
-			}
+			return CreateMenuControl(command, type, position);
 		}
 
 		protected override void ClearLinks()
