@@ -1,10 +1,11 @@
 #!/bin/sh
 # Applies Studio.reg (or the .reg file given) to Mono's registry: HKLM keys become folders under
-# /etc/mono/registry/LocalMachine (writable as root), HKCU keys folders under
+# /etc/mono/registry/LocalMachine (writable as root; $MONO_REGISTRY_PATH/LocalMachine where Mono is
+# given another machine store), HKCU keys folders under
 # ~/.mono/registry/CurrentUser, each with its string values in values.xml. Key names are lower case.
 set -e
 reg="${1:-$(dirname "$0")/Studio.reg}"
-tr -d '\r' < "$reg" | awk -v hklm="/etc/mono/registry/LocalMachine" -v hkcu="$HOME/.mono/registry/CurrentUser" '
+tr -d '\r' < "$reg" | awk -v hklm="${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine" -v hkcu="$HOME/.mono/registry/CurrentUser" '
 function flush() {
 	if (dir != "" && values != "") {
 		printf "<values>\n%s</values>\n", values > (dir "/values.xml")
