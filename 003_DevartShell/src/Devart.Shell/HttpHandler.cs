@@ -148,7 +148,8 @@ namespace Devart.Shell
 		{
 			if (string.IsNullOrEmpty(uri))
 			{
-				callback(null, new MessageException(ShellSR.ProductUpdate_ExpectedError), false);
+				// A reason of its own: UpdateHelper follows the message with ProductUpdate_ExpectedError.
+				callback(null, new MessageException("No update address is set."), false);
 				return;
 			}
 			StringBuilder address = new StringBuilder(uri);
