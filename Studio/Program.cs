@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Drawing;
 using Devart.Shell;
 using Devart.Shell.Studio;
@@ -48,6 +49,11 @@ namespace Studio
 						return "1.0";
 					case ProductInfoString.Copyright:
 						return "Studio";
+					case ProductInfoString.VersionLatestUri:
+					case ProductInfoString.GetVersionInfoUri:
+					case ProductInfoString.GetFileInfoUri:
+						// The update server's addresses: appSettings of Studio.exe.config (App.config).
+						return ConfigurationManager.AppSettings[id.ToString()];
 				}
 				return null;
 			}

@@ -1,7 +1,12 @@
 using System;
 using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
 using Devart.Shell;
 using Program.Tests.Shell;
+using Program.Tests.Studio;
 using Xunit;
 
 namespace Program.Tests.Windows
@@ -9,6 +14,50 @@ namespace Program.Tests.Windows
 	[Collection("Shell")]
 	public class UpdateCheckTests
 	{
+		/// <summary>
+		/// The check on a running Studio asks the update server stand-in on a free local port: a
+		/// newer version in its folder opens the update window with that version and the update
+		/// file; the same version ends the check with no window and nothing in the Error List.
+		/// </summary>
+		[Fact]
+		public void TheCheckOffersANewerVersionOfTheServerAndNotTheSame()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "ProgramTestsUpdates" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			string versionFile = Path.Combine(folder, UpdateServer.Server.VersionFileName);
+			File.WriteAllText(versionFile, "1.2.0.0");
+			File.WriteAllText(Path.Combine(folder, "StudioSetup.exe"), "setup");
+			try
+			{
+				using (StudioHost host = new StudioHost())
+				using (UpdateServer.Server server = new UpdateServer.Server(folder, FreePort()))
+				{
+					UpdateProduct product = new UpdateProduct(server.Prefix);
+					string shown = null;
+					StudioWindowRun.Run(host,
+						StudioWindowRun.Do(delegate { UpdateHelper.CheckUpdates(product, true); }),
+						delegate { return (shown = UpdateWindowText(true)) != null; },
+						StudioWindowRun.Do(delegate
+						{
+							Assert.Contains("1.2.0.0", shown);
+							Assert.Contains("StudioSetup.exe", shown);
+							File.WriteAllText(versionFile, "1.0.0.0");
+							UpdateHelper.CheckUpdates(product, true);
+						}),
+						delegate { return !UpdateHelper.CheckUpdatesStarted; },
+						StudioWindowRun.Do(delegate
+						{
+							Assert.Null(UpdateWindowText(false));
+							Assert.Equal(0, ServiceManager.ErrorList.Count);
+						}));
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
 		/// <summary>
 		/// A product that names no update address: the silent check lists one warning that gives
 		/// the reason and says once that the check failed.
@@ -28,6 +77,34 @@ namespace Program.Tests.Windows
 				string[] parts = warning.Description.Split(new string[] { ShellSR.ProductUpdate_ExpectedError }, StringSplitOptions.None);
 				Assert.Equal(2, parts.Length);
 			}
+		}
+
+		/// <summary>
+		/// The texts of the open update window, which is closed; null when none is open.
+		/// </summary>
+		private static string UpdateWindowText(bool close)
+		{
+			foreach (Form form in Application.OpenForms)
+			{
+				if (!(form is ProductUpdateForm))
+					continue;
+				string text = string.Empty;
+				foreach (Control control in form.Controls)
+					text += control.Text + "\n";
+				if (close)
+					form.Close();
+				return text;
+			}
+			return null;
+		}
+
+		private static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		/// <summary>
