@@ -114,12 +114,14 @@ namespace Devart.Shell.Wizard
 				if (first == null)
 					return false;
 				ShowPage(first);
+				// The owner is taken before the form itself becomes the last modal window.
+				IWin32Window owner = windowService != null ? windowService.DialogOwner : ServiceManager.MainWindow;
 				if (windowService != null)
 				{
 					windowService.EnterModalMode(form.Handle);
 					modal = true;
 				}
-				form.ShowDialog(windowService != null ? windowService.DialogOwner : ServiceManager.MainWindow);
+				form.ShowDialog(owner);
 			}
 			finally
 			{
