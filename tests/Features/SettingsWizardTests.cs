@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using Devart.Shell;
+using Devart.Shell.Studio;
 using Devart.Shell.Wizard;
 using Devart.Shell.Wizards;
 using Microsoft.Win32;
-using Program.Tests.Shell;
+using Program.Tests.Studio;
+using Program.Tests.Windows;
 using Xunit;
 
 namespace Program.Tests.Features
@@ -26,21 +28,10 @@ namespace Program.Tests.Features
 			Directory.Delete(folder, true);
 		}
 
-		/// <summary>
-		/// The categories the wizard offers (HKLM) and the folder it starts in (HKCU).
-		/// </summary>
-		private void Register(ShellHost host)
+		private static void Set(string group, string name, object value)
 		{
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(host.Root + @"UserSettings\Shell"))
-				key.SetValue("Category", "Shell");
-			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(host.Root + @"Dialogs\Wizards"))
-				key.SetValue("UserSettingsFolder", folder);
-		}
-
-		private static void Set(string name, object value)
-		{
-			ServiceManager.Options.StartEditGroup("Shell").SetValue(name, value);
-			ServiceManager.Options.FinishEditGroup("Shell", true);
+			ServiceManager.Options.StartEditGroup(group).SetValue(name, value);
+			ServiceManager.Options.FinishEditGroup(group, true);
 		}
 
 		private static T Find<T>(Control parent, string name) where T : Control
@@ -92,67 +83,81 @@ namespace Program.Tests.Features
 				throw new InvalidOperationException("Running the dialog: " + failure.Message, failure);
 		}
 
-		private static bool RunWizard(UserSettingsWizard wizard, Action<Form> steps)
+		/// <summary>
+		/// Runs the wizard as Tools > Import and Export Settings does, on its first page, picking
+		/// the action and stepping through the pages it leads to.
+		/// </summary>
+		private static void RunWizard(string action, Action<UserSettingsWizard> steps)
 		{
-			bool executed = false;
-			RunModal(delegate { executed = wizard.Execute(); }, delegate(Form f) { return f is WizardForm; }, steps);
-			return executed;
+			UserSettingsWizard wizard = new UserSettingsWizard();
+			RunModal(delegate { Assert.True(wizard.Execute()); }, delegate(Form f) { return f is WizardForm; }, delegate(Form form)
+			{
+				Find<RadioButton>(wizard.CurrentPage, action).Checked = true;
+				wizard.GoNext();
+				steps(wizard);
+			});
 		}
 
+		/// <summary>
+		/// In the running Studio, on the settings its Studio.reg registers: a Text editor option is
+		/// exported to a file, reset to its default and imported back from the file.
+		/// </summary>
 		[Fact]
-		public void ExportsTheSettingsToAFileAndImportsThemBack()
+		public void ExportsResetsAndImportsAnOptionInStudio()
 		{
-			using (ShellHost host = ShellHost.Start())
+			using (StudioHost host = new StudioHost())
 			{
-				Register(host);
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(host.Root + @"Dialogs\Wizards"))
+					key.SetValue("UserSettingsFolder", folder);
 				string file = Path.Combine(folder, "mine.settings");
-				List<string> finished = new List<string>();
-				Set("WindowMenuItemsCount", 7);
-
-				UserSettingsWizard export = new UserSettingsWizard();
-				export.SetProperty(UserSettingsWizard.WizardPropertyExecutionFinishEvent,
-					new EventHandler<StringEventArgs>(delegate(object sender, StringEventArgs e) { finished.Add(e.Value); }));
-				Assert.True(RunWizard(export, delegate(Form form)
+				bool running = false;
+				StudioWindowRun.Run(host, delegate(MainForm main)
 				{
-					export.GoNext();
-					Assert.Equal(UserSettingsWizard.PageSettingsSelectionExport, export.CurrentPageId);
-					export.GoNext();
-					Assert.Equal(UserSettingsWizard.PageSaveSettingsExport, export.CurrentPageId);
-					Assert.Equal(folder, Find<TextBox>(export.CurrentPage, "tbPath").Text);
-					Find<TextBox>(export.CurrentPage, "tbFileName").Text = "mine.settings";
-					export.Finish();
-					Assert.Equal(UserSettingsWizard.PageSettingsExportFinish, export.CurrentPageId);
-				}));
-				Assert.True(File.Exists(file));
-				Assert.Contains(file, Assert.Single(finished));
+					// Idle comes again while the wizard's dialogs run.
+					if (running)
+						return false;
+					running = true;
+					Set("Text", "TabSize", 8);
 
-				Set("WindowMenuItemsCount", 3);
-				UserSettingsWizard import = new UserSettingsWizard();
-				Assert.True(RunWizard(import, delegate(Form form)
-				{
-					Find<RadioButton>(import.CurrentPage, "rbImport").Checked = true;
-					import.GoNext();
-					Assert.Equal(UserSettingsWizard.PageSaveSettingsImport, import.CurrentPageId);
-					Find<RadioButton>(import.CurrentPage, "rbDontSave").Checked = true;
-					import.GoNext();
-					Assert.Equal(UserSettingsWizard.PageSettingsSelectionImport, import.CurrentPageId);
-					// Browse asks for the file in an Open dialog.
-					RunModal(Find<Button>(import.CurrentPage, "btnBrowse").PerformClick, delegate(Form f) { return !(f is WizardForm); }, delegate(Form open)
+					RunWizard("rbExport", delegate(UserSettingsWizard export)
 					{
-						foreach (Control c in AllControls(open))
-						{
-							ComboBox box = c as ComboBox;
-							if (box != null && box.DropDownStyle != ComboBoxStyle.DropDownList)
-								box.Text = file;
-						}
-						((Button)open.AcceptButton).PerformClick();
+						Assert.Equal(UserSettingsWizard.PageSettingsSelectionExport, export.CurrentPageId);
+						export.GoNext();
+						Find<TextBox>(export.CurrentPage, "tbFileName").Text = "mine.settings";
+						export.Finish();
+						Assert.Equal(UserSettingsWizard.PageSettingsExportFinish, export.CurrentPageId);
 					});
-					import.Finish();
-					Assert.Equal(UserSettingsWizard.PageSettingsImportFinish, import.CurrentPageId);
-				}));
+					Assert.Contains("Name=\"TabSize\" Value=\"8\"", File.ReadAllText(file));
 
-				Assert.Equal(7, ServiceManager.Options.GetValue("Shell", "WindowMenuItemsCount"));
-				Assert.Empty(host.Reported);
+					RunWizard("rbReset", delegate(UserSettingsWizard reset)
+					{
+						Find<RadioButton>(reset.CurrentPage, "rbDontSave").Checked = true;
+						reset.Finish();
+						Assert.Equal(UserSettingsWizard.PageSettingsResetFinish, reset.CurrentPageId);
+					});
+					Assert.Equal(4, ServiceManager.Options.GetValue("Text", "TabSize"));
+
+					RunWizard("rbImport", delegate(UserSettingsWizard import)
+					{
+						Find<RadioButton>(import.CurrentPage, "rbDontSave").Checked = true;
+						import.GoNext();
+						// Browse asks for the file in an Open dialog.
+						RunModal(Find<Button>(import.CurrentPage, "btnBrowse").PerformClick, delegate(Form f) { return !(f is WizardForm); }, delegate(Form open)
+						{
+							foreach (Control c in AllControls(open))
+							{
+								ComboBox box = c as ComboBox;
+								if (box != null && box.DropDownStyle != ComboBoxStyle.DropDownList)
+									box.Text = file;
+							}
+							((Button)open.AcceptButton).PerformClick();
+						});
+						import.Finish();
+						Assert.Equal(UserSettingsWizard.PageSettingsImportFinish, import.CurrentPageId);
+					});
+					Assert.Equal(8, ServiceManager.Options.GetValue("Text", "TabSize"));
+					return true;
+				});
 				Assert.Equal(new[] { "mine.settings" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName));
 			}
 		}
