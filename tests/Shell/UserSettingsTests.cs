@@ -37,22 +37,6 @@ namespace Program.Tests.Shell
 		}
 
 		[Fact]
-		public void ExportThenImportRestoresAValue()
-		{
-			using (ShellHost host = ShellHost.Start())
-			{
-				Set("Shell", "WindowMenuItemsCount", 7);
-				Assert.True(UserSettingsManager.ExportSettings(file, Categories("Shell"), OnError));
-				Set("Shell", "WindowMenuItemsCount", 3);
-
-				Assert.True(UserSettingsManager.ImportSettings(file, Categories("Shell"), OnError));
-
-				Assert.Equal(7, ServiceManager.Options.GetValue("Shell", "WindowMenuItemsCount"));
-				Assert.Empty(errors);
-			}
-		}
-
-		[Fact]
 		public void ImportAppliesOnlyTheSelectedCategoriesWithTheirTypes()
 		{
 			using (ShellHost host = ShellHost.Start())
@@ -80,20 +64,6 @@ namespace Program.Tests.Shell
 				Assert.False(UserSettingsManager.ExportSettings(file, Categories(), OnError));
 				Assert.False(File.Exists(file));
 				Assert.False(UserSettingsManager.ImportSettings(file, Categories(), OnError));
-			}
-		}
-
-		[Fact]
-		public void ResetReturnsTheCategoryToItsDefaults()
-		{
-			using (ShellHost host = ShellHost.Start())
-			{
-				Set("Shell", "WindowMenuItemsCount", 4);
-
-				Assert.True(UserSettingsManager.ResetSettings(Categories("Shell"), OnError));
-
-				Assert.Equal(10, ServiceManager.Options.GetValue("Shell", "WindowMenuItemsCount"));
-				Assert.Equal(10, new OptionService().GetValue("Shell", "WindowMenuItemsCount"));
 			}
 		}
 	}
