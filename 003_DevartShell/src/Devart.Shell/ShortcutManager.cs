@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
+using Devart.Common;
 using Devart.Shell.Utils;
 
 namespace Devart.Shell
@@ -115,12 +116,14 @@ namespace Devart.Shell
 
 		#region Keys
 		/// <summary>
-		/// Invokes the command mapped to the keys; true when a command took them.
+		/// Invokes the command mapped to the keys; true when a command took them. While a modal
+		/// dialog disables the main window the keys are the dialog's own.
 		/// </summary>
 		public bool ProcessShortcut(Keys keys)
 		{
 			ICommand command = FindCommand(keys);
-			if (command == null)
+			IWin32Window main = ServiceManager.MainWindow;
+			if (command == null || (main != null && main.Handle != IntPtr.Zero && !UnsafeNativeMethods.IsWindowEnabled(main.Handle)))
 				return false;
 			CommandService commandService = ServiceManager.Commands as CommandService;
 			inCommandShortcutProcessing = true;
