@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using Devart.Shell.Controls;
 using Devart.Shell.Data.Controls;
 using Devart.Shell.Utils;
 
@@ -32,11 +34,16 @@ namespace Devart.Shell
 	public abstract partial class AbstractDocumentService : IDocumentService, IEnumerable, IService
 	{
 		private const string EditorsKey = "Editors";
+		private const string MruListsKey = "MRU Lists";
+		private const string RecentFilesName = "Recent Files";
 
 		private List<IDocument> documents = new List<IDocument>();
 		private string defaultFileDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
 		private IDocument activeDocument;
+		private IFileChangeService fileChange;
+		private IDocument askedReload;
+		private MruList recentFiles;
 
 		public event DocumentSavedEventHandler DocumentSaved;
 		public event DocumentEventHandler DocumentActivated;
@@ -96,15 +103,23 @@ namespace Devart.Shell
 			return documents.ToArray().GetEnumerator();
 		}
 
+		/// <summary>
+		/// A document of a file on disk is watched while it is open (Files_FileChanged).
+		/// </summary>
 		public void AddDocument(IDocument document)
 		{
 			if (document != null && !documents.Contains(document))
+			{
 				documents.Add(document);
+				if (!document.IsNew && IsFileDocument(document.Moniker) && FileChange != null)
+					FileChange.AddFile(document.Moniker);
+			}
 		}
 
 		public void RemoveDocument(IDocument document)
 		{
-			documents.Remove(document);
+			if (documents.Remove(document) && IsFileDocument(document.Moniker) && FileChange != null)
+				FileChange.RemoveFile(document.Moniker);
 			if (activeDocument == document)
 			{
 				activeDocument = null;
@@ -185,6 +200,8 @@ namespace Devart.Shell
 						throw new MessageException(string.Format(CultureInfo.CurrentCulture, "No editor is registered for \"{0}\".", moniker));
 					document = factory.CreateDocument(moniker, encoding, hierarchy, node, isNew);
 					AddDocument(document);
+					if (!isNew && IsFileDocument(moniker))
+						SetRecentFile(moniker, true);
 				}
 				if (document != null && !string.IsNullOrEmpty(viewName))
 					viewName = document.MapLogicalView(viewName);
@@ -196,6 +213,92 @@ namespace Devart.Shell
 					ServiceManager.HandleException(this, ex);
 				return null;
 			}
+		}
+		#endregion
+
+		#region File changes
+		/// <summary>
+		/// The shell's file-change service, with Files_FileChanged attached on first use; null
+		/// where the shell has none.
+		/// </summary>
+		private IFileChangeService FileChange
+		{
+			get
+			{
+				if (fileChange == null)
+				{
+					fileChange = ServiceManager.FileChange;
+					if (fileChange != null)
+						fileChange.FileChanged += new FileSystemEventHandler(Files_FileChanged);
+				}
+				return fileChange;
+			}
+		}
+
+		/// <summary>
+		/// An open document whose file was changed outside the program reads it again: at once
+		/// when unmodified, when the user agrees (OutsideEditorFileModification) when modified.
+		/// The further notices of the same change that come while the user is asked are dropped.
+		/// </summary>
+		private void Files_FileChanged(object sender, FileSystemEventArgs e)
+		{
+			IDocument document = FindDocument(e.FullPath);
+			IPersistFileFormat persist = document as IPersistFileFormat;
+			if (persist == null || document == askedReload)
+				return;
+			if (document.Modified)
+			{
+				askedReload = document;
+				try
+				{
+					if (!ServiceManager.Messages.AskQuestion(null, document.Moniker + Environment.NewLine + Environment.NewLine + ShellSR.OutsideEditorFileModification))
+						return;
+				}
+				finally
+				{
+					askedReload = null;
+				}
+			}
+			persist.Load(document.Moniker);
+			OnDocumentReloaded(document);
+		}
+		#endregion
+
+		#region Recent files
+		/// <summary>
+		/// The files last opened or saved, newest first (the File > Recent Files items), kept in
+		/// HKCU\&lt;RegistryRoot&gt;MRU Lists\Recent Files.
+		/// </summary>
+		public StringCollection RecentFiles
+		{
+			get
+			{
+				if (recentFiles == null)
+				{
+					recentFiles = new MruList();
+					recentFiles.MaxCount = 30;
+					recentFiles.ItemName = "File";
+					using (RegistryKey key = Registry.CurrentUser.OpenSubKey(ServiceManager.Shell.RegistryRoot + MruListsKey))
+						recentFiles.LoadFromRegistry(key, RecentFilesName);
+				}
+				return recentFiles.ItemList;
+			}
+		}
+
+		/// <summary>
+		/// Puts the file first in RecentFiles (the oldest beyond MaxCount drop out), or with add
+		/// false takes it out, and stores the list.
+		/// </summary>
+		public void SetRecentFile(string fileName, bool add)
+		{
+			StringCollection files = RecentFiles;
+			files.Remove(fileName);
+			if (add)
+				files.Insert(0, fileName);
+			while (files.Count > recentFiles.MaxCount)
+				files.RemoveAt(files.Count - 1);
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(ServiceManager.Shell.RegistryRoot + MruListsKey))
+				recentFiles.SaveToRegistry(key, RecentFilesName);
 		}
 		#endregion
 
@@ -338,7 +441,26 @@ namespace Devart.Shell
 				if (fileName == null)
 					return false;
 			}
-			persist.Save(fileName ?? oldMoniker, formatIndex, false);
+			// The program's own write is no outside change; a new name is watched instead of the old.
+			string target = fileName ?? oldMoniker;
+			if (FileChange != null)
+				FileChange.IgnoreFile(target, true);
+			try
+			{
+				persist.Save(target, formatIndex, false);
+			}
+			finally
+			{
+				if (FileChange != null)
+					FileChange.IgnoreFile(target, false);
+			}
+			if (document.Moniker != oldMoniker && documents.Contains(document) && FileChange != null)
+			{
+				if (IsFileDocument(oldMoniker))
+					FileChange.RemoveFile(oldMoniker);
+				FileChange.AddFile(document.Moniker);
+			}
+			SetRecentFile(document.Moniker, true);
 			OnDocumentSaved(document, oldMoniker);
 			return true;
 		}
@@ -370,8 +492,9 @@ namespace Devart.Shell
 		}
 
 		/// <summary>
-		/// Saves the items that need it (modified or new). With prompt the user is asked first:
-		/// No skips saving, Cancel returns false. With close the documents are closed afterwards.
+		/// Saves the items that need it (modified or new). With prompt the user is asked first in
+		/// the save prompt, which lists them (a project's documents indented): Yes saves those left
+		/// selected, No none, Cancel returns false. With close the documents are closed afterwards.
 		/// </summary>
 		public bool SaveItems(ArrayList itemInfos, SaveOptions saveOptions, bool prompt, bool close)
 		{
@@ -379,40 +502,31 @@ namespace Devart.Shell
 			foreach (ItemSaveInfo info in itemInfos)
 				if (NeedsSaving(info.Item) || (info.SaveOptions & SaveOptions.SaveAs) != 0)
 					toSave.Add(info);
-			bool save = true;
 			if (prompt && toSave.Count > 0)
+				using (SavePromptForm form = new SavePromptForm())
+				{
+					foreach (ItemSaveInfo info in toSave)
+						form.AddItem(ItemName(info.Item), info.Item is IDocument && ((IDocument)info.Item).Hierarchy != null, true);
+					DialogResult answer = form.ShowDialog(ServiceManager.MainWindow);
+					if (answer == DialogResult.Cancel)
+						return false;
+					List<string> chosen = new List<string>();
+					if (answer == DialogResult.Yes)
+						foreach (SaveItem item in form.GetSelectedItems())
+							chosen.Add((string)item.Item);
+					toSave.RemoveAll(delegate(ItemSaveInfo info) { return !chosen.Contains(ItemName(info.Item)); });
+				}
+			foreach (ItemSaveInfo info in toSave)
 			{
-				StringBuilder names = new StringBuilder(ShellSR.DocumentModification);
-				foreach (ItemSaveInfo info in toSave)
-					names.AppendLine().Append(ItemName(info.Item));
-				// Asked through the message service (Yes, No, Cancel), as the shell's other questions are.
-				IMessageService messages = ServiceManager.Messages;
-				DialogResult answer;
-				if (messages != null)
+				IDocument document = info.Item as IDocument;
+				if (document != null)
 				{
-					int button = messages.ShowCustomMessage(null, names.ToString(), null,
-						new string[] { GlossaryRes.YesButton, GlossaryRes.NoButton, GlossaryRes.CancelButton }, 0, 2, MessageBoxIcon.Question);
-					answer = button == 0 ? DialogResult.Yes : button == 1 ? DialogResult.No : DialogResult.Cancel;
+					if (!SaveDocument(document, info.SaveOptions & ~SaveOptions.PromptToSave, info.NewMoniker))
+						return false;
 				}
-				else
-					answer = MessageBox.Show(ServiceManager.MainWindow, names.ToString(), Application.ProductName,
-						MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
-				if (answer == DialogResult.Cancel)
-					return false;
-				save = answer == DialogResult.Yes;
+				else if (info.Item is IPersistFileFormat)
+					((IPersistFileFormat)info.Item).Save(info.NewMoniker ?? ItemName(info.Item), 0, false);
 			}
-			if (save)
-				foreach (ItemSaveInfo info in toSave)
-				{
-					IDocument document = info.Item as IDocument;
-					if (document != null)
-					{
-						if (!SaveDocument(document, info.SaveOptions & ~SaveOptions.PromptToSave, info.NewMoniker))
-							return false;
-					}
-					else if (info.Item is IPersistFileFormat)
-						((IPersistFileFormat)info.Item).Save(info.NewMoniker ?? ItemName(info.Item), 0, false);
-				}
 			if (close)
 				foreach (ItemSaveInfo info in itemInfos)
 				{

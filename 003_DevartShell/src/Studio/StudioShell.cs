@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -1998,6 +1999,11 @@ namespace Devart.Shell.Studio
 			RegisterCommandHandlers("SkinWindowsSeven", "Standard", new CommandHandler(ChangeSkin_Invoke), new CommandHandler(ChangeSkin_Update));
 			RegisterCommandHandlers("SkinOldStyle", "Standard", new CommandHandler(ChangeSkin_Invoke), new CommandHandler(ChangeSkin_Update));
 
+			// File > Recent Files: RecentFile0, RecentFile1, ... show the document service's recent files.
+			RegisterCommandHandlers("RecentFilesMenu", "Standard", null, new CommandHandler(RecentFilesMenu_Update));
+			for (int i = 0; ServiceManager.Commands.FindCommand("RecentFile" + i, "Standard") != null; i++)
+				RegisterCommandHandlers("RecentFile" + i, "Standard", new CommandHandler(RecentFile_Invoke), new CommandHandler(RecentFile_Update));
+
 		}
 		#endregion private void RegisterStudioCommandHandlers()
 
@@ -2167,6 +2173,43 @@ namespace Devart.Shell.Studio
 			if (fileFormat != null)
 				Process.Start("explorer", "/select,\"" + fileFormat.FileName + "\"");
 		}
+
+		#region Recent files
+		private static void RecentFilesMenu_Update(ICommand command, ref CommandStatus status, object instance)
+		{
+			command.Enabled = ((DocumentService)ServiceManager.Documents).RecentFiles.Count > 0;
+		}
+
+		/// <summary>
+		/// RecentFileN shows the N-th recent file as "&amp;N+1 path"; the items past the list's end
+		/// are hidden.
+		/// </summary>
+		private static void RecentFile_Update(ICommand command, ref CommandStatus status, object instance)
+		{
+			StringCollection files = ((DocumentService)ServiceManager.Documents).RecentFiles;
+			int index = int.Parse(command.Name.Substring("RecentFile".Length), CultureInfo.InvariantCulture);
+			command.Visible = command.Enabled = index < files.Count;
+			if (command.Visible)
+			{
+				command.Text = string.Format(CultureInfo.CurrentCulture, "&{0} {1}", index + 1, FileUtils.GetShortPath(files[index]));
+				command.ToolTip = files[index];
+			}
+		}
+
+		/// <summary>
+		/// Opens the file; one that is gone is taken out of the list when the user agrees.
+		/// </summary>
+		private void RecentFile_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			DocumentService documents = (DocumentService)ServiceManager.Documents;
+			int index = int.Parse(command.Name.Substring("RecentFile".Length), CultureInfo.InvariantCulture);
+			string file = documents.RecentFiles[index];
+			if (File.Exists(file))
+				OpenFile(file, null);
+			else if (ServiceManager.Messages.AskQuestion(null, file + Environment.NewLine + Environment.NewLine + ShellSR.InvalidRecentFile))
+				documents.SetRecentFile(file, false);
+		}
+		#endregion
 
 		private static void SkinMenu_Update(ICommand command, ref CommandStatus status, object instance)
 		{
