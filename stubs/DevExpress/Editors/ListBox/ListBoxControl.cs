@@ -26,10 +26,12 @@ namespace DevExpress.XtraEditors
 			Appearance.Assign(appearance);
 			if (!appearance.Options.UseFont)
 				Appearance.Font = drawArgs.Font;
-			if (!appearance.Options.UseForeColor)
-				Appearance.ForeColor = drawArgs.ForeColor;
-			if (!appearance.Options.UseBackColor)
-				Appearance.BackColor = drawArgs.BackColor;
+			// A selected item is drawn in the selection colours.
+			bool selected = (drawArgs.State & DrawItemState.Selected) != 0;
+			if (selected || !appearance.Options.UseForeColor)
+				Appearance.ForeColor = selected ? SystemColors.HighlightText : drawArgs.ForeColor;
+			if (selected || !appearance.Options.UseBackColor)
+				Appearance.BackColor = selected ? SystemColors.Highlight : drawArgs.BackColor;
 		}
 
 		public object Item { get; private set; }
