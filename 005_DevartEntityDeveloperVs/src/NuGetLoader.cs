@@ -17,7 +17,8 @@ namespace Devart.EntityDeveloper.Vs
 
     /// <summary>
     /// True only when the IDE registry root under HKLM has an InstalledProducts subkey named
-    /// exactly "NuGetPackage". A missing InstalledProducts key gives false.
+    /// "NuGetPackage" (key names match in any case, as the registry's do). A missing
+    /// InstalledProducts key gives false.
     /// </summary>
     public static bool IsAvailable(DTE dte)
     {
@@ -29,7 +30,7 @@ namespace Devart.EntityDeveloper.Vs
 
       string[] values = installedProducts.GetSubKeyNames();
 
-      return values.Any<string>(s => s == "NuGetPackage");
+      return values.Any<string>(s => string.Equals(s, "NuGetPackage", System.StringComparison.OrdinalIgnoreCase));
     }
 
     public static void InstallPackage(DTE dte, string packageName, string version, bool preRelease, string targetProject)

@@ -161,6 +161,10 @@ namespace Devart.Shell.Vs
 	public interface IDebugEngine
 	{
 		IBreakpoint CreateBreakpoint(BreakpointRequest request);
+		/// <summary>
+		/// The frames of the debuggee's call stack while it is stopped, the innermost first.
+		/// </summary>
+		IStackFrame[] StackFrames { get; }
 	}
 
 	/// <summary>

@@ -145,10 +145,22 @@ namespace Devart.Shell.Vs
 
 		#region IDebugThread2 Members
 
+		/// <summary>
+		/// One frame info for each of the shell engine's current frames, with its name and a
+		/// VsDebugStackFrame over it.
+		/// </summary>
 		int IDebugThread2.EnumFrameInfo(enum_FRAMEINFO_FLAGS dwFieldSpec, uint nRadix, out IEnumDebugFrameInfo2 ppEnum)
 		{
-			ppEnum = null;
-			return VsDebugConstants.E_NOTIMPL;
+			IStackFrame[] frames = debugEngine.DebugEngine.StackFrames ?? new IStackFrame[0];
+			FRAMEINFO[] infos = new FRAMEINFO[frames.Length];
+			for (int i = 0; i < frames.Length; i++)
+			{
+				infos[i].m_bstrFuncName = frames[i].Name;
+				infos[i].m_pFrame = new VsDebugStackFrame(frames[i], debugEngine);
+				infos[i].m_dwValidFields = enum_FRAMEINFO_FLAGS.FIF_FUNCNAME | enum_FRAMEINFO_FLAGS.FIF_FRAME;
+			}
+			ppEnum = new VsDebugFrameInfoEnumerator(infos);
+			return VsDebugConstants.S_OK;
 		}
 
 		int IDebugThread2.SetThreadName(string pszName)
@@ -201,6 +213,59 @@ namespace Devart.Shell.Vs
 		{
 			ppLogicalThread = null;
 			return VsDebugConstants.E_NOTIMPL;
+		}
+
+		#endregion
+	}
+
+	/// <summary>
+	/// The frame infos of a thread, handed out in order.
+	/// </summary>
+	public class VsDebugFrameInfoEnumerator : IEnumDebugFrameInfo2
+	{
+		private FRAMEINFO[] infos;
+		private uint current;
+
+		public VsDebugFrameInfoEnumerator(FRAMEINFO[] infos)
+		{
+			this.infos = infos;
+		}
+
+		#region IEnumDebugFrameInfo2 Members
+
+		/// <summary>
+		/// S_FALSE when fewer than celt infos were left.
+		/// </summary>
+		public int Next(uint celt, FRAMEINFO[] rgelt, ref uint pceltFetched)
+		{
+			pceltFetched = 0;
+			while (pceltFetched < celt && current < infos.Length)
+				rgelt[pceltFetched++] = infos[current++];
+			return pceltFetched == celt ? VsDebugConstants.S_OK : VsDebugConstants.S_FALSE;
+		}
+
+		public int Skip(uint celt)
+		{
+			current = Math.Min(current + celt, (uint)infos.Length);
+			return current < infos.Length ? VsDebugConstants.S_OK : VsDebugConstants.S_FALSE;
+		}
+
+		public int Reset()
+		{
+			current = 0;
+			return VsDebugConstants.S_OK;
+		}
+
+		public int Clone(out IEnumDebugFrameInfo2 ppEnum)
+		{
+			ppEnum = new VsDebugFrameInfoEnumerator(infos);
+			return VsDebugConstants.S_OK;
+		}
+
+		public int GetCount(out uint pcelt)
+		{
+			pcelt = (uint)infos.Length;
+			return VsDebugConstants.S_OK;
 		}
 
 		#endregion

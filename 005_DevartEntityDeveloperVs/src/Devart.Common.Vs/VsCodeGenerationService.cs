@@ -65,6 +65,14 @@ namespace Devart.Common.Vs
 		}
 
 		/// <summary>
+		/// The connection string the generated context class carries: the model's.
+		/// </summary>
+		protected virtual string ConnectionString
+		{
+			get { return this.model.Connection.ConnectionString ?? string.Empty; }
+		}
+
+		/// <summary>
 		/// Assembly names or file paths of the references the generated code needs.
 		/// </summary>
 		protected virtual List<string> GetModelProjectReferences()
@@ -89,7 +97,7 @@ namespace Devart.Common.Vs
 			context.IsPartial = true;
 			CodeMemberField connectionString = new CodeMemberField(typeof(string), "DefaultConnectionString");
 			connectionString.Attributes = MemberAttributes.Public | MemberAttributes.Const;
-			connectionString.InitExpression = new CodePrimitiveExpression(this.model.Connection.ConnectionString ?? string.Empty);
+			connectionString.InitExpression = new CodePrimitiveExpression(this.ConnectionString);
 			context.Members.Add(connectionString);
 
 			System.CodeDom.CodeNamespace ns = new System.CodeDom.CodeNamespace(defaultNamespace ?? string.Empty);
