@@ -19,7 +19,7 @@ namespace VisualStudioExample
 	/// What Visual Studio hands the package: its services (the site), its automation object (DTE),
 	/// tool window frames and the Output window, and its registry root under HKLM.
 	/// </summary>
-	internal sealed class VisualStudio : OLE.IServiceProvider, IDisposable
+	public sealed class VisualStudio : OLE.IServiceProvider, IDisposable
 	{
 		private readonly Dictionary<Guid, object> services = new Dictionary<Guid, object>();
 		public readonly Dte Dte;
@@ -87,7 +87,7 @@ namespace VisualStudioExample
 	/// <summary>
 	/// The activity log the package framework writes to.
 	/// </summary>
-	internal sealed class ActivityLog : IVsActivityLog
+	public sealed class ActivityLog : IVsActivityLog
 	{
 		public readonly List<string> Entries = new List<string>();
 
@@ -110,7 +110,7 @@ namespace VisualStudioExample
 	/// The task scheduler service: it holds the joinable task context of Visual Studio's main
 	/// thread, the thread the example runs on.
 	/// </summary>
-	internal sealed class TaskSchedulerService : IVsTaskSchedulerService2
+	public sealed class TaskSchedulerService : IVsTaskSchedulerService2
 	{
 		// Visual Studio makes this context; packages take it through ThreadHelper.
 #pragma warning disable VSSDK005
@@ -132,7 +132,7 @@ namespace VisualStudioExample
 	/// Visual Studio's window manager (IVsUIShell): it makes a frame for a package's tool window
 	/// pane and finds frames by tool window id.
 	/// </summary>
-	internal sealed class UIShell
+	public sealed class UIShell
 	{
 		public readonly Dictionary<Guid, Frame> Frames = new Dictionary<Guid, Frame>();
 
@@ -155,7 +155,7 @@ namespace VisualStudioExample
 	/// <summary>
 	/// A tool window frame: a form showing the control of its pane (a WinForms pane's Window).
 	/// </summary>
-	internal sealed class Frame
+	public sealed class Frame
 	{
 		private readonly Dictionary<int, object> properties = new Dictionary<int, object>();
 		private readonly IVsWindowPane pane;
@@ -269,7 +269,7 @@ namespace VisualStudioExample
 	/// <summary>
 	/// Visual Studio's Output window: its panes keep the text written to them.
 	/// </summary>
-	internal sealed class OutputWindow
+	public sealed class OutputWindow
 	{
 		public readonly Dictionary<Guid, OutputPane> Panes = new Dictionary<Guid, OutputPane>();
 
@@ -287,7 +287,7 @@ namespace VisualStudioExample
 		}
 	}
 
-	internal sealed class OutputPane
+	public sealed class OutputPane
 	{
 		public readonly string Name;
 		public readonly StringBuilder Text = new StringBuilder();
@@ -319,7 +319,7 @@ namespace VisualStudioExample
 	/// The automation object: its registry root and version, the active project, and the services
 	/// (it is a service provider, as Visual Studio's DTE is).
 	/// </summary>
-	internal sealed class Dte : OLE.IServiceProvider
+	public sealed class Dte : OLE.IServiceProvider
 	{
 		private readonly OLE.IServiceProvider services;
 		public readonly DTE Object;
@@ -351,7 +351,7 @@ namespace VisualStudioExample
 	/// <summary>
 	/// A C# project: its name, folder, properties (as Visual Studio names them) and references.
 	/// </summary>
-	internal sealed class ProjectObject
+	public sealed class ProjectObject
 	{
 		public readonly Project Object;
 		public readonly string Name;
@@ -392,7 +392,7 @@ namespace VisualStudioExample
 		}
 	}
 
-	internal sealed class PropertyObject
+	public sealed class PropertyObject
 	{
 		private readonly object value;
 
@@ -404,7 +404,7 @@ namespace VisualStudioExample
 		public object get_Value() { return value; }
 	}
 
-	internal sealed class ProjectItemObject
+	public sealed class ProjectItemObject
 	{
 		private readonly ProjectObject project;
 		private readonly string fileName;
@@ -422,7 +422,7 @@ namespace VisualStudioExample
 	/// <summary>
 	/// The project's assembly references (by name; a path stands for the assembly it names).
 	/// </summary>
-	internal sealed class ReferencesObject
+	public sealed class ReferencesObject
 	{
 		public readonly List<string> Names = new List<string>();
 
@@ -447,7 +447,7 @@ namespace VisualStudioExample
 		}
 	}
 
-	internal sealed class ReferenceObject
+	public sealed class ReferenceObject
 	{
 		private readonly string name;
 

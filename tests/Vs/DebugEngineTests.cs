@@ -21,6 +21,7 @@ namespace Program.Tests.Vs
 		private readonly List<BreakpointRequest> requests = new List<BreakpointRequest>();
 		private readonly TestBreakpoint breakpoint = new TestBreakpoint();
 		private readonly Guid factory = Guid.NewGuid();
+		private IStackFrame[] frames = new IStackFrame[0];
 
 		public void Dispose()
 		{
@@ -76,6 +77,27 @@ namespace Program.Tests.Vs
 				test.requests.Add(request);
 				return test.breakpoint;
 			}
+
+			public IStackFrame[] StackFrames
+			{
+				get { return test.frames; }
+			}
+		}
+
+		private sealed class Frame : IStackFrame, IDocumentContext
+		{
+			public Frame(string name, IDocument document, int line)
+			{
+				Name = name;
+				Document = document;
+				SourceRange = StatementRange = new System.Drawing.Rectangle(4, line, 6, 0);
+			}
+
+			public string Name { get; private set; }
+			public IDocumentContext DocumentContext { get { return this; } }
+			public IDocument Document { get; private set; }
+			public System.Drawing.Rectangle SourceRange { get; private set; }
+			public System.Drawing.Rectangle StatementRange { get; private set; }
 		}
 
 		private sealed class TestDocument : Document
@@ -204,6 +226,33 @@ namespace Program.Tests.Vs
 			Assert.Equal(enum_BP_STATE.BPS_DELETED, boundState[0]);
 			Assert.Equal(VsDebugConstants.E_BP_DELETED, pending.Bind());
 			Assert.Equal(VsDebugConstants.E_BP_DELETED, pending.Delete());
+		}
+
+		[Fact]
+		public void TheThreadListsTheEnginesFramesWithTheirNamesAndPositions()
+		{
+			VsDebugEngine engine = Start();
+			IDocument document = ServiceManager.Documents.FindDocument("script.sql");
+			frames = new IStackFrame[] { new Frame("Load", document, 7), new Frame("Main", document, 2) };
+			IEnumDebugFrameInfo2 infos;
+
+			Assert.Equal(VsDebugConstants.S_OK, ((IDebugThread2)engine.DebugProgram).EnumFrameInfo(enum_FRAMEINFO_FLAGS.FIF_FUNCNAME | enum_FRAMEINFO_FLAGS.FIF_FRAME, 10, out infos));
+
+			FRAMEINFO[] info = new FRAMEINFO[3];
+			uint fetched = 0;
+			Assert.Equal(VsDebugConstants.S_FALSE, infos.Next(3, info, ref fetched));
+			Assert.Equal(2u, fetched);
+			Assert.Equal("Load", info[0].m_bstrFuncName);
+			string name, file;
+			IDebugDocumentContext2 context;
+			TEXT_POSITION[] begin = new TEXT_POSITION[1], end = new TEXT_POSITION[1];
+			info[1].m_pFrame.GetName(out name);
+			info[1].m_pFrame.GetDocumentContext(out context);
+			context.GetName(enum_GETNAME_TYPE.GN_FILENAME, out file);
+			context.GetSourceRange(begin, end);
+			Assert.Equal("Main", name);
+			Assert.Equal("script.sql", file);
+			Assert.Equal(new uint[] { 2, 4, 2, 10 }, new[] { begin[0].dwLine, begin[0].dwColumn, end[0].dwLine, end[0].dwColumn });
 		}
 
 		[Fact]
