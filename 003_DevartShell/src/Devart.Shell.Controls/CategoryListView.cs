@@ -47,6 +47,7 @@ namespace Devart.Shell.Controls
 		private Label lbDescription;
 		private bool showCategories;
 		private bool showDescription = true;
+		private int savedWidth = -1;
 
 		public event EventHandler<CategoryListEventArgs> SelectedIndexChanged;
 
@@ -241,8 +242,7 @@ namespace Devart.Shell.Controls
 		public void LoadRegistryInfo(RegistryKey key)
 		{
 			object width = key.GetValue(SplitterValue);
-			if (width is int && (int)width >= split.Panel1MinSize && (int)width <= split.Width - split.Panel2MinSize - split.SplitterWidth)
-				split.SplitterDistance = (int)width;
+			savedWidth = width is int ? (int)width : -1;
 			string category = key.GetValue(CategoryValue) as string;
 			if (category != null)
 				for (int i = 0; i < lbxCategories.Items.Count; i++)
@@ -254,6 +254,17 @@ namespace Devart.Shell.Controls
 			string template = key.GetValue(TemplateValue) as string;
 			if (template != null)
 				SelectTemplate(template);
+		}
+
+		/// <summary>
+		/// The saved width is applied once the dialog has its final (scaled) size: applied before,
+		/// it would grow with the dialog's scaling.
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			if (savedWidth >= split.Panel1MinSize && savedWidth <= split.Width - split.Panel2MinSize - split.SplitterWidth)
+				split.SplitterDistance = savedWidth;
 		}
 
 		/// <summary>
