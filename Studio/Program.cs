@@ -21,6 +21,8 @@ namespace Studio
 			parameters.ConfigFolderName = "Studio";
 			parameters.ProductInfo = new ProductInfo();
 			parameters.MainFormCaption = "Studio";
+			parameters.DefaultLayoutResourceAssembly = typeof(Program).Assembly;
+			parameters.DefaultLayoutResourceName = "Studio.DefaultLayout.xml";
 			parameters.Features.ProjectSupport = false;
 			StudioShell.Start(parameters);
 			return Environment.ExitCode;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using Devart.Shell;
 using Devart.Shell.ErrorReport;
@@ -107,6 +108,8 @@ namespace Program.Tests.Studio
 			parameters.ConfigFolderName = ConfigFolderName;
 			parameters.ProductInfo = new TestProductInfo();
 			parameters.MainFormCaption = "Studio";
+			parameters.DefaultLayoutResourceAssembly = Assembly.Load("Studio");
+			parameters.DefaultLayoutResourceName = "Studio.DefaultLayout.xml";
 			parameters.Features.ProjectSupport = false;
 			parameters.UseCommandLine = false;
 			parameters.GUIMode = mode;

@@ -40,8 +40,8 @@ namespace Program.Tests.Windows
 		}
 
 		/// <summary>
-		/// Errors added before the Error List window was ever shown are listed when it is first
-		/// shown (the initial synchronization), each once.
+		/// Errors added before the Error List window was ever shown (it was closed when Studio last
+		/// closed) are listed when it is first shown (the initial synchronization), each once.
 		/// </summary>
 		[Fact]
 		public void ErrorsAddedBeforeTheWindowIsShownAreListedOnceWhenItIs()
@@ -51,6 +51,7 @@ namespace Program.Tests.Windows
 				ListView rows = null;
 				Error first = new Error(null, ErrorCategory.Error, "early one", "a.sql", new TextSpan());
 				Error second = new Error(null, ErrorCategory.Warning, "early two", "b.sql", new TextSpan());
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate { ServiceManager.ErrorList.Window.Close(); }));
 				StudioWindowRun.Run(host,
 					StudioWindowRun.Do(delegate
 					{

@@ -33,8 +33,8 @@ namespace Program.Tests.Windows
 		}
 
 		/// <summary>
-		/// Lines written while the Output window was never shown are in it when it is first shown;
-		/// Clear All on the window empties it and the pane.
+		/// Lines written while the Output window was never shown (it was closed when Studio last
+		/// closed) are in it when it is first shown; Clear All on the window empties it and the pane.
 		/// </summary>
 		[Fact]
 		public void TextWrittenBeforeTheWindowExistsShowsAndClearAllEmptiesIt()
@@ -42,6 +42,7 @@ namespace Program.Tests.Windows
 			using (StudioHost host = new StudioHost())
 			{
 				TextBox text = null;
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate { ServiceManager.Output.Window.Close(); }));
 				StudioWindowRun.Run(host,
 					StudioWindowRun.Do(delegate
 					{

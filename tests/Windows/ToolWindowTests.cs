@@ -1,6 +1,8 @@
 using System.IO;
+using System.Windows.Forms;
 using Devart.Shell;
 using Devart.Shell.Studio;
+using Program.Tests.Editor;
 using Program.Tests.Studio;
 using Xunit;
 
@@ -74,6 +76,36 @@ namespace Program.Tests.Windows
 				}));
 				Assert.True(outputVisible);
 				Assert.False(errorListVisible);
+			}
+		}
+
+		/// <summary>
+		/// A first start shows the default layout: Output and Error List tabbed in one window below
+		/// the documents, Properties beside them. Window > Reset Window Layout puts a window moved
+		/// (auto-hidden) back.
+		/// </summary>
+		[Fact]
+		public void AFirstStartShowsTheDefaultLayoutAndResetPutsMovedWindowsBack()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					StudioToolWindow output = (StudioToolWindow)ServiceManager.Windows.FindToolWindow(ToolWindows.Output);
+					StudioToolWindow errorList = (StudioToolWindow)ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList);
+					StudioToolWindow properties = (StudioToolWindow)ServiceManager.Windows.FindToolWindow(ToolWindows.PropertyBrowser);
+					Assert.Same(output.Content.ParentWindowContent, errorList.Content.ParentWindowContent);
+					Assert.Equal(DockStyle.Bottom, output.Content.ParentWindowContent.Parent.Dock);
+					Assert.Equal(DockStyle.Right, properties.Content.ParentWindowContent.Parent.Dock);
+
+					output.Activate();
+					StudioWindowRun.Click(StudioWindowRun.FindItem("CRWindowMenu", "Standard", "AutoHide"));
+					Assert.True(output.AutoHides);
+					ServiceManager.AddService(typeof(IMessageService).GUID, new AnsweringMessageService());
+					StudioWindowRun.Click(StudioWindowRun.FindItem("CRWindowMenu", "Standard", "ResetWindowsLayout"));
+					Assert.False(output.AutoHides);
+					Assert.Equal(DockStyle.Bottom, output.Content.ParentWindowContent.Parent.Dock);
+				}));
 			}
 		}
 
