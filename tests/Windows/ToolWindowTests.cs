@@ -40,8 +40,8 @@ namespace Program.Tests.Windows
 
 		/// <summary>
 		/// Closing Studio writes Layout.xml to the configuration folder; the next start loads it and
-		/// shows the tool windows that were shown (Error List) and not those that were hidden
-		/// (Output).
+		/// shows the tool windows that were shown (Document Outline, opened by the user) and not
+		/// those that were closed (Error List).
 		/// </summary>
 		[Fact]
 		public void TheNextStartShowsTheToolWindowsShownWhenStudioClosed()
@@ -50,31 +50,19 @@ namespace Program.Tests.Windows
 			{
 				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
 				{
-					ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Activate();
-					ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Close();
-				}));
-				Assert.True(File.Exists(Path.Combine(LayoutFolder(host), "Layout.xml")));
-
-				bool outputVisible = true, errorListVisible = false;
-				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
-				{
-					outputVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Visible;
-					errorListVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Visible;
-				}));
-				Assert.False(outputVisible);
-				Assert.True(errorListVisible);
-
-				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
-				{
+					ServiceManager.Windows.FindToolWindow(ToolWindows.Outline).Activate();
 					ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Close();
 					ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Activate();
 				}));
+				Assert.True(File.Exists(Path.Combine(LayoutFolder(host), "Layout.xml")));
+
+				bool outlineVisible = false, errorListVisible = true;
 				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
 				{
-					outputVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Visible;
+					outlineVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.Outline).Visible;
 					errorListVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Visible;
 				}));
-				Assert.True(outputVisible);
+				Assert.True(outlineVisible);
 				Assert.False(errorListVisible);
 			}
 		}

@@ -554,36 +554,9 @@ namespace Devart.Shell.Studio
       if (innerVisibleChanging) return;
       if (c != content) return;
 
-      bool foundInCont = false;
-      IUIContextCollection contexts = ServiceManager.UIContexts.ActiveContexts;
-
-      // Hidden when not shown. Visible when listed by an active UI context. Invisible when shown
-      // but in no active context.
-      if (!Visible)
-      {
-        Visibility = WindowVisibility.Hidden;
-      }
-      else
-      {
-        foreach (IUIContext context in contexts)
-        {
-          foundInCont = false;
-          for (int i = 0; i < context.ToolWindows.Count; i++)
-            if (context.ToolWindows[i] == this)
-            {
-              foundInCont = true;
-              break;
-            }
-
-          if (foundInCont)
-            break;
-        }
-
-        if (foundInCont)
-          Visibility = WindowVisibility.Visible;
-        else
-          Visibility = WindowVisibility.Invisible;
-      }
+      // Hidden when not shown, Visible when shown: a window the user shows and leaves open is
+      // saved with the layout, whether or not an active UI context lists it.
+      Visibility = Visible ? WindowVisibility.Visible : WindowVisibility.Hidden;
     }
 
     private void ControlActivate(object sender, EventArgs e)
