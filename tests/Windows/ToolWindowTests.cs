@@ -4,6 +4,8 @@ using Devart.Shell;
 using Devart.Shell.Studio;
 using Program.Tests.Editor;
 using Program.Tests.Studio;
+using TabControl = Crownwood.DotNetMagic.Controls.TabControl;
+using TabPage = Crownwood.DotNetMagic.Controls.TabPage;
 using Xunit;
 
 namespace Program.Tests.Windows
@@ -93,6 +95,31 @@ namespace Program.Tests.Windows
 					StudioWindowRun.Click(StudioWindowRun.FindItem("CRWindowMenu", "Standard", "ResetWindowsLayout"));
 					Assert.False(output.AutoHides);
 					Assert.Equal(DockStyle.Bottom, output.Content.ParentWindowContent.Parent.Dock);
+				}));
+			}
+		}
+
+		/// <summary>
+		/// Choosing another tab of a docked window makes its tool window the active one, so Window >
+		/// Hide hides that window.
+		/// </summary>
+		[Fact]
+		public void ATabChosenInADockedWindowIsTheOneWindowHideHides()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					StudioToolWindow output = (StudioToolWindow)ServiceManager.Windows.FindToolWindow(ToolWindows.Output);
+					IToolWindow errorList = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList);
+					errorList.Activate();
+					TabPage page = (TabPage)output.Content.Control.Parent;
+					((TabControl)page.Parent).SelectedTab = page;
+					Assert.Same(output, ServiceManager.Windows.ActiveWindow);
+
+					StudioWindowRun.Click(StudioWindowRun.FindItem("CRWindowMenu", "Standard", "HideWindow"));
+					Assert.False(output.Visible);
+					Assert.True(errorList.Visible);
 				}));
 			}
 		}

@@ -972,6 +972,15 @@ namespace Crownwood.DotNetMagic.Docking
 				WindowActivated(this, window);
 		}
 
+		/// <summary>
+		/// Another tab chosen in the active window activates it again, now for that tab's content.
+		/// </summary>
+		internal void OnCurrentContentChanged(Window window)
+		{
+			if (activeWindow == window && WindowActivated != null)
+				WindowActivated(this, window);
+		}
+
 		internal void OnWindowLostFocus(Window window)
 		{
 			if (activeWindow == window && !window.ContainsFocus)

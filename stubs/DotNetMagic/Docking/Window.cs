@@ -115,6 +115,7 @@ namespace Crownwood.DotNetMagic.Docking
 		private DnmTabControl tabControl;
 		private readonly List<DnmTabPage> pages = new List<DnmTabPage>();
 		private bool isSlideOut;
+		private bool filling;
 
 		internal WindowContentTabbed(DockingManager manager, State state) : base(manager, state)
 		{
@@ -146,6 +147,7 @@ namespace Crownwood.DotNetMagic.Docking
 				RefreshContents();
 				return;
 			}
+			filling = true;
 			Detach();
 			base.SetContents(list);
 			if (list.Count > 1)
@@ -187,6 +189,7 @@ namespace Crownwood.DotNetMagic.Docking
 				body.Controls.Add(list[0].Control);
 				list[0].Control.Visible = true;
 			}
+			filling = false;
 			caption.RefreshDetail();
 		}
 
@@ -238,13 +241,18 @@ namespace Crownwood.DotNetMagic.Docking
 			base.Dispose(disposing);
 		}
 
+		/// <summary>
+		/// A tab chosen in the active window makes its content the active one. Tabs that change
+		/// while the window is refilled (SetContents) leave the current content as it is.
+		/// </summary>
 		private void TabControl_SelectionChanged(object sender, EventArgs e)
 		{
 			DnmTabPage page = tabControl.SelectedTab;
-			if (page != null && page.Tag is Content && Contents.Contains((Content)page.Tag))
+			if (!filling && page != null && page.Tag is Content && Contents.Contains((Content)page.Tag))
 			{
 				SetCurrent((Content)page.Tag);
 				caption.RefreshDetail();
+				DockingManager.OnCurrentContentChanged(this);
 			}
 		}
 	}
