@@ -1849,6 +1849,8 @@ namespace Devart.Shell.Studio
 				if(parameters.UI.MenuView)
 					storageManager.AddBarControl(CommandBarControlType.Command, "ShowFindResults", "Standard", "CRViewOtherWindowsMenu", 530, null);
 			}
+			if (parameters.Features.DocumentOutline && parameters.UI.MenuView)
+				storageManager.AddBarControl(CommandBarControlType.Command, "ShowDocOutline", "Standard", "CRViewOtherWindowsMenu", 540, null);
 
 			if (parameters.UI.MenuView && parameters.UI.MenuViewToolbars)
 			{
