@@ -220,11 +220,30 @@ namespace DevExpress.XtraBars
 				owner.OnLinksChanged();
 		}
 
-		/// <summary>Fills WinForms items from the links: separators for BeginGroup, containers unfolded in place.</summary>
+		/// <summary>Fills WinForms items from the links: separators for BeginGroup, containers unfolded in place.
+		/// A separator shows only between shown items: none before the first or after the last.</summary>
 		internal static void Fill(ToolStripItemCollection target, BarItemLinkCollection links, LinkHostKind kind)
 		{
 			ClearItems(target);
 			AddLinks(target, links, kind, false);
+			ToolStripItem pending = null;
+			bool shown = false;
+			foreach (ToolStripItem ti in target)
+			{
+				if (ti is ToolStripSeparator)
+				{
+					ti.Available = false;
+					if (shown)
+						pending = ti;
+				}
+				else if (ti.Available)
+				{
+					if (pending != null)
+						pending.Available = true;
+					pending = null;
+					shown = true;
+				}
+			}
 		}
 
 		internal static void ClearItems(ToolStripItemCollection target)
