@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace DevExpress.XtraBars
@@ -325,7 +326,7 @@ namespace DevExpress.XtraBars
 			if (strip != null)
 			{
 				if (owner != null && owner.MainMenuStrip == strip)
-					owner.MainMenuStrip = null;
+					ClearMainMenuStrip(owner);
 				strip.Dispose();
 				strip = null;
 			}
@@ -350,6 +351,19 @@ namespace DevExpress.XtraBars
 			UpdateStripLook();
 			RebuildStrip();
 			UpdatePlacement();
+		}
+
+		/// <summary>
+		/// Mono's Form.MainMenuStrip setter refreshes the MDI items of the strip it is given, so null
+		/// throws there; Mono's field is cleared instead where the form has it.
+		/// </summary>
+		private static void ClearMainMenuStrip(System.Windows.Forms.Form form)
+		{
+			FieldInfo field = typeof(System.Windows.Forms.Form).GetField("main_menu_strip", BindingFlags.Instance | BindingFlags.NonPublic);
+			if (field != null)
+				field.SetValue(form, null);
+			else
+				form.MainMenuStrip = null;
 		}
 
 		private void Strip_MouseUp(object sender, MouseEventArgs e)
