@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Devart.Shell;
 using Devart.Shell.Studio;
+using DevExpress.XtraBars;
 using Program.Tests.Studio;
 using Xunit;
 
@@ -95,6 +96,40 @@ namespace Program.Tests.Windows
 					StudioWindowRun.Do(delegate
 					{
 						Assert.DoesNotContain("before clear", text.Text);
+					}));
+			}
+		}
+
+		/// <summary>
+		/// With the Output window active, Edit > Select All selects its text and Edit > Copy,
+		/// enabled then, puts the text on the clipboard.
+		/// </summary>
+		[Fact]
+		public void SelectAllAndCopyTakeTheOutputWindowsText()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				TextBox text = null;
+				StudioWindowRun.Run(host,
+					StudioWindowRun.Do(delegate
+					{
+						IToolWindow window = ServiceManager.Output.Window;
+						window.Activate();
+						text = StudioWindowRun.Find<TextBox>(window.HostedControl, "tbOutput");
+						ServiceManager.Output.OutputString(OutputService.GeneralPane, "copied line", false);
+					}),
+					delegate { return text.Text.Contains("copied line"); },
+					StudioWindowRun.Do(delegate
+					{
+						text.Focus();
+						Clipboard.Clear();
+						StudioWindowRun.Click(StudioWindowRun.FindItem("CREditMenu", "Standard", "SelectAll"));
+						Assert.Equal(text.Text, text.SelectedText);
+						BarItem copy = StudioWindowRun.FindItem("CREditMenu", "Standard", "Copy");
+						ServiceManager.Commands.UpdateCommand("Copy", "Standard", null);
+						Assert.True(copy.Enabled);
+						StudioWindowRun.Click(copy);
+						Assert.Equal(text.Text, Clipboard.GetText());
 					}));
 			}
 		}

@@ -9,9 +9,10 @@ namespace Devart.Shell.Studio.Controls
 	/// <summary>
 	/// The Output tool window: a drop-down of the panes, a Clear All button and the text of the
 	/// pane the output service shows. Text flushed by the service is appended; double-clicking a
-	/// line that leads to an error navigates to it.
+	/// line that leads to an error navigates to it. Edit > Copy copies the selected text, Select
+	/// All selects it all.
 	/// </summary>
-	internal class OutputControl : ToolWindowControl
+	internal class OutputControl : ToolWindowControl, IClipboardUser
 	{
 		private ToolStrip toolBar;
 		private ToolStripLabel lPanes;
@@ -37,6 +38,7 @@ namespace Devart.Shell.Studio.Controls
 				btClear.DisplayStyle = ToolStripItemDisplayStyle.Image;
 			}
 			RegisterCommandHandlers("ClearAll", "Standard", new CommandHandler(ClearAll_Invoke), new CommandHandler(ClearAll_Update));
+			RegisterCommandHandlers("SelectAll", "Standard", new CommandHandler(SelectAll_Invoke), new CommandHandler(ClearAll_Update));
 		}
 
 		protected override void Dispose(bool disposing)
@@ -318,6 +320,44 @@ namespace Devart.Shell.Studio.Controls
 		{
 			if (shownPane == null || tbOutput.TextLength == 0)
 				status = CommandStatus.Disabled;
+		}
+
+		private void SelectAll_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			// Not SelectAll: Mono's selects nothing while the caret is at the end of the text.
+			tbOutput.Select(0, tbOutput.TextLength);
+		}
+
+		#endregion
+
+		#region IClipboardUser
+
+		public bool CanCopy
+		{
+			get { return tbOutput.SelectionLength > 0; }
+		}
+
+		public bool CanCut
+		{
+			get { return false; }
+		}
+
+		public bool CanPaste
+		{
+			get { return false; }
+		}
+
+		public void Copy()
+		{
+			tbOutput.Copy();
+		}
+
+		public void Cut()
+		{
+		}
+
+		public void Paste()
+		{
 		}
 
 		#endregion
