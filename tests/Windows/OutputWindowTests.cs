@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Devart.Shell;
 using Devart.Shell.Studio;
+using DevExpress.XtraBars;
 using Program.Tests.Studio;
 using Xunit;
 
@@ -33,8 +34,8 @@ namespace Program.Tests.Windows
 		}
 
 		/// <summary>
-		/// Lines written while the Output window was never shown are in it when it is first shown;
-		/// Clear All on the window empties it and the pane.
+		/// Lines written while the Output window was never shown (it was closed when Studio last
+		/// closed) are in it when it is first shown; Clear All on the window empties it and the pane.
 		/// </summary>
 		[Fact]
 		public void TextWrittenBeforeTheWindowExistsShowsAndClearAllEmptiesIt()
@@ -42,6 +43,7 @@ namespace Program.Tests.Windows
 			using (StudioHost host = new StudioHost())
 			{
 				TextBox text = null;
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate { ServiceManager.Output.Window.Close(); }));
 				StudioWindowRun.Run(host,
 					StudioWindowRun.Do(delegate
 					{
@@ -94,6 +96,40 @@ namespace Program.Tests.Windows
 					StudioWindowRun.Do(delegate
 					{
 						Assert.DoesNotContain("before clear", text.Text);
+					}));
+			}
+		}
+
+		/// <summary>
+		/// With the Output window active, Edit > Select All selects its text and Edit > Copy,
+		/// enabled then, puts the text on the clipboard.
+		/// </summary>
+		[Fact]
+		public void SelectAllAndCopyTakeTheOutputWindowsText()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				TextBox text = null;
+				StudioWindowRun.Run(host,
+					StudioWindowRun.Do(delegate
+					{
+						IToolWindow window = ServiceManager.Output.Window;
+						window.Activate();
+						text = StudioWindowRun.Find<TextBox>(window.HostedControl, "tbOutput");
+						ServiceManager.Output.OutputString(OutputService.GeneralPane, "copied line", false);
+					}),
+					delegate { return text.Text.Contains("copied line"); },
+					StudioWindowRun.Do(delegate
+					{
+						text.Focus();
+						Clipboard.Clear();
+						StudioWindowRun.Click(StudioWindowRun.FindItem("CREditMenu", "Standard", "SelectAll"));
+						Assert.Equal(text.Text, text.SelectedText);
+						BarItem copy = StudioWindowRun.FindItem("CREditMenu", "Standard", "Copy");
+						ServiceManager.Commands.UpdateCommand("Copy", "Standard", null);
+						Assert.True(copy.Enabled);
+						StudioWindowRun.Click(copy);
+						Assert.Equal(text.Text, Clipboard.GetText());
 					}));
 			}
 		}

@@ -1,7 +1,11 @@
 using System.IO;
+using System.Windows.Forms;
 using Devart.Shell;
 using Devart.Shell.Studio;
+using Program.Tests.Editor;
 using Program.Tests.Studio;
+using TabControl = Crownwood.DotNetMagic.Controls.TabControl;
+using TabPage = Crownwood.DotNetMagic.Controls.TabPage;
 using Xunit;
 
 namespace Program.Tests.Windows
@@ -38,8 +42,8 @@ namespace Program.Tests.Windows
 
 		/// <summary>
 		/// Closing Studio writes Layout.xml to the configuration folder; the next start loads it and
-		/// shows the tool windows that were shown (Error List) and not those that were hidden
-		/// (Output).
+		/// shows the tool windows that were shown (Document Outline, opened by the user) and not
+		/// those that were closed (Error List).
 		/// </summary>
 		[Fact]
 		public void TheNextStartShowsTheToolWindowsShownWhenStudioClosed()
@@ -48,32 +52,75 @@ namespace Program.Tests.Windows
 			{
 				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
 				{
-					ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Activate();
-					ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Close();
-				}));
-				Assert.True(File.Exists(Path.Combine(LayoutFolder(host), "Layout.xml")));
-
-				bool outputVisible = true, errorListVisible = false;
-				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
-				{
-					outputVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Visible;
-					errorListVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Visible;
-				}));
-				Assert.False(outputVisible);
-				Assert.True(errorListVisible);
-
-				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
-				{
+					ServiceManager.Windows.FindToolWindow(ToolWindows.Outline).Activate();
 					ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Close();
 					ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Activate();
 				}));
+				Assert.True(File.Exists(Path.Combine(LayoutFolder(host), "Layout.xml")));
+
+				bool outlineVisible = false, errorListVisible = true;
 				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
 				{
-					outputVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.Output).Visible;
+					outlineVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.Outline).Visible;
 					errorListVisible = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList).Visible;
 				}));
-				Assert.True(outputVisible);
+				Assert.True(outlineVisible);
 				Assert.False(errorListVisible);
+			}
+		}
+
+		/// <summary>
+		/// A first start shows the default layout: Output and Error List tabbed in one window below
+		/// the documents, Properties beside them. Window > Reset Window Layout puts a window moved
+		/// (auto-hidden) back.
+		/// </summary>
+		[Fact]
+		public void AFirstStartShowsTheDefaultLayoutAndResetPutsMovedWindowsBack()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					StudioToolWindow output = (StudioToolWindow)ServiceManager.Windows.FindToolWindow(ToolWindows.Output);
+					StudioToolWindow errorList = (StudioToolWindow)ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList);
+					StudioToolWindow properties = (StudioToolWindow)ServiceManager.Windows.FindToolWindow(ToolWindows.PropertyBrowser);
+					Assert.Same(output.Content.ParentWindowContent, errorList.Content.ParentWindowContent);
+					Assert.Equal(DockStyle.Bottom, output.Content.ParentWindowContent.Parent.Dock);
+					Assert.Equal(DockStyle.Right, properties.Content.ParentWindowContent.Parent.Dock);
+
+					output.Activate();
+					StudioWindowRun.Click(StudioWindowRun.FindItem("CRWindowMenu", "Standard", "AutoHide"));
+					Assert.True(output.AutoHides);
+					ServiceManager.AddService(typeof(IMessageService).GUID, new AnsweringMessageService());
+					StudioWindowRun.Click(StudioWindowRun.FindItem("CRWindowMenu", "Standard", "ResetWindowsLayout"));
+					Assert.False(output.AutoHides);
+					Assert.Equal(DockStyle.Bottom, output.Content.ParentWindowContent.Parent.Dock);
+				}));
+			}
+		}
+
+		/// <summary>
+		/// Choosing another tab of a docked window makes its tool window the active one, so Window >
+		/// Hide hides that window.
+		/// </summary>
+		[Fact]
+		public void ATabChosenInADockedWindowIsTheOneWindowHideHides()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					StudioToolWindow output = (StudioToolWindow)ServiceManager.Windows.FindToolWindow(ToolWindows.Output);
+					IToolWindow errorList = ServiceManager.Windows.FindToolWindow(ToolWindows.ErrorList);
+					errorList.Activate();
+					TabPage page = (TabPage)output.Content.Control.Parent;
+					((TabControl)page.Parent).SelectedTab = page;
+					Assert.Same(output, ServiceManager.Windows.ActiveWindow);
+
+					StudioWindowRun.Click(StudioWindowRun.FindItem("CRWindowMenu", "Standard", "HideWindow"));
+					Assert.False(output.Visible);
+					Assert.True(errorList.Visible);
+				}));
 			}
 		}
 
