@@ -340,6 +340,29 @@ namespace Devart.Shell
 		event EventHandler<TextMouseEventArgs> MouseAction;
 	}
 
+	/// <summary>
+	/// A text editor for code: snippets can be inserted and, with a debugger, breakpoints set.
+	/// </summary>
+	public interface ICodeEditor : ITextEditor
+	{
+		/// <summary>
+		/// Inserts the code at the caret.
+		/// </summary>
+		void InsertCodeSnippet(string code);
+	}
+
+	/// <summary>
+	/// A dialog that edits a piece of code.
+	/// </summary>
+	public interface ICodeEditorForm
+	{
+		string Caption { get; set; }
+		string CodeDescription { get; set; }
+		string HelpKeyword { get; set; }
+		ICodeEditor Editor { get; }
+		DialogResult ShowDialog();
+	}
+
 	[Guid("E7A30263-D12A-521D-9B5D-54CF8343BCC4")]
 	public interface ITextEditorService
 	{
@@ -348,6 +371,10 @@ namespace Devart.Shell
 		/// </summary>
 		ITextEditor ActiveEditor { get; set; }
 		ITextEditor CreateEditor(TextEditorType editorType);
+		/// <summary>
+		/// A new code editor dialog; its editor is one CreateEditor makes.
+		/// </summary>
+		ICodeEditorForm CreateCodeEditorForm();
 		event EventHandler ActiveEditorChanged;
 	}
 	#endregion

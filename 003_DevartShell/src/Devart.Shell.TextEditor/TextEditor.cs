@@ -685,6 +685,14 @@ namespace Devart.Shell.TextEditor
 				editor.SetProperty("PopupMenuBar", bars[popupName]);
 			return editor;
 		}
+
+		/// <summary>
+		/// The code editor dialog, with a rich text editor from CreateEditor.
+		/// </summary>
+		public ICodeEditorForm CreateCodeEditorForm()
+		{
+			return new CodeEditorForm();
+		}
 	}
 	#endregion
 }

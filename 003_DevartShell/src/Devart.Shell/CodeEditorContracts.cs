@@ -14,17 +14,6 @@ namespace Devart.Shell
 	}
 
 	/// <summary>
-	/// A text editor for code: snippets can be inserted and, with a debugger, breakpoints set.
-	/// </summary>
-	public interface ICodeEditor : ITextEditor
-	{
-		/// <summary>
-		/// Inserts the code at the caret.
-		/// </summary>
-		void InsertCodeSnippet(string code);
-	}
-
-	/// <summary>
 	/// A text editor with syntax colouring and a navigation bar.
 	/// </summary>
 	public interface ISyntaxEditor : ICodeEditor
@@ -42,17 +31,5 @@ namespace Devart.Shell
 	public interface ICustomizableTextEditor
 	{
 		TextColorizer Colorizer { get; set; }
-	}
-
-	/// <summary>
-	/// A dialog that edits a piece of code.
-	/// </summary>
-	public interface ICodeEditorForm
-	{
-		string Caption { get; set; }
-		string CodeDescription { get; set; }
-		string HelpKeyword { get; set; }
-		ICodeEditor Editor { get; }
-		DialogResult ShowDialog();
 	}
 }
