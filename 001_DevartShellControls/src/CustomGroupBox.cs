@@ -91,9 +91,10 @@ namespace Devart.Shell.Controls
       // avoids flicker.
       CheckBackBuffer();
       
-      PaintEventArgs args = new PaintEventArgs(backGraphics, e.ClipRectangle);
+      // Without a device context for the buffer (no gdi32) the group box paints straight on e.
+      PaintEventArgs args = backGraphics == null ? e : new PaintEventArgs(backGraphics, e.ClipRectangle);
 
-      PaintBackground(backGraphics, e.ClipRectangle);
+      PaintBackground(args.Graphics, e.ClipRectangle);
       
       string somText = text;
       // The text is blanked during base painting so the base draws the frame without a caption,
@@ -123,9 +124,11 @@ namespace Devart.Shell.Controls
       
       TextRenderer.DrawText(args.Graphics, text, Font, textRect, this.textColor, flags);
 
+      brush.Dispose();
+      if (args == e)
+        return;
       Bitmap offscreen = Image.FromHbitmap(backHbm);
       e.Graphics.DrawImage(offscreen, 0, 0);
-      brush.Dispose();
       offscreen.Dispose();
     }
 
@@ -216,6 +219,8 @@ namespace Devart.Shell.Controls
       if (backDc != IntPtr.Zero)
         DestroyBackBuffer();
       IntPtr screenDC = UnsafeNativeMethods.GetDC(Handle);
+      if (screenDC == IntPtr.Zero)
+        return;
       backDc = UnsafeNativeMethods.CreateCompatibleDC(screenDC);
       backHbm = UnsafeNativeMethods.CreateCompatibleBitmap(screenDC, width, height);
       lastBufferSize = new Size(width, height);

@@ -529,7 +529,8 @@ namespace Devart.Shell.Controls
             newDc = Devart.Common.UnsafeNativeMethods.CreateCompatibleDC(hdc);
             Devart.Common.UnsafeNativeMethods.SelectObject(newDc, hbm);
 
-            g = System.Drawing.Graphics.FromHdc(newDc);
+            // Without gdi32 there is no memory DC: g draws into bm, which OnPaint shows.
+            g = newDc == IntPtr.Zero ? System.Drawing.Graphics.FromImage(bm) : System.Drawing.Graphics.FromHdc(newDc);
             g.SmoothingMode = SmoothingMode.HighQuality;
         }
         private void FreeBuffer()
@@ -609,6 +610,9 @@ namespace Devart.Shell.Controls
                 Parent.DrawToBitmap(parentBitmap, Bounds);
             }
             inPaint = false;
+            if (newDc == IntPtr.Zero && bm != null)
+                lock (syncRoot)
+                    e.Graphics.DrawImage(bm, 0, 0);
         }
 
         private void PrepareBack()
@@ -663,8 +667,10 @@ namespace Devart.Shell.Controls
                     }
                 }
 
-                // Copies the memory DC to the window DC outside of WM_PAINT.
-                Devart.Common.UnsafeNativeMethods.BitBlt(hdc, 0, 0, ClientSize.Width, ClientSize.Height, newDc, 0, 0, 0xCC0020);//SRCCOPY
+                // Copies the memory DC to the window DC outside of WM_PAINT; without one, the frame
+                // in bm is painted on the UI thread.
+                if (!Devart.Common.UnsafeNativeMethods.BitBlt(hdc, 0, 0, ClientSize.Width, ClientSize.Height, newDc, 0, 0, 0xCC0020))//SRCCOPY
+                    BeginInvoke(new MethodInvoker(Invalidate));
             }
         }
 

@@ -245,8 +245,8 @@ namespace Devart.Common
 
 	/// <summary>
 	/// Win32 functions. Where the shell runs without user32 (Mono on Linux), the window calls
-	/// answer through WinForms or as if there were nothing to do; the DC and GDI calls need
-	/// Windows.
+	/// answer through WinForms or as if there were nothing to do; the DC and GDI calls give no
+	/// device context, so their callers draw through System.Drawing instead.
 	/// </summary>
 	public static class UnsafeNativeMethods
 	{
@@ -302,14 +302,32 @@ namespace Devart.Common
 		[DllImport("user32.dll")]
 		public static extern bool EndPaint(IntPtr hWnd, ref NativeMethods.PAINTSTRUCT ps);
 
-		[DllImport("user32.dll")]
-		public static extern IntPtr GetDC(IntPtr hWnd);
+		[DllImport("user32.dll", EntryPoint = "GetDC")]
+		private static extern IntPtr GetDCNative(IntPtr hWnd);
 
-		[DllImport("user32.dll")]
-		public static extern IntPtr GetDCEx(IntPtr hWnd, IntPtr hrgnClip, int flags);
+		/// <summary>
+		/// Without user32 there is no device context: IntPtr.Zero.
+		/// </summary>
+		public static IntPtr GetDC(IntPtr hWnd)
+		{
+			return hasWin32 ? GetDCNative(hWnd) : IntPtr.Zero;
+		}
 
-		[DllImport("user32.dll")]
-		public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+		[DllImport("user32.dll", EntryPoint = "GetDCEx")]
+		private static extern IntPtr GetDCExNative(IntPtr hWnd, IntPtr hrgnClip, int flags);
+
+		public static IntPtr GetDCEx(IntPtr hWnd, IntPtr hrgnClip, int flags)
+		{
+			return hasWin32 ? GetDCExNative(hWnd, hrgnClip, flags) : IntPtr.Zero;
+		}
+
+		[DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+		private static extern int ReleaseDCNative(IntPtr hWnd, IntPtr hDC);
+
+		public static int ReleaseDC(IntPtr hWnd, IntPtr hDC)
+		{
+			return hasWin32 ? ReleaseDCNative(hWnd, hDC) : 0;
+		}
 
 		[DllImport("user32.dll", EntryPoint = "SendMessage")]
 		private static extern IntPtr SendMessageNative(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
@@ -780,29 +798,72 @@ namespace Devart.Common
 			return 1;
 		}
 
-		[DllImport("gdi32.dll")]
-		public static extern IntPtr CreateCompatibleDC(IntPtr hdc);
+		// Without gdi32 the calls below make and draw nothing: handles are IntPtr.Zero, results 0
+		// or false.
 
-		[DllImport("gdi32.dll")]
-		public static extern IntPtr CreateCompatibleBitmap(IntPtr hdc, int width, int height);
+		[DllImport("gdi32.dll", EntryPoint = "CreateCompatibleDC")]
+		private static extern IntPtr CreateCompatibleDCNative(IntPtr hdc);
 
-		[DllImport("gdi32.dll")]
-		public static extern IntPtr CreateBitmap(int width, int height, int planes, int bitsPerPixel, byte[] bits);
+		public static IntPtr CreateCompatibleDC(IntPtr hdc)
+		{
+			return hasWin32 ? CreateCompatibleDCNative(hdc) : IntPtr.Zero;
+		}
 
-		[DllImport("gdi32.dll")]
-		public static extern IntPtr CreateBrushIndirect(ref NativeMethods.LOGBRUSH brush);
+		[DllImport("gdi32.dll", EntryPoint = "CreateCompatibleBitmap")]
+		private static extern IntPtr CreateCompatibleBitmapNative(IntPtr hdc, int width, int height);
 
-		[DllImport("gdi32.dll")]
-		public static extern IntPtr SelectObject(IntPtr hdc, IntPtr obj);
+		public static IntPtr CreateCompatibleBitmap(IntPtr hdc, int width, int height)
+		{
+			return hasWin32 ? CreateCompatibleBitmapNative(hdc, width, height) : IntPtr.Zero;
+		}
 
-		[DllImport("gdi32.dll")]
-		public static extern bool DeleteDC(IntPtr hdc);
+		[DllImport("gdi32.dll", EntryPoint = "CreateBitmap")]
+		private static extern IntPtr CreateBitmapNative(int width, int height, int planes, int bitsPerPixel, byte[] bits);
 
-		[DllImport("gdi32.dll")]
-		public static extern bool DeleteObject(IntPtr obj);
+		public static IntPtr CreateBitmap(int width, int height, int planes, int bitsPerPixel, byte[] bits)
+		{
+			return hasWin32 ? CreateBitmapNative(width, height, planes, bitsPerPixel, bits) : IntPtr.Zero;
+		}
 
-		[DllImport("gdi32.dll")]
-		public static extern bool BitBlt(IntPtr hdc, int x, int y, int width, int height, IntPtr hdcSrc, int xSrc, int ySrc, int rop);
+		[DllImport("gdi32.dll", EntryPoint = "CreateBrushIndirect")]
+		private static extern IntPtr CreateBrushIndirectNative(ref NativeMethods.LOGBRUSH brush);
+
+		public static IntPtr CreateBrushIndirect(ref NativeMethods.LOGBRUSH brush)
+		{
+			return hasWin32 ? CreateBrushIndirectNative(ref brush) : IntPtr.Zero;
+		}
+
+		[DllImport("gdi32.dll", EntryPoint = "SelectObject")]
+		private static extern IntPtr SelectObjectNative(IntPtr hdc, IntPtr obj);
+
+		public static IntPtr SelectObject(IntPtr hdc, IntPtr obj)
+		{
+			return hasWin32 ? SelectObjectNative(hdc, obj) : IntPtr.Zero;
+		}
+
+		[DllImport("gdi32.dll", EntryPoint = "DeleteDC")]
+		private static extern bool DeleteDCNative(IntPtr hdc);
+
+		public static bool DeleteDC(IntPtr hdc)
+		{
+			return hasWin32 && DeleteDCNative(hdc);
+		}
+
+		[DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+		private static extern bool DeleteObjectNative(IntPtr obj);
+
+		public static bool DeleteObject(IntPtr obj)
+		{
+			return hasWin32 && DeleteObjectNative(obj);
+		}
+
+		[DllImport("gdi32.dll", EntryPoint = "BitBlt")]
+		private static extern bool BitBltNative(IntPtr hdc, int x, int y, int width, int height, IntPtr hdcSrc, int xSrc, int ySrc, int rop);
+
+		public static bool BitBlt(IntPtr hdc, int x, int y, int width, int height, IntPtr hdcSrc, int xSrc, int ySrc, int rop)
+		{
+			return hasWin32 && BitBltNative(hdc, x, y, width, height, hdcSrc, xSrc, ySrc, rop);
+		}
 
 		#endregion
 	}
