@@ -72,11 +72,14 @@ namespace Devart.Shell.Controls {
 
     void StartDrag() {
       mouseCaptured = true;
+      // Read without the capture the press took: while captured, Mono's Splitter reports the
+      // position of its own drag, which this class bypasses.
+      Capture = false;
+      splitterPos = SplitPosition;
       // Capture keeps mouse messages coming while the pointer is outside the thin splitter.
       UnsafeNativeMethods.SetCapture(this.Handle);
 
       mousePos = Control.MousePosition;
-      splitterPos = SplitPosition;
     }
 
     void FinishDrag() {
