@@ -93,12 +93,16 @@ namespace Devart.Shell.Controls
 
 		/// <summary>
 		/// Closing only hides the form so it can be shown again; it is refilled each time it
-		/// becomes visible.
+		/// becomes visible. ShowDialog hides a modal form itself and gives its owner back, which
+		/// Mono does only for a close that goes through.
 		/// </summary>
 		protected override void OnClosing(CancelEventArgs e)
 		{
-			e.Cancel = true;
-			Hide();
+			if (!Modal)
+			{
+				e.Cancel = true;
+				Hide();
+			}
 			
 			base.OnClosing (e);
 		}
