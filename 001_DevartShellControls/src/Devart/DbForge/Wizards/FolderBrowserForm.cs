@@ -435,11 +435,12 @@ namespace Devart.DbForge.Wizards
 		    }
 
 		    // Tag holds the caption from before the timer changed it. It is put back and cleared
-		    // so AfterSelect stops trimming the path.
+		    // so AfterSelect stops trimming the path. A load done before the timer fired left
+		    // Tag null and the caption as it was.
 		    if (this.parentNode != null)
 			{
 				string text = this.parentNode.Tag as string;
-				if (this.parentNode.Text != text)
+				if (text != null && this.parentNode.Text != text)
 				{
 					this.parentNode.Text = text;
 					// Runs on the worker thread. A null result marks a cancelled load, which the
