@@ -36,6 +36,7 @@ namespace Program.Tests.Controls
 			ServiceManager.AddService(typeof(IImageRepository).GUID, new FakeImages());
 			ServiceManager.AddService(typeof(IStatusBarService).GUID, StatusBar);
 			ServiceManager.AddService(typeof(IWindowService).GUID, Windows);
+			ServiceManager.AddService(typeof(IVisualStyleService).GUID, new Devart.Common.Themes.VisualStyleService());
 		}
 
 		/// <summary>

@@ -6,7 +6,8 @@ using Xunit;
 namespace Program.Tests.Editor
 {
 	/// <summary>
-	/// The code editor dialog: its editor comes from the text editor service and takes snippets.
+	/// The code editor dialog, as the text editor service hands it out: its editor comes from the
+	/// same service and takes snippets.
 	/// </summary>
 	[Collection("Shell")]
 	public class CodeEditorFormTests
@@ -15,7 +16,7 @@ namespace Program.Tests.Editor
 		public void FormsCodeEditorInsertsSnippetsAtTheCaretUnlessReadOnly()
 		{
 			using (EditorHost host = EditorHost.Start())
-			using (CodeEditorForm form = new CodeEditorForm())
+			using (CodeEditorForm form = Assert.IsType<CodeEditorForm>(ServiceManager.TextEditors.CreateCodeEditorForm()))
 			{
 				ICodeEditorForm dialog = form;
 				CodeEditor editor = Assert.IsType<CodeEditor>(dialog.Editor);
