@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Text;
 
 namespace Devart.Shell.Utils
@@ -173,8 +174,9 @@ namespace Devart.Shell.Utils
 			for (int i = 1; i < tokens.Count; i++)
 			{
 				string token = tokens[i].Key;
-				// A quoted word starting with the switch character is a bare word, not a switch.
-				if (token.Length > 0 && token[0] == switchChar && !tokens[i].Value)
+				// A quoted word starting with the switch character is a bare word, not a switch, and
+				// so is a word whose name holds a path separator (an absolute path such as /srv/a.txt).
+				if (token.Length > 0 && token[0] == switchChar && !tokens[i].Value && !IsPath(token))
 				{
 					string name = token.Substring(1);
 					string value = null;
@@ -200,6 +202,17 @@ namespace Devart.Shell.Utils
 					unnamed.Attributes.Add(new CommandLineOption(string.Empty, token, switchChar, valueSeparator));
 				}
 			}
+		}
+
+		/// <summary>
+		/// True when the name part of the word (after the switch character, before any value
+		/// separator) holds a path separator.
+		/// </summary>
+		private bool IsPath(string token)
+		{
+			int separator = token.IndexOf(valueSeparator);
+			string name = separator > 0 ? token.Substring(1, separator - 1) : token.Substring(1);
+			return name.IndexOfAny(new char[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) >= 0;
 		}
 
 		/// <summary>
