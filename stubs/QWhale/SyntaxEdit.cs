@@ -41,6 +41,7 @@ namespace QWhale.Editor
 		protected Point incrSearchPosition;
 		protected Match searchMatch;
 		protected string searchText;
+		private Regex searchExpression;
 
 		private ITextSource source;
 		private Selection selection;
@@ -1156,13 +1157,15 @@ namespace QWhale.Editor
 			return hits;
 		}
 
-		/// <summary>Finds the next match from SearchPos (wrapping round the scope), selects it and moves the caret to it.</summary>
+		/// <summary>Finds the next match from SearchPos (wrapping round the scope), selects it and moves the caret to it. The text
+		/// and expression are kept for FindNext, FindPrevious and ReplaceCurrent.</summary>
 		protected virtual bool DoFind(string str, SearchOptions options, Regex expression, bool silent)
 		{
 			searchOptions = options;
 			if (string.IsNullOrEmpty(str) && expression == null)
 				return false;
 			searchText = str;
+			searchExpression = expression;
 			bool backward = (options & SearchOptions.BackwardSearch) != 0;
 			Point from = searchPos;
 			if (firstSearch)
@@ -1215,12 +1218,12 @@ namespace QWhale.Editor
 
 		public virtual bool FindNext()
 		{
-			return DoFind(searchText, searchOptions & ~SearchOptions.BackwardSearch, null, false);
+			return DoFind(searchText, searchOptions & ~SearchOptions.BackwardSearch, searchExpression, false);
 		}
 
 		public virtual bool FindPrevious()
 		{
-			return DoFind(searchText, searchOptions | SearchOptions.BackwardSearch, null, false);
+			return DoFind(searchText, searchOptions | SearchOptions.BackwardSearch, searchExpression, false);
 		}
 
 		public virtual string GetTextToSearchAtCursor()
@@ -1271,7 +1274,7 @@ namespace QWhale.Editor
 			if (match != null && !selection.IsEmpty && string.Equals(selection.SelectedText, match.Value,
 				(options & SearchOptions.CaseSensitive) != 0 ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
 				replaced = DoReplace(searchText, replaceWith, options, match) == DialogResult.Yes;
-			DoFind(searchText, options, null, true);
+			DoFind(searchText, options, searchExpression, true);
 			return replaced;
 		}
 

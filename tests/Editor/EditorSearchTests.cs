@@ -47,6 +47,27 @@ namespace Program.Tests.Editor
 			}
 		}
 
+		/// <summary>
+		/// As Find and Replace hands it over with "Use: Regular expressions": the expression, with
+		/// the pattern flag the text search options carry. Find Next goes on with the expression.
+		/// </summary>
+		[Fact]
+		public void FindNextGoesOnWithTheRegularExpressionOfTheFind()
+		{
+			using (EditorHost host = EditorHost.Start())
+			using (ShellTextEditor editor = EditorHost.CreateEditor())
+			{
+				editor.Text = "little fox" + NL + "second lane forward";
+				ISearchable search = (ISearchable)editor.SearchTarget;
+				Regex expression = new Regex("l[a-z]+e [ft]", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+				Assert.True(search.Find("l[a-z]+e [ft]", TextSearchOptions.UseWildcards, expression));
+				Assert.Equal("little f", editor.SyntaxEdit.Selection.SelectedText);
+
+				Assert.True(search.FindNext());
+				Assert.Equal("lane f", editor.SyntaxEdit.Selection.SelectedText);
+			}
+		}
+
 		[Fact]
 		public void FindPreviousSearchesBackOnceAndLeavesTheSearchGoingForward()
 		{
