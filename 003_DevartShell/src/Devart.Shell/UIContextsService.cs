@@ -1,14 +1,17 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using Devart.Shell.Data;
 
 namespace Devart.Shell
 {
 	/// <summary>
 	/// Keeps the registered UI contexts and which of them are active. Changes made while
-	/// suspended are applied together when the suspense ends.
+	/// suspended are applied together when the suspense ends. The contexts and the bars they
+	/// show, registered by the modules' SetupUI, are kept in the UI cache.
 	/// </summary>
-	public class UIContextsService : IUIContextsService, IService
+	public class UIContextsService : IUIContextsService, IService, ICacheable
 	{
 		#region UIContext
 		protected class UIContext : IUIContext
@@ -140,5 +143,38 @@ namespace Devart.Shell
 			contexts.Clear();
 			activeContexts.Clear();
 		}
+
+		#region ICacheable
+		public void SaveToCache(Stream stream)
+		{
+			StreamHelper.WriteInt(stream, contexts.Count);
+			foreach (UIContext context in contexts.Values)
+			{
+				StreamHelper.WriteString(stream, context.Name);
+				StreamHelper.WriteString(stream, context.Id.ToString());
+				StreamHelper.WriteInt(stream, context.CommandBars.Count);
+				foreach (object bar in context.CommandBars)
+					StreamHelper.WriteString(stream, bar is ICommandBar ? ((ICommandBar)bar).Name : (string)bar);
+			}
+		}
+
+		public void LoadFromCache(Stream stream)
+		{
+			int count = StreamHelper.ReadInt(stream);
+			for (int i = 0; i < count; i++)
+			{
+				string name = StreamHelper.ReadString(stream);
+				RegisterUIContext(name, new Guid(StreamHelper.ReadString(stream)));
+				int bars = StreamHelper.ReadInt(stream);
+				for (int j = 0; j < bars; j++)
+					SetCommandBarAutoVisibility(name, StreamHelper.ReadString(stream));
+			}
+		}
+
+		public void DiscardLoadedData()
+		{
+			Unload();
+		}
+		#endregion
 	}
 }

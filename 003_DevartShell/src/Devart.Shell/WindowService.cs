@@ -390,7 +390,7 @@ namespace Devart.Shell
 		{
 			if (string.IsNullOrEmpty(context))
 				return;
-			IUIContextsService contexts = ServiceManager.TryGetService<IUIContextsService>();
+			IUIContextsService contexts = ServiceManager.GetService<IUIContextsService>();
 			if (contexts != null)
 				contexts.SetUIContextActive(context, active);
 		}
