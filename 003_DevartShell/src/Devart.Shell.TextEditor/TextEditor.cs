@@ -249,12 +249,17 @@ namespace Devart.Shell.TextEditor
 		}
 
 		/// <summary>
-		/// Called by the source notifier for each change of the text.
+		/// Called by the source notifier for each change of the text. The first edit tells the
+		/// document's window, which marks the tab.
 		/// </summary>
 		internal void OnTextChanged(object sender, PositionChangedEventArgs e)
 		{
-			if (e.Reason != UpdateReason.Navigate && e.Reason != UpdateReason.Other)
+			if (e.Reason != UpdateReason.Navigate && e.Reason != UpdateReason.Other && !modified)
+			{
 				modified = true;
+				if (document != null && document.Window != null)
+					document.Window.OnDocumentStateChanged();
+			}
 			if (TextChanged != null)
 				TextChanged(sender, new TextChangedEventArgs(syntaxEdit.Source.Position, e.DeltaX, e.DeltaY));
 		}
