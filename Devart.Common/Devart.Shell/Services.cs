@@ -372,6 +372,11 @@ namespace Devart.Shell
 	{
 		void SetText(string text);
 		void SetText(string text, Color foreColor, Color backColor);
+		/// <summary>
+		/// Shows the caret of the active text editor: 1-based line, column (tabs expanded) and
+		/// character.
+		/// </summary>
+		void SetLineColumnChar(int line, int column, int character);
 	}
 
 	/// <summary>

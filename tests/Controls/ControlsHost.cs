@@ -127,6 +127,7 @@ namespace Program.Tests.Controls
 		public bool Highlighted;
 		public void SetText(string text) { Text = text; Highlighted = false; }
 		public void SetText(string text, Color foreColor, Color backColor) { Text = text; Highlighted = true; }
+		public void SetLineColumnChar(int line, int column, int character) { }
 	}
 
 	/// <summary>

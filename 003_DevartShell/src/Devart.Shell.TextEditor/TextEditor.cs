@@ -266,8 +266,21 @@ namespace Devart.Shell.TextEditor
 
 		protected virtual void OnCaretPositionChanged(CaretPositionChangedEventArgs e)
 		{
+			ShowCaretPosition();
 			if (CaretPositionChanged != null)
 				CaretPositionChanged(this, e);
+		}
+
+		/// <summary>
+		/// The active editor's caret goes to the status bar.
+		/// </summary>
+		internal void ShowCaretPosition()
+		{
+			ITextEditorService editors = ServiceManager.TryGetService<ITextEditorService>();
+			if (editors == null || editors.ActiveEditor != this || ServiceManager.StatusBar == null)
+				return;
+			Point position = syntaxEdit.Position;
+			ServiceManager.StatusBar.SetLineColumnChar(position.Y + 1, syntaxEdit.DisplayLines.PointToDisplayPoint(position).X + 1, position.X + 1);
 		}
 
 		private void syntaxEdit_MouseDown(object sender, MouseEventArgs e)
@@ -670,6 +683,8 @@ namespace Devart.Shell.TextEditor
 				if (activeEditor == value)
 					return;
 				activeEditor = value;
+				if (value is TextEditor)
+					((TextEditor)value).ShowCaretPosition();
 				if (ActiveEditorChanged != null)
 					ActiveEditorChanged(this, EventArgs.Empty);
 			}
