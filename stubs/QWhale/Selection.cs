@@ -108,6 +108,18 @@ namespace QWhale.Editor
 			owner.Position = to;
 		}
 
+		/// <summary>Indents the selected lines (the caret's line when nothing is selected) by one tab stop.</summary>
+		public void Indent()
+		{
+			owner.IndentSelection(false);
+		}
+
+		/// <summary>Takes one tab stop of indent off the selected lines (the caret's line when nothing is selected).</summary>
+		public void Unindent()
+		{
+			owner.IndentSelection(true);
+		}
+
 		/// <summary>Takes the caret as the point the next mouse or keyboard selection starts from.</summary>
 		public void UpdateSelStart(bool keepSelection)
 		{

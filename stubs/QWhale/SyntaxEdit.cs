@@ -742,13 +742,16 @@ namespace QWhale.Editor
 			firstSearch = true;
 		}
 
-		private void IndentSelection(bool outdent)
+		/// <summary>Indents (or outdents) the selected lines by one tab stop; the caret's line when nothing is selected.</summary>
+		internal void IndentSelection(bool outdent)
 		{
 			if (ReadOnly)
 				return;
-			Rectangle r = selection.SelectionRect;
+			Rectangle r = selection.IsEmpty ? new Rectangle(Position, Size.Empty) : selection.SelectionRect;
 			int last = r.Bottom > r.Top && r.Right == 0 && !selection.IsEmpty ? r.Bottom - 1 : r.Bottom;
 			string indent = Lines.UseSpaces ? new string(' ', Lines.TabStops[0]) : "\t";
+			// The caret stays with its text: as far from the end of its line as before.
+			int fromEnd = Lines[Position.Y].Length - Position.X;
 			source.BeginUpdate(UpdateReason.InsertBlock);
 			try
 			{
@@ -769,6 +772,7 @@ namespace QWhale.Editor
 			{
 				source.EndUpdate();
 			}
+			Position = new Point(Math.Max(0, Lines[Position.Y].Length - fromEnd), Position.Y);
 			if (r.Top != last || !selection.IsEmpty)
 				selection.SetSelection(SelectionType.Stream, new Point(0, r.Top), new Point(Lines[last].Length, last));
 		}
@@ -1534,6 +1538,9 @@ namespace QWhale.Editor
 					string visible = disp.Length > originX ? disp.Substring(originX) : string.Empty;
 					if (visible.Length > 0)
 						TextRenderer.DrawText(g, visible, Font, new Point(left, y), ForeColor, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
+					string marks = whiteSpace.Visible ? WhiteSpaceMarks(line) : string.Empty;
+					if (marks.Length > originX)
+						TextRenderer.DrawText(g, marks.Substring(originX), Font, new Point(left, y), whiteSpace.SymbolColor, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
 					DrawInfo info = new DrawInfo { Line = line, Char = originX, Text = visible };
 					RaiseCustomDraw(new CustomDrawEventArgs(painter, new Rectangle(left, y, painter.StringWidth(visible), lh), DrawStage.After,
 						DrawState.Text, info));
@@ -1552,6 +1559,19 @@ namespace QWhale.Editor
 				painter.Graphics = null;
 			}
 			base.OnPaint(e);
+		}
+
+		/// <summary>The line's display columns with a dot for each space, an arrow for each tab and blanks for the rest.</summary>
+		private string WhiteSpaceMarks(int line)
+		{
+			string text = Lines[line];
+			StringBuilder marks = new StringBuilder();
+			for (int i = 0; i < text.Length; i++)
+			{
+				marks.Append(text[i] == ' ' ? '\u00B7' : text[i] == '\t' ? '\u2192' : ' ');
+				marks.Append(' ', Math.Max(0, displayLines.PointToDisplayPoint(i + 1, line).X - marks.Length));
+			}
+			return marks.ToString().TrimEnd(' ');
 		}
 
 		private void FillSpan(Graphics g, Color color, int line, Point first, Point last, int y, int left, int lh, Rectangle client)

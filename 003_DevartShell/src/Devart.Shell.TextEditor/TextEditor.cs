@@ -374,6 +374,14 @@ namespace Devart.Shell.TextEditor
 			commandTarget.RegisterCommandHandlers("ShowLineNumbers", "TextEditor", ShowLineNumbers_Invoke, ShowLineNumbers_Update);
 			commandTarget.RegisterCommandHandlers("MakeUpper", "TextEditor", MakeUpper_Invoke, Selection_Update);
 			commandTarget.RegisterCommandHandlers("MakeLower", "TextEditor", MakeLower_Invoke, Selection_Update);
+			commandTarget.RegisterCommandHandlers("NextBookmark", "TextEditor", GoToBookmark_Invoke, Bookmarks_Update);
+			commandTarget.RegisterCommandHandlers("PrevBookmark", "TextEditor", GoToBookmark_Invoke, Bookmarks_Update);
+			commandTarget.RegisterCommandHandlers("ClearBookmarks", "TextEditor", ClearBookmarks_Invoke, Bookmarks_Update);
+			commandTarget.RegisterCommandHandlers("ViewSpaces", "TextEditor", ViewSpaces_Invoke, ViewSpaces_Update);
+			commandTarget.RegisterCommandHandlers("IncreaseIndent", "TextEditor", Indent_Invoke, Indent_Update);
+			commandTarget.RegisterCommandHandlers("DecreaseIndent", "TextEditor", Indent_Invoke, Indent_Update);
+			commandTarget.RegisterCommandHandlers("GotoLine", "TextEditor", GotoLine_Invoke, null);
+			commandTarget.RegisterCommandHandlers("SelectAll", "Standard", SelectAll_Invoke, null);
 		}
 
 		public void RegisterCommandHandlers(string commandName, string commandGroup, CommandHandler invoke, CommandHandler update)
@@ -454,6 +462,95 @@ namespace Devart.Shell.TextEditor
 			string text = syntaxEdit.Selection.SelectedText;
 			syntaxEdit.Selection.SelectedText = upper ? text.ToUpper(System.Globalization.CultureInfo.CurrentCulture) : text.ToLower(System.Globalization.CultureInfo.CurrentCulture);
 			syntaxEdit.Selection.SetSelection(SelectionType.Stream, start, end);
+		}
+
+		/// <summary>
+		/// The bookmarks ToggleBookmark set (index int.MaxValue), by line.
+		/// </summary>
+		private List<BookMark> GetBookmarks()
+		{
+			List<BookMark> bookmarks = new List<BookMark>();
+			foreach (BookMark bookmark in syntaxEdit.Source.BookMarks)
+				if (bookmark.Index == int.MaxValue)
+					bookmarks.Add(bookmark);
+			bookmarks.Sort(delegate(BookMark x, BookMark y) { return x.Line.CompareTo(y.Line); });
+			return bookmarks;
+		}
+
+		private void Bookmarks_Update(ICommand command, ref CommandStatus status, object instance)
+		{
+			command.Enabled = GetBookmarks().Count > 0;
+		}
+
+		/// <summary>
+		/// Next and Previous Bookmark: the caret goes to the first bookmark after (or the last before)
+		/// its line, going round at the end.
+		/// </summary>
+		private void GoToBookmark_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			List<BookMark> bookmarks = GetBookmarks();
+			bool next = command.Name == "NextBookmark";
+			int line = CaretPosition.Y;
+			int index = next ? bookmarks.FindIndex(delegate(BookMark b) { return b.Line > line; }) : bookmarks.FindLastIndex(delegate(BookMark b) { return b.Line < line; });
+			if (index < 0)
+				index = next ? 0 : bookmarks.Count - 1;
+			if (bookmarks.Count > 0)
+				MoveCaret(new Point(bookmarks[index].Pos, bookmarks[index].Line));
+		}
+
+		private void ClearBookmarks_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			foreach (BookMark bookmark in GetBookmarks())
+				syntaxEdit.Source.BookMarks.ToggleBookMark(new Point(bookmark.Pos, bookmark.Line), int.MaxValue);
+		}
+
+		private void ViewSpaces_Update(ICommand command, ref CommandStatus status, object instance)
+		{
+			command.Checked = syntaxEdit.WhiteSpace.Visible;
+		}
+
+		private void ViewSpaces_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			syntaxEdit.WhiteSpace.Visible = !syntaxEdit.WhiteSpace.Visible;
+		}
+
+		private void Indent_Update(ICommand command, ref CommandStatus status, object instance)
+		{
+			command.Enabled = !ReadOnly;
+		}
+
+		/// <summary>
+		/// Increase and Decrease Indent, on the selected lines or the caret's line.
+		/// </summary>
+		private void Indent_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			if (command.Name == "IncreaseIndent")
+				syntaxEdit.Selection.Indent();
+			else
+				syntaxEdit.Selection.Unindent();
+		}
+
+		/// <summary>
+		/// Asks for a line number and moves the caret to the start of that line.
+		/// </summary>
+		private void GotoLine_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			using (GoToLineForm form = new GoToLineForm(CaretPosition.Y + 1, LinesCount))
+			{
+				if (form.ShowDialog(FindForm()) == DialogResult.OK)
+					MoveCaret(new Point(0, form.Line - 1));
+			}
+		}
+
+		private void SelectAll_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			syntaxEdit.SelectAll();
+		}
+
+		private void MoveCaret(Point position)
+		{
+			CaretPosition = position;
+			syntaxEdit.MakeVisible(position, true);
 		}
 		#endregion
 

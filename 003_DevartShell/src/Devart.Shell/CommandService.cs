@@ -117,7 +117,7 @@ namespace Devart.Shell
 	#region CommandService
 	/// <summary>
 	/// Keeps the commands by group and name and routes them: the active window (and the control
-	/// it hosts) first, then the module registered for the command's group, then the shell. The
+	/// it hosts, or the control of a document window's active view) first, then the module registered for the command's group, then the shell. The
 	/// first target that does not answer NotSupported decides; filters on those targets act
 	/// inside their own CommandTargetHelper.
 	/// </summary>
@@ -238,6 +238,9 @@ namespace Devart.Shell
 				IToolWindow toolWindow = window as IToolWindow;
 				if (toolWindow != null)
 					AddTarget(targets, toolWindow.HostedControl as ICommandTarget);
+				IDocumentWindow documentWindow = window as IDocumentWindow;
+				if (documentWindow != null && documentWindow.ActiveView != null)
+					AddTarget(targets, documentWindow.ActiveView.Control as ICommandTarget);
 			}
 			Guid moduleId = GetCommandGroupModule(command.Group);
 			if (moduleId != Guid.Empty)

@@ -28,6 +28,14 @@ namespace Devart.Shell {
 			get { return ResourceManager.GetString("AutoCompletionAction", resourceCulture); }
 		}
 
+		internal static string ButtonCancel {
+			get { return ResourceManager.GetString("ButtonCancel", resourceCulture); }
+		}
+
+		internal static string ButtonOK {
+			get { return ResourceManager.GetString("ButtonOK", resourceCulture); }
+		}
+
 		internal static string EditAdvancedBar_DisplayName {
 			get { return ResourceManager.GetString("EditAdvancedBar_DisplayName", resourceCulture); }
 		}
@@ -162,6 +170,14 @@ namespace Devart.Shell {
 
 		internal static string EnterValidTabSize {
 			get { return ResourceManager.GetString("EnterValidTabSize", resourceCulture); }
+		}
+
+		internal static string GoToLineCaption {
+			get { return ResourceManager.GetString("GoToLineCaption", resourceCulture); }
+		}
+
+		internal static string GoToLineLabel {
+			get { return ResourceManager.GetString("GoToLineLabel", resourceCulture); }
 		}
 
 		internal static string ShowLineNumbersCmdText {
