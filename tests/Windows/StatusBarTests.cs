@@ -75,7 +75,7 @@ namespace Program.Tests.Windows
 			options.FinishEditGroup("Shell", true);
 		}
 
-		private static List<string> Shown(Control form)
+		internal static List<string> Shown(Control form)
 		{
 			List<string> shown = new List<string>();
 			foreach (ToolStrip strip in StudioWindowRun.Strips(form))

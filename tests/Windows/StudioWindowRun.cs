@@ -21,6 +21,15 @@ namespace Program.Tests.Windows
 	{
 		public static void Run(StudioHost host, params Func<MainForm, bool>[] steps)
 		{
+			Run(host, null, steps);
+		}
+
+		/// <summary>
+		/// As Run, with the arguments after "Studio.exe" parsed by the shell as the process's command
+		/// line (null: none).
+		/// </summary>
+		public static void Run(StudioHost host, string arguments, params Func<MainForm, bool>[] steps)
+		{
 			List<Exception> reported = new List<Exception>();
 			Exception failure = null;
 			int next = 0;
@@ -85,7 +94,11 @@ namespace Program.Tests.Windows
 			guard.Start();
 			try
 			{
-				StudioShell.Start(host.CreateParameters(GUIMode.Windows));
+				if (arguments == null)
+					StudioShell.Start(host.CreateParameters(GUIMode.Windows));
+				else
+					using (StudioShell shell = new CommandLineStudioShell(host.CreateParameters(GUIMode.Windows), "\"Studio.exe\" " + arguments))
+						shell.Start();
 			}
 			finally
 			{
