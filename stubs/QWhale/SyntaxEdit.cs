@@ -41,6 +41,7 @@ namespace QWhale.Editor
 		protected Point incrSearchPosition;
 		protected Match searchMatch;
 		protected string searchText;
+		private Regex searchExpression;
 
 		private ITextSource source;
 		private Selection selection;
@@ -741,13 +742,16 @@ namespace QWhale.Editor
 			firstSearch = true;
 		}
 
-		private void IndentSelection(bool outdent)
+		/// <summary>Indents (or outdents) the selected lines by one tab stop; the caret's line when nothing is selected.</summary>
+		internal void IndentSelection(bool outdent)
 		{
 			if (ReadOnly)
 				return;
-			Rectangle r = selection.SelectionRect;
+			Rectangle r = selection.IsEmpty ? new Rectangle(Position, Size.Empty) : selection.SelectionRect;
 			int last = r.Bottom > r.Top && r.Right == 0 && !selection.IsEmpty ? r.Bottom - 1 : r.Bottom;
 			string indent = Lines.UseSpaces ? new string(' ', Lines.TabStops[0]) : "\t";
+			// The caret stays with its text: as far from the end of its line as before.
+			int fromEnd = Lines[Position.Y].Length - Position.X;
 			source.BeginUpdate(UpdateReason.InsertBlock);
 			try
 			{
@@ -768,6 +772,7 @@ namespace QWhale.Editor
 			{
 				source.EndUpdate();
 			}
+			Position = new Point(Math.Max(0, Lines[Position.Y].Length - fromEnd), Position.Y);
 			if (r.Top != last || !selection.IsEmpty)
 				selection.SetSelection(SelectionType.Stream, new Point(0, r.Top), new Point(Lines[last].Length, last));
 		}
@@ -1156,13 +1161,15 @@ namespace QWhale.Editor
 			return hits;
 		}
 
-		/// <summary>Finds the next match from SearchPos (wrapping round the scope), selects it and moves the caret to it.</summary>
+		/// <summary>Finds the next match from SearchPos (wrapping round the scope), selects it and moves the caret to it. The text
+		/// and expression are kept for FindNext, FindPrevious and ReplaceCurrent.</summary>
 		protected virtual bool DoFind(string str, SearchOptions options, Regex expression, bool silent)
 		{
 			searchOptions = options;
 			if (string.IsNullOrEmpty(str) && expression == null)
 				return false;
 			searchText = str;
+			searchExpression = expression;
 			bool backward = (options & SearchOptions.BackwardSearch) != 0;
 			Point from = searchPos;
 			if (firstSearch)
@@ -1215,12 +1222,12 @@ namespace QWhale.Editor
 
 		public virtual bool FindNext()
 		{
-			return DoFind(searchText, searchOptions & ~SearchOptions.BackwardSearch, null, false);
+			return DoFind(searchText, searchOptions & ~SearchOptions.BackwardSearch, searchExpression, false);
 		}
 
 		public virtual bool FindPrevious()
 		{
-			return DoFind(searchText, searchOptions | SearchOptions.BackwardSearch, null, false);
+			return DoFind(searchText, searchOptions | SearchOptions.BackwardSearch, searchExpression, false);
 		}
 
 		public virtual string GetTextToSearchAtCursor()
@@ -1271,7 +1278,7 @@ namespace QWhale.Editor
 			if (match != null && !selection.IsEmpty && string.Equals(selection.SelectedText, match.Value,
 				(options & SearchOptions.CaseSensitive) != 0 ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
 				replaced = DoReplace(searchText, replaceWith, options, match) == DialogResult.Yes;
-			DoFind(searchText, options, null, true);
+			DoFind(searchText, options, searchExpression, true);
 			return replaced;
 		}
 
@@ -1531,6 +1538,9 @@ namespace QWhale.Editor
 					string visible = disp.Length > originX ? disp.Substring(originX) : string.Empty;
 					if (visible.Length > 0)
 						TextRenderer.DrawText(g, visible, Font, new Point(left, y), ForeColor, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
+					string marks = whiteSpace.Visible ? WhiteSpaceMarks(line) : string.Empty;
+					if (marks.Length > originX)
+						TextRenderer.DrawText(g, marks.Substring(originX), Font, new Point(left, y), whiteSpace.SymbolColor, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
 					DrawInfo info = new DrawInfo { Line = line, Char = originX, Text = visible };
 					RaiseCustomDraw(new CustomDrawEventArgs(painter, new Rectangle(left, y, painter.StringWidth(visible), lh), DrawStage.After,
 						DrawState.Text, info));
@@ -1549,6 +1559,19 @@ namespace QWhale.Editor
 				painter.Graphics = null;
 			}
 			base.OnPaint(e);
+		}
+
+		/// <summary>The line's display columns with a dot for each space, an arrow for each tab and blanks for the rest.</summary>
+		private string WhiteSpaceMarks(int line)
+		{
+			string text = Lines[line];
+			StringBuilder marks = new StringBuilder();
+			for (int i = 0; i < text.Length; i++)
+			{
+				marks.Append(text[i] == ' ' ? '\u00B7' : text[i] == '\t' ? '\u2192' : ' ');
+				marks.Append(' ', Math.Max(0, displayLines.PointToDisplayPoint(i + 1, line).X - marks.Length));
+			}
+			return marks.ToString().TrimEnd(' ');
 		}
 
 		private void FillSpan(Graphics g, Color color, int line, Point first, Point last, int y, int left, int lh, Rectangle client)
