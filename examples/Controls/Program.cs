@@ -103,6 +103,13 @@ namespace ControlsExample
 			status.ForeColor = foreColor;
 			status.BackColor = backColor;
 		}
+
+		/// <summary>
+		/// The caret of the code editor dialog's editor: the example shows no caret position.
+		/// </summary>
+		public void SetLineColumnChar(int line, int column, int character)
+		{
+		}
 		#endregion
 
 		#region IWindowService
