@@ -117,9 +117,9 @@ namespace Devart.Shell
 	#region CommandService
 	/// <summary>
 	/// Keeps the commands by group and name and routes them: the active window (and the control
-	/// it hosts, or the control of a document window's active view) first, then the module registered for the command's group, then the shell. The
-	/// first target that does not answer NotSupported decides; filters on those targets act
-	/// inside their own CommandTargetHelper.
+	/// it hosts, or the control of a document window's active view) first, then the module
+	/// registered for the command's group, then the shell. The first target that does not answer
+	/// NotSupported decides; filters on those targets act inside their own CommandTargetHelper.
 	/// </summary>
 	public class CommandService : ICommandService, IService, ICacheable
 	{

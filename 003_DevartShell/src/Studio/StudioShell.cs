@@ -2189,7 +2189,7 @@ namespace Devart.Shell.Studio
 		private static void RecentFile_Update(ICommand command, ref CommandStatus status, object instance)
 		{
 			StringCollection files = ((DocumentService)ServiceManager.Documents).RecentFiles;
-			int index = int.Parse(command.Name.Substring("RecentFile".Length), CultureInfo.InvariantCulture);
+			int index = RecentFileIndex(command);
 			command.Visible = command.Enabled = index < files.Count;
 			if (command.Visible)
 			{
@@ -2199,12 +2199,20 @@ namespace Devart.Shell.Studio
 		}
 
 		/// <summary>
+		/// N of the RecentFileN command.
+		/// </summary>
+		private static int RecentFileIndex(ICommand command)
+		{
+			return int.Parse(command.Name.Substring("RecentFile".Length), CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
 		/// Opens the file; one that is gone is taken out of the list when the user agrees.
 		/// </summary>
 		private void RecentFile_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
 			DocumentService documents = (DocumentService)ServiceManager.Documents;
-			int index = int.Parse(command.Name.Substring("RecentFile".Length), CultureInfo.InvariantCulture);
+			int index = RecentFileIndex(command);
 			string file = documents.RecentFiles[index];
 			if (File.Exists(file))
 				OpenFile(file, null);
