@@ -97,11 +97,17 @@ namespace Program.Tests.Shell
 		}
 
 		/// <summary>
+		/// The shell's product (ShellInitParameters.ProductInfo); none unless given to Start.
+		/// </summary>
+		public IProductInfo ProductInfo;
+
+		/// <summary>
 		/// Registers the shell's services and starts the shell.
 		/// </summary>
-		public static ShellHost Start()
+		public static ShellHost Start(IProductInfo productInfo = null)
 		{
 			ShellHost host = new ShellHost();
+			host.ProductInfo = productInfo;
 			try
 			{
 				foreach (Type service in ShellServices)
@@ -141,6 +147,7 @@ namespace Program.Tests.Shell
 			parameters.ApplicationName = "ProgramTests";
 			parameters.RegistryRoot = Root;
 			parameters.IdeType = IdeType.Studio;
+			parameters.ProductInfo = ProductInfo;
 			return new TestShell(parameters);
 		}
 

@@ -3,10 +3,10 @@ using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Devart.Shell;
 using Program.Tests.Shell;
-using Program.Tests.Studio;
 using Xunit;
 
 namespace Program.Tests.Windows
@@ -15,9 +15,9 @@ namespace Program.Tests.Windows
 	public class UpdateCheckTests
 	{
 		/// <summary>
-		/// The check on a running Studio asks the update server stand-in on a free local port: a
-		/// newer version in its folder opens the update window with that version and the update
-		/// file; the same version ends the check with no window and nothing in the Error List.
+		/// The check asks the update server stand-in on a free local port: a newer version in its
+		/// folder opens the update window with that version and the update file; the same version
+		/// ends the check with no window and nothing in the Error List.
 		/// </summary>
 		[Fact]
 		public void TheCheckOffersANewerVersionOfTheServerAndNotTheSame()
@@ -27,33 +27,41 @@ namespace Program.Tests.Windows
 			string versionFile = Path.Combine(folder, UpdateServer.Server.VersionFileName);
 			File.WriteAllText(versionFile, "1.2.0.0");
 			File.WriteAllText(Path.Combine(folder, "StudioSetup.exe"), "setup");
+			string shown = null;
+			SynchronizationContext previousContext = SynchronizationContext.Current;
 			try
 			{
-				using (StudioHost host = new StudioHost())
 				using (UpdateServer.Server server = new UpdateServer.Server(folder, FreePort()))
+				using (ShellHost host = ShellHost.Start(new UpdateProduct(server.Prefix)))
+				using (Control thread = new Control())
+				using (System.Windows.Forms.Timer closeUpdateWindow = new System.Windows.Forms.Timer())
 				{
-					UpdateProduct product = new UpdateProduct(server.Prefix);
-					string shown = null;
-					StudioWindowRun.Run(host,
-						StudioWindowRun.Do(delegate { UpdateHelper.CheckUpdates(product, true); }),
-						delegate { return (shown = UpdateWindowText(true)) != null; },
-						StudioWindowRun.Do(delegate
-						{
-							Assert.Contains("1.2.0.0", shown);
-							Assert.Contains("StudioSetup.exe", shown);
-							File.WriteAllText(versionFile, "1.0.0.0");
-							UpdateHelper.CheckUpdates(product, true);
-						}),
-						delegate { return !UpdateHelper.CheckUpdatesStarted; },
-						StudioWindowRun.Do(delegate
-						{
-							Assert.Null(UpdateWindowText(false));
-							Assert.Equal(0, ServiceManager.ErrorList.Count);
-						}));
+					// The downloads complete on this thread (the control's), as on the program's UI
+					// thread; the update window they open is read and closed from its modal loop.
+					Assert.NotEqual(IntPtr.Zero, thread.Handle);
+					SynchronizationContext.SetSynchronizationContext(new ControlContext(thread));
+					closeUpdateWindow.Interval = 30;
+					closeUpdateWindow.Tick += delegate { shown = UpdateWindowText(true) ?? shown; };
+					closeUpdateWindow.Start();
+					IProductInfo product = host.ProductInfo;
+
+					UpdateHelper.CheckUpdates(product, true);
+					Assert.True(ShellHost.Pump(delegate { return shown != null; }));
+					Assert.Contains("1.2.0.0", shown);
+					Assert.Contains("StudioSetup.exe", shown);
+
+					shown = null;
+					File.WriteAllText(versionFile, "1.0.0.0");
+					UpdateHelper.CheckUpdates(product, true);
+					Assert.True(ShellHost.Pump(delegate { return !UpdateHelper.CheckUpdatesStarted; }));
+					Application.DoEvents();
+					Assert.Null(shown);
+					Assert.Equal(0, ServiceManager.ErrorList.Count);
 				}
 			}
 			finally
 			{
+				SynchronizationContext.SetSynchronizationContext(previousContext);
 				Directory.Delete(folder, true);
 			}
 		}
@@ -96,6 +104,30 @@ namespace Program.Tests.Windows
 				return text;
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// Posts to the thread of a control: Mono's WindowsFormsSynchronizationContext posts through
+		/// one control of the first thread that used it, which in a test process need not be this one.
+		/// </summary>
+		private sealed class ControlContext : SynchronizationContext
+		{
+			private readonly Control control;
+
+			public ControlContext(Control control)
+			{
+				this.control = control;
+			}
+
+			public override void Post(SendOrPostCallback d, object state)
+			{
+				control.BeginInvoke(d, state);
+			}
+
+			public override SynchronizationContext CreateCopy()
+			{
+				return this;
+			}
 		}
 
 		private static int FreePort()
