@@ -230,8 +230,7 @@ namespace Devart.Shell.Controls
 
 			Color backColor = e.Appearance.BackColor;
 
-			Rectangle rect = new Rectangle(e.Bounds.Left, e.Bounds.Top + e.Appearance.FontHeight * e.Index,
-				e.Bounds.Width, e.Appearance.FontHeight);
+			Rectangle rect = e.Bounds;
 
 			using (Brush backgroundBrush = new SolidBrush(backColor))
 			{

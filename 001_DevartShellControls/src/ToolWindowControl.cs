@@ -185,7 +185,8 @@ namespace Devart.Shell.Controls {
     }
 
     /// <summary>
-    /// WM_MOUSEACTIVATE raises Activated on any click into the control. When notStudio is set,
+    /// WM_MOUSEACTIVATE raises Activated on any click into the control; so does the focus coming
+    /// into it (OnEnter), for a system that sends no WM_MOUSEACTIVATE. When notStudio is set,
     /// WM_SETFOCUS also raises Enter.
     /// </summary>
     protected override void WndProc(ref Message m) {
@@ -197,6 +198,11 @@ namespace Devart.Shell.Controls {
         OnEnter(EventArgs.Empty);
 
       base.WndProc(ref m);
+    }
+
+    protected override void OnEnter(EventArgs e) {
+      OnActivated();
+      base.OnEnter(e);
     }
 
     protected override bool ProcessKeyPreview(ref Message m) {

@@ -142,7 +142,8 @@ namespace Program.Tests.Windows
 
 		/// <summary>
 		/// The shell starts from its UI cache; a text document made active shows the Text toolbar,
-		/// which the "Text" UI context lists.
+		/// which the "Text" UI context lists. Studio closed with the document open writes the bar
+		/// shown to the layout, yet the next start without a document hides it once it is idle.
 		/// </summary>
 		[Fact]
 		public void TheTextToolbarShowsWithATextDocumentAfterAStartFromTheCache()
@@ -156,6 +157,7 @@ namespace Program.Tests.Windows
 					Open(out editor).Activate();
 					Assert.True(ServiceManager.CommandBars["Text"].Visible);
 				}));
+				StudioWindowRun.Run(host, delegate { return !ServiceManager.CommandBars["Text"].Visible; });
 			}
 		}
 
@@ -172,6 +174,30 @@ namespace Program.Tests.Windows
 				{
 					return ServiceManager.Documents.FindDocument(path) != null;
 				});
+			}
+		}
+
+		/// <summary>
+		/// A name relative to the current folder is opened under its full path, as a file document
+		/// that File > Recent Files lists.
+		/// </summary>
+		[Fact]
+		public void ARelativeNameOnTheCommandLineOpensTheFileByItsFullPath()
+		{
+			string current = Environment.CurrentDirectory;
+			using (StudioHost host = new StudioHost())
+			{
+				Environment.CurrentDirectory = Path.GetDirectoryName(path);
+				try
+				{
+					StudioWindowRun.Run(host, Path.GetFileName(path),
+						delegate { return ServiceManager.Documents.FindDocument(path) != null; },
+						StudioWindowRun.Do(delegate { Assert.Equal(path, ((DocumentService)ServiceManager.Documents).RecentFiles[0]); }));
+				}
+				finally
+				{
+					Environment.CurrentDirectory = current;
+				}
 			}
 		}
 	}

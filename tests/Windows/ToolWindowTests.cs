@@ -125,6 +125,35 @@ namespace Program.Tests.Windows
 		}
 
 		/// <summary>
+		/// The focus coming into a tool window's control from the document, as a click into it brings
+		/// it, raises the control's Activated, by which its tool window makes itself active (Mono's
+		/// X11 driver sends no WM_MOUSEACTIVATE, and its docking windows miss a second click).
+		/// </summary>
+		[Fact]
+		public void TheFocusComingIntoAToolWindowsControlRaisesItsActivated()
+		{
+			string path = Path.GetTempFileName() + ".txt";
+			File.WriteAllText(path, "text");
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					IToolWindow output = ServiceManager.Output.Window;
+					output.Activate();
+					IDocumentWindow document = ServiceManager.UIShell.OpenEditor(path, null, System.Guid.Empty, null, null, null);
+					document.Activate();
+					((Control)document.ActiveView.Control).Focus();
+					bool activated = false;
+					((IToolWindowControl)output.HostedControl).Activated += delegate { activated = true; };
+
+					StudioWindowRun.Find<TextBox>(output.HostedControl, "tbOutput").Focus();
+					Assert.True(activated);
+				}));
+			}
+			File.Delete(path);
+		}
+
+		/// <summary>
 		/// A Layout.xml cut short is not applied: the next start shows the default tool windows, as
 		/// a first start does, and reports no error.
 		/// </summary>

@@ -25,7 +25,7 @@ namespace Devart.Shell.Studio
 			base.OnActiveContextsChanged();
 		}
 
-		private static void UpdateCommandBars(IUIContextCollection active)
+		internal static void UpdateCommandBars(IUIContextCollection active)
 		{
 			ICommandBarService bars = ServiceManager.CommandBars;
 			List<ICommandBar> listed = new List<ICommandBar>();

@@ -469,6 +469,9 @@ namespace Devart.Shell.Studio
 			if (filesToOpen != null)
 				foreach (string fileName in filesToOpen)
 					OpenFile(fileName, null);
+			// The layout loaded at start gave the bars that follow the UI contexts their saved
+			// Visible; the active contexts decide those.
+			StudioUIContextsService.UpdateCommandBars(ServiceManager.UIContexts.ActiveContexts);
 		}
 		#endregion
 
@@ -750,7 +753,7 @@ namespace Devart.Shell.Studio
 			IList<string> arguments = new List<string>(filesToOpenOption.Attributes.Count);
 			foreach (ICommandLineOption attrFile in filesToOpenOption.Attributes)
 			{
-				arguments.Add(attrFile.Value);
+				arguments.Add(Path.GetFullPath(attrFile.Value));
 			}
 
 			if (!((StudioInitParameters)InitParameters).OpenFilesInNewInstance)

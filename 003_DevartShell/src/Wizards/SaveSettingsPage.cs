@@ -88,10 +88,10 @@ namespace Devart.Shell.Wizards {
       ActionType actionType = 
           (ActionType)Wizard.GetProperty("WizardPropertyActionType");
       
-      // For Reset, the resource text set in InitializeStrings stays.
+      // For Export, whose description is hidden, the resource text set in InitializeStrings stays.
       if(actionType == ActionType.Import)
         lbDescription.Text = ShellRes.SaveSettingsPage_lbDescription_Text;
-      else if(actionType == ActionType.Export) 
+      else if(actionType == ActionType.Reset) 
         lbDescription.Text = ShellSR.SaveSettingsPage_lbDescription_TextLoadDefault;
       
       UpdateControls(actionType);

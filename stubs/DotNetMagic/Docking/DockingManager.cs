@@ -983,7 +983,8 @@ namespace Crownwood.DotNetMagic.Docking
 
 		internal void OnWindowLostFocus(Window window)
 		{
-			if (activeWindow == window && !window.ContainsFocus)
+			// Mono raises Leave while the window still holds the focus, so ContainsFocus isn't asked.
+			if (activeWindow == window)
 				activeWindow = null;
 		}
 
