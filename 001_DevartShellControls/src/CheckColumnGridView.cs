@@ -916,9 +916,9 @@ namespace Devart.Shell.Controls
         }
 
         /// <summary>
-        /// Tests whether a point falls inside a column's header check box. The box spans the full
-        /// header row height. It sits at the left edge when the caption is shown and is centred
-        /// otherwise.
+        /// Tests whether a point falls inside a column's header check box. The box spans the
+        /// header's own bounds in height, which start below the group panel when it is shown. It
+        /// sits at the left edge when the caption is shown and is centred otherwise.
         /// </summary>
         private bool CheckBoxHitTest(GridColumn column, Point pt)
         {
@@ -931,11 +931,11 @@ namespace Devart.Shell.Controls
 
             if (column.OptionsColumn.ShowCaption)
             {
-                checkbox = new Rectangle(info.Bounds.X, 0, checkBoxSize, ViewInfo.ColumnRowHeight);
+                checkbox = new Rectangle(info.Bounds.X, info.Bounds.Y, checkBoxSize, info.Bounds.Height);
             }
             else
             {
-                checkbox = new Rectangle(info.Bounds.X + info.Bounds.Width / 2 - checkBoxSize / 2, 0, checkBoxSize, ViewInfo.ColumnRowHeight);
+                checkbox = new Rectangle(info.Bounds.X + info.Bounds.Width / 2 - checkBoxSize / 2, info.Bounds.Y, checkBoxSize, info.Bounds.Height);
             }
 
             return checkbox.Contains(pt);

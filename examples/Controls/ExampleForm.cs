@@ -125,17 +125,20 @@ namespace ControlsExample
 
 			ComboBoxWithActiveItem combo = new ComboBoxWithActiveItem("<New report...>");
 			combo.Clear();
-			// The list is filled when it first drops down; the active item adds a report.
+			List<string> reports = new List<string> { "Monthly", "Yearly" };
+			// The list is refilled from the reports when it drops down; the active item adds a
+			// report, which SetValue puts in the list.
 			combo.Initialize += delegate
 			{
-				combo.Properties.Items.Add("Monthly");
-				combo.Properties.Items.Add("Yearly");
+				combo.Clear();
+				foreach (string report in reports)
+					combo.Properties.Items.Add(report);
 				combo.Initialized = true;
 			};
 			combo.ActiveItemPressed += delegate
 			{
-				string report = "Report " + combo.Properties.Items.Count;
-				combo.Properties.Items.Add(report);
+				string report = "Report " + (reports.Count + 1);
+				reports.Add(report);
 				combo.SetValue(report);
 			};
 			combo.Dock = DockStyle.Top;

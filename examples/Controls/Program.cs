@@ -7,6 +7,7 @@ using System.IO;
 using System.Windows.Forms;
 using Devart.Common.Themes;
 using Devart.Shell;
+using Devart.Shell.ErrorReport;
 using Devart.Shell.TextEditor;
 
 namespace ControlsExample
@@ -17,6 +18,9 @@ namespace ControlsExample
 		private static void Main()
 		{
 			Application.EnableVisualStyles();
+			// The shell's exception handling, as the Studio's start has it: a dialog's
+			// MessageException shows as its message and the dialog stays open.
+			UnhandledExceptionHelper.Initialize(true);
 			ExampleHost.Register();
 			ExampleForm form = new ExampleForm();
 			ServiceManager.MainWindow = form;

@@ -298,7 +298,7 @@ namespace VisualStudioExample
 				uint size;
 				string extension;
 				generator.DefaultExtension(out extension);
-				int result = generator.Generate(fileName, File.ReadAllText(fileName), "App", output, out size, null);
+				int result = generator.Generate(fileName, File.ReadAllText(fileName), (string) project.Properties["DefaultNamespace"], output, out size, null);
 				byte[] bytes = new byte[size];
 				Marshal.Copy(output[0], bytes, 0, bytes.Length);
 				Marshal.FreeCoTaskMem(output[0]);

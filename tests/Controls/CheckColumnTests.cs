@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.Utils.Drawing;
 using DevExpress.XtraEditors.Repository;
@@ -13,8 +14,8 @@ namespace Program.Tests.Controls
 	public class CheckColumnTests : IDisposable
 	{
 		private readonly DataTable table = new DataTable();
-		private readonly GridControl grid = new GridControl();
-		private readonly CheckColumnGridView view = new CheckColumnGridView();
+		private readonly Grid grid = new Grid();
+		private readonly View view = new View();
 		private readonly GridColumn column;
 
 		public CheckColumnTests()
@@ -72,6 +73,14 @@ namespace Program.Tests.Controls
 			view.UpdateCheckStates(column);
 			Assert.Equal(CheckState.Indeterminate, Header.State);
 			Assert.Equal(2, view.GetCheckedCount(column, true));
+
+			// A click on the header's box, below the group panel the grid shows, clears them all.
+			Assert.True(view.OptionsView.ShowGroupPanel);
+			Rectangle header = view.HeaderBounds(column);
+			grid.Click(new Point(header.X + header.Width / 2, header.Y + header.Height / 2));
+			Assert.Equal(CheckState.Unchecked, Header.State);
+			foreach (DataRow row in table.Rows)
+				Assert.Equal(false, row[0]);
 		}
 
 		[Fact]
@@ -179,6 +188,23 @@ namespace Program.Tests.Controls
 			Assert.Same(first, table.Rows[0][0]);
 			Assert.Equal(CheckState.Checked, second.CheckState);
 			Assert.Equal(1, changes);
+		}
+
+		private class Grid : GridControl
+		{
+			public void Click(Point pt)
+			{
+				OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0));
+				OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0));
+			}
+		}
+
+		private class View : CheckColumnGridView
+		{
+			public Rectangle HeaderBounds(GridColumn column)
+			{
+				return ViewInfo.ColumnsInfo[column].Bounds;
+			}
 		}
 
 		private class Checkable : ICheckable

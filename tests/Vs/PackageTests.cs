@@ -104,24 +104,44 @@ namespace Program.Tests.Vs
 			Assert.Equal(1361, frame.Toolbar.ID);
 		}
 
-		[Fact]
-		public void TheEntityFrameworkWizardWritesTheModelAndInstallsItsPackage()
+		/// <summary>
+		/// Runs the Entity Framework add-item wizard as Visual Studio does; returns the model file.
+		/// </summary>
+		private string RunEfWizard(string fileName)
 		{
 			IWizard wizard = (IWizard)Activator.CreateInstance(typeof(EntityDeveloperPackage).Assembly.GetType("Devart.EntityDeveloper.Vs.EfAddItemWizard", true));
 			Dictionary<string, string> replacements = new Dictionary<string, string>();
-			replacements["$rootname$"] = "Model.edml";
+			replacements["$rootname$"] = fileName;
 
 			wizard.RunStarted(fixture.Host.Dte.Object, replacements, WizardRunKind.AsNewItem, new object[0]);
-			ProjectItem item = fixture.Project.AddItem("Model.edml");
+			ProjectItem item = fixture.Project.AddItem(fileName);
 			File.WriteAllText(item.get_FileNames(1), string.Empty);
 			wizard.ProjectItemFinishedGenerating(item);
 			wizard.RunFinished();
+			return File.ReadAllText(item.get_FileNames(1));
+		}
 
-			string model = File.ReadAllText(item.get_FileNames(1));
+		[Fact]
+		public void TheEntityFrameworkWizardWritesTheModelAndInstallsItsPackage()
+		{
+			string model = RunEfWizard("Model.edml");
 			Assert.Contains("EntityFrameworkVersion=\"Version41\"", model);
 			Assert.Contains("TargetFramework=\"Net40\"", model);
 			VisualStudioExample.OutputPane pane = fixture.Host.Output.Panes[NuGetConsole.OutputConsole.PackageManagerPane];
 			Assert.Contains("Installed package 'EntityFramework' 5.0.0 into project 'App'.", pane.Text.ToString());
+
+			// A .NET 3.5 project gets Entity Framework 4, not 4.1.
+			fixture.Project.Properties["TargetFramework"] = 262144;
+			try
+			{
+				model = RunEfWizard("Model35.edml");
+			}
+			finally
+			{
+				fixture.Project.Properties["TargetFramework"] = 262152;
+			}
+			Assert.Contains("EntityFrameworkVersion=\"Version4\"", model);
+			Assert.Contains("TargetFramework=\"Net35\"", model);
 		}
 
 		[Fact]

@@ -8,12 +8,12 @@ namespace EntityDeveloper.EntityFramework
 	/// </summary>
 	public enum EntityFrameworkVersion
 	{
-		Version1 = 1,
-		Version4 = 4,
-		// EF 4.1 runs on the EF4 runtime and its providers.
-		Version41 = Version4,
-		Version5 = 5,
-		Version6 = 6
+		// Ten times the version, so that 4.1 has its own value between 4 and 5.
+		Version1 = 10,
+		Version4 = 40,
+		Version41 = 41,
+		Version5 = 50,
+		Version6 = 60
 	}
 
 	/// <summary>

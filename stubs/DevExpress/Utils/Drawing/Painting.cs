@@ -161,10 +161,14 @@ namespace DevExpress.Utils.Drawing
 				state |= ButtonState.Inactive;
 			if ((e.State & ObjectState.Pressed) != 0)
 				state |= ButtonState.Pushed;
+			// The box (13 px, less in a smaller rectangle) sits at the rectangle's left edge,
+			// centred in its height: a group row hands in the row from the check column's left.
+			int size = Math.Min(13, Math.Min(e.Bounds.Width, e.Bounds.Height));
+			Rectangle box = new Rectangle(e.Bounds.X, e.Bounds.Y + (e.Bounds.Height - size) / 2, size, size);
 			if (args.CheckState == CheckState.Indeterminate)
-				ControlPaint.DrawMixedCheckBox(e.Graphics, e.Bounds, state);
+				ControlPaint.DrawMixedCheckBox(e.Graphics, box, state);
 			else
-				ControlPaint.DrawCheckBox(e.Graphics, e.Bounds, state);
+				ControlPaint.DrawCheckBox(e.Graphics, box, state);
 		}
 	}
 
