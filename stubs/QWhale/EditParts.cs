@@ -169,7 +169,7 @@ namespace QWhale.Editor
 			get { return windowOriginY; }
 			set
 			{
-				value = Math.Max(0, Math.Min(value, owner.Lines.Count - 1));
+				value = Math.Max(0, Math.Min(value, owner.DisplayLines.Count - 1));
 				if (value == windowOriginY)
 					return;
 				windowOriginY = value;
@@ -229,13 +229,13 @@ namespace QWhale.Editor
 			bool forcedV = scrollBars == RichTextBoxScrollBars.ForcedBoth || scrollBars == RichTextBoxScrollBars.ForcedVertical;
 			bool wantH = forcedH || scrollBars == RichTextBoxScrollBars.Both || scrollBars == RichTextBoxScrollBars.Horizontal;
 			bool wantV = forcedV || scrollBars == RichTextBoxScrollBars.Both || scrollBars == RichTextBoxScrollBars.Vertical;
-			int lines = owner.Lines.Count;
+			int lines = owner.DisplayLines.Count;
 			int maxLen = owner.MaxDisplayLength();
 			bool showV = wantV && (forcedV || lines > owner.VisibleLineCount);
 			bool showH = wantH && !owner.WordWrap && (forcedH || maxLen > owner.VisibleColumnCount);
 			vScrollBar.Visible = showV;
 			hScrollBar.Visible = showH;
-			vScrollBar.Maximum = Math.Max(0, lines - 1 + Math.Max(1, owner.VisibleLineCount) - 1);
+			vScrollBar.Maximum = Math.Max(0, owner.DisplayLines.Count - 1 + Math.Max(1, owner.VisibleLineCount) - 1); // wrapped at the width left by the bars
 			vScrollBar.LargeChange = Math.Max(1, owner.VisibleLineCount);
 			vScrollBar.Value = Math.Min(windowOriginY, vScrollBar.Maximum);
 			hScrollBar.Maximum = Math.Max(0, maxLen + Math.Max(1, owner.VisibleColumnCount));
@@ -345,10 +345,14 @@ namespace QWhale.Editor
 		}
 	}
 
-	/// <summary>Maps text positions (tabs as one char) to display positions (tabs expanded to the tab stop).</summary>
+	/// <summary>Maps text positions (tabs as one char) to display positions (tabs expanded to the tab stop). With WordWrap each text
+	/// line is broken into display lines at the visible width (after the last space before it, where there is one).</summary>
 	public class DisplayLines
 	{
 		private SyntaxEdit owner;
+		private List<Point> rows = new List<Point>(); // with WordWrap: each display line's first display column (X) and text line (Y)
+		private List<int> firstRows = new List<int>(); // each text line's first display line
+		private object wrapKey;
 
 		public DisplayLines(SyntaxEdit owner)
 		{
@@ -357,17 +361,63 @@ namespace QWhale.Editor
 
 		public int Count
 		{
-			get { return owner.Lines.Count; }
+			get { return Wrapped() ? rows.Count : owner.Lines.Count; }
 		}
 
 		public string this[int index]
 		{
-			get { return index >= 0 && index < owner.Lines.Count ? Expand(owner.Lines[index]) : string.Empty; }
+			get
+			{
+				if (!Wrapped())
+					return index >= 0 && index < owner.Lines.Count ? Expand(owner.Lines[index]) : string.Empty;
+				if (index < 0 || index >= rows.Count)
+					return string.Empty;
+				string s = Expand(owner.Lines[rows[index].Y]);
+				return s.Substring(rows[index].X, Math.Min(NextStart(index), s.Length) - rows[index].X);
+			}
 		}
 
 		private int TabSize
 		{
 			get { return Math.Max(1, owner.Lines.TabStops[0]); }
+		}
+
+		/// <summary>With WordWrap, (re)breaks the text lines when the text, the visible width or the tab size changed.</summary>
+		private bool Wrapped()
+		{
+			if (!owner.WordWrap)
+				return false;
+			int width = owner.VisibleColumnCount;
+			object key = Tuple.Create(owner.Lines, owner.TextSourceCore.version, width, TabSize);
+			if (key.Equals(wrapKey))
+				return true;
+			wrapKey = key;
+			rows.Clear();
+			firstRows.Clear();
+			for (int i = 0; i < owner.Lines.Count; i++)
+			{
+				string s = Expand(owner.Lines[i]);
+				firstRows.Add(rows.Count);
+				rows.Add(new Point(0, i));
+				for (int start = 0; s.Length - start > width; rows.Add(new Point(start, i)))
+				{
+					int space = s.LastIndexOf(' ', start + width - 1, width - 1);
+					start = space >= 0 ? space + 1 : start + width;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>Where the display line after a wrapped one starts, when it belongs to the same text line.</summary>
+		private int NextStart(int index)
+		{
+			return index + 1 < rows.Count && rows[index + 1].Y == rows[index].Y ? rows[index + 1].X : int.MaxValue;
+		}
+
+		/// <summary>The text line a display line shows (Y) and the display column of that line it starts at (X).</summary>
+		internal Point RowStart(int index)
+		{
+			return Wrapped() && index >= 0 && index < rows.Count ? rows[index] : new Point(0, index);
 		}
 
 		internal string Expand(string s)
@@ -383,6 +433,18 @@ namespace QWhale.Editor
 			return sb.ToString();
 		}
 
+		/// <summary>The display column of a text position in its text line (tabs expanded, not wrapped).</summary>
+		internal int Column(int x, int y)
+		{
+			if (y < 0 || y >= owner.Lines.Count)
+				return x;
+			string s = owner.Lines[y];
+			int col = 0;
+			for (int i = 0; i < x; i++)
+				col = i < s.Length && s[i] == '\t' ? col + TabSize - col % TabSize : col + 1;
+			return col;
+		}
+
 		public Point PointToDisplayPoint(Point position)
 		{
 			return PointToDisplayPoint(position.X, position.Y);
@@ -390,13 +452,13 @@ namespace QWhale.Editor
 
 		public Point PointToDisplayPoint(int x, int y)
 		{
-			if (y < 0 || y >= owner.Lines.Count)
-				return new Point(x, y);
-			string s = owner.Lines[y];
-			int col = 0;
-			for (int i = 0; i < x; i++)
-				col = i < s.Length && s[i] == '\t' ? col + TabSize - col % TabSize : col + 1;
-			return new Point(col, y);
+			int col = Column(x, y);
+			if (y < 0 || y >= owner.Lines.Count || !Wrapped())
+				return new Point(col, y);
+			int row = firstRows[y];
+			while (NextStart(row) <= col)
+				row++;
+			return new Point(col - rows[row].X, row);
 		}
 
 		public Point DisplayPointToPoint(Point position)
@@ -406,6 +468,12 @@ namespace QWhale.Editor
 
 		public Point DisplayPointToPoint(int x, int y)
 		{
+			if (Wrapped() && y >= 0 && y < rows.Count)
+			{
+				// A column beyond a wrapped display line stays on its last character.
+				x = Math.Min(rows[y].X + x, NextStart(y) - 1);
+				y = rows[y].Y;
+			}
 			if (y < 0 || y >= owner.Lines.Count)
 				return new Point(x, y);
 			string s = owner.Lines[y];

@@ -1,6 +1,6 @@
 // Stand-in for QWhale.Editor.SyntaxEdit (outside library not available): a control that keeps its text in a TextSource and
 // paints it plainly (no syntax colours); caret, selection, typing, Enter, Tab, clipboard, undo, find/replace, incremental
-// search and code completion windows work for real.
+// search, code completion windows and word wrap work for real.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -278,7 +278,14 @@ namespace QWhale.Editor
 		public bool WordWrap
 		{
 			get { return wordWrap; }
-			set { wordWrap = value; scrolling.Update(); }
+			set
+			{
+				// The text line at the top stays there while its lines are (un)wrapped.
+				int top = displayLines.DisplayPointToPoint(0, scrolling.WindowOriginY).Y;
+				wordWrap = value;
+				scrolling.WindowOriginY = displayLines.PointToDisplayPoint(0, top).Y;
+				scrolling.Update();
+			}
 		}
 
 		public NavigateOptions NavigateOptions { get; set; }
@@ -403,7 +410,7 @@ namespace QWhale.Editor
 			for (int i = 0; i < Lines.Count; i++)
 			{
 				string line = Lines[i];
-				max = Math.Max(max, line.IndexOf('\t') < 0 ? line.Length : displayLines.PointToDisplayPoint(line.Length, i).X);
+				max = Math.Max(max, line.IndexOf('\t') < 0 ? line.Length : displayLines.Column(line.Length, i));
 			}
 			return max;
 		}
@@ -430,11 +437,11 @@ namespace QWhale.Editor
 		public Point ScreenToText(Point point)
 		{
 			int line = scrolling.WindowOriginY + (int)Math.Floor((double)point.Y / Math.Max(1, painter.LineHeight));
-			line = Math.Max(0, Math.Min(line, Lines.Count - 1));
+			line = Math.Max(0, Math.Min(line, displayLines.Count - 1));
 			int col = scrolling.WindowOriginX + (int)Math.Round((point.X - TextLeft) / painter.CharWidthF);
 			Point p = displayLines.DisplayPointToPoint(Math.Max(0, col), line);
 			if ((NavigateOptions & NavigateOptions.BeyondEol) == 0)
-				p.X = Math.Min(p.X, Lines[line].Length);
+				p.X = Math.Min(p.X, Lines[p.Y].Length);
 			return p;
 		}
 
@@ -444,7 +451,7 @@ namespace QWhale.Editor
 			int line = scrolling.WindowOriginY + point.Y / Math.Max(1, painter.LineHeight);
 			if (point.X < gutter.Rect.Right)
 				info.HitTest = HitTest.Gutter;
-			else if (line >= Lines.Count)
+			else if (line >= displayLines.Count)
 				info.HitTest = HitTest.BeyondEof;
 			else
 			{
@@ -586,19 +593,19 @@ namespace QWhale.Editor
 					if (ctrl)
 						scrolling.WindowOriginY--;
 					else
-						MoveTo(new Point(pos.X, pos.Y - 1), shift);
+						MoveLines(pos, -1, shift);
 					break;
 				case Keys.Down:
 					if (ctrl)
 						scrolling.WindowOriginY++;
 					else
-						MoveTo(new Point(pos.X, pos.Y + 1), shift);
+						MoveLines(pos, 1, shift);
 					break;
 				case Keys.PageUp:
-					MoveTo(new Point(pos.X, pos.Y - VisibleLineCount), shift);
+					MoveLines(pos, -VisibleLineCount, shift);
 					break;
 				case Keys.PageDown:
-					MoveTo(new Point(pos.X, pos.Y + VisibleLineCount), shift);
+					MoveLines(pos, VisibleLineCount, shift);
 					break;
 				case Keys.Home:
 					if (ctrl)
@@ -664,6 +671,14 @@ namespace QWhale.Editor
 				selection.Clear();
 			firstSearch = true;
 			MakeVisible(pos, false);
+		}
+
+		/// <summary>Moves the caret count lines down (up when negative); with WordWrap by display lines, keeping the display column.</summary>
+		private void MoveLines(Point pos, int count, bool extend)
+		{
+			Point d = displayLines.PointToDisplayPoint(pos);
+			MoveTo(wordWrap ? displayLines.DisplayPointToPoint(d.X, Math.Max(0, Math.Min(d.Y + count, displayLines.Count - 1))) :
+				new Point(pos.X, pos.Y + count), extend);
 		}
 
 		private Point WordStart(Point pos, bool skipBack)
@@ -840,7 +855,7 @@ namespace QWhale.Editor
 				return true;
 			if (Lines.UseSpaces)
 			{
-				int col = displayLines.PointToDisplayPoint(position).X;
+				int col = displayLines.Column(position.X, position.Y);
 				InsertAtCaret(new string(' ', Lines.TabStops[0] - col % Lines.TabStops[0]), UpdateReason.Insert);
 			}
 			else
@@ -1485,8 +1500,8 @@ namespace QWhale.Editor
 				CustomDraw(this, e);
 		}
 
-		/// <summary>Plain painting: gutter (line numbers, bookmark and line style images), line style and mark backgrounds,
-		/// selection, the text in one colour, the caret.</summary>
+		/// <summary>Plain painting, by display lines: gutter (line numbers, bookmark and line style images, at a text line's first
+		/// display line), line style and mark backgrounds, selection, the text in one colour, the caret.</summary>
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics g = e.Graphics;
@@ -1510,11 +1525,13 @@ namespace QWhale.Editor
 				List<ILineStyle> styles = new List<ILineStyle>();
 				for (int i = 0; i * lh < client.Bottom; i++)
 				{
-					int line = scrolling.WindowOriginY + i;
-					if (line >= Lines.Count)
+					int row = scrolling.WindowOriginY + i;
+					if (row >= displayLines.Count)
 						break;
 					int y = i * lh;
-					string disp = displayLines[line];
+					Point start = displayLines.RowStart(row);
+					int line = start.Y;
+					string disp = displayLines[row];
 					styles.Clear();
 					source.LineStyles.GetLineStyles(line, styles);
 					for (int k = styles.Count - 1; k >= 0; k--)
@@ -1524,24 +1541,24 @@ namespace QWhale.Editor
 							continue;
 						IEditLineStyle editStyle = lineStyles[style.Index];
 						if (!editStyle.BackColor.IsEmpty)
-							FillSpan(g, editStyle.BackColor, line, style.Range.IsEmpty ? new Point(0, line) : style.Range.StartPoint,
+							FillSpan(g, editStyle.BackColor, row, style.Range.IsEmpty ? new Point(0, line) : style.Range.StartPoint,
 								style.Range.IsEmpty ? new Point(int.MaxValue / 4, line) : style.Range.EndPoint, y, left, lh, client);
-						if (editStyle.ImageIndex >= 0 && gutter.Images != null && editStyle.ImageIndex < gutter.Images.Images.Count && gutterRect.Width > 0)
+						if (start.X == 0 && editStyle.ImageIndex >= 0 && gutter.Images != null && editStyle.ImageIndex < gutter.Images.Images.Count && gutterRect.Width > 0)
 							g.DrawImage(gutter.Images.Images[editStyle.ImageIndex], 1, y);
 					}
 					foreach (IRange mark in markedRanges)
-						FillSpan(g, Color.LightGray, line, mark.StartPoint, mark.EndPoint, y, left, lh, client);
+						FillSpan(g, Color.LightGray, row, mark.StartPoint, mark.EndPoint, y, left, lh, client);
 					if (!selection.IsEmpty)
-						FillSpan(g, Focused ? SystemColors.Highlight : SystemColors.ControlLight, line, selFirst, selLast, y, left, lh, client);
-					if (gutterRect.Width > 0)
+						FillSpan(g, Focused ? SystemColors.Highlight : SystemColors.ControlLight, row, selFirst, selLast, y, left, lh, client);
+					if (gutterRect.Width > 0 && start.X == 0)
 						PaintGutterLine(g, line, y, gutterRect);
 					string visible = disp.Length > originX ? disp.Substring(originX) : string.Empty;
 					if (visible.Length > 0)
 						TextRenderer.DrawText(g, visible, Font, new Point(left, y), ForeColor, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
-					string marks = whiteSpace.Visible ? WhiteSpaceMarks(line) : string.Empty;
+					string marks = whiteSpace.Visible ? WhiteSpaceMarks(line, start.X, disp.Length) : string.Empty;
 					if (marks.Length > originX)
 						TextRenderer.DrawText(g, marks.Substring(originX), Font, new Point(left, y), whiteSpace.SymbolColor, TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix);
-					DrawInfo info = new DrawInfo { Line = line, Char = originX, Text = visible };
+					DrawInfo info = new DrawInfo { Line = row, Char = originX, Text = visible };
 					RaiseCustomDraw(new CustomDrawEventArgs(painter, new Rectangle(left, y, painter.StringWidth(visible), lh), DrawStage.After,
 						DrawState.Text, info));
 				}
@@ -1561,27 +1578,32 @@ namespace QWhale.Editor
 			base.OnPaint(e);
 		}
 
-		/// <summary>The line's display columns with a dot for each space, an arrow for each tab and blanks for the rest.</summary>
-		private string WhiteSpaceMarks(int line)
+		/// <summary>The line's display columns (length of them from column from) with a dot for each space, an arrow for each tab
+		/// and blanks for the rest.</summary>
+		private string WhiteSpaceMarks(int line, int from, int length)
 		{
 			string text = Lines[line];
 			StringBuilder marks = new StringBuilder();
 			for (int i = 0; i < text.Length; i++)
 			{
 				marks.Append(text[i] == ' ' ? '\u00B7' : text[i] == '\t' ? '\u2192' : ' ');
-				marks.Append(' ', Math.Max(0, displayLines.PointToDisplayPoint(i + 1, line).X - marks.Length));
+				marks.Append(' ', Math.Max(0, displayLines.Column(i + 1, line) - marks.Length));
 			}
-			return marks.ToString().TrimEnd(' ');
+			return from < marks.Length ? marks.ToString(from, Math.Min(length, marks.Length - from)).TrimEnd(' ') : string.Empty;
 		}
 
-		private void FillSpan(Graphics g, Color color, int line, Point first, Point last, int y, int left, int lh, Rectangle client)
+		/// <summary>Fills the part of a display line that lies between two text positions.</summary>
+		private void FillSpan(Graphics g, Color color, int row, Point first, Point last, int y, int left, int lh, Rectangle client)
 		{
+			int line = displayLines.RowStart(row).Y;
 			if (line < first.Y || line > last.Y)
 				return;
-			int x1 = line == first.Y ? TextToScreen(first.X, line).X : left;
-			int x2 = line == last.Y ? TextToScreen(Math.Min(last.X, Lines[line].Length + 1), line).X : client.Right;
-			if (line != last.Y && line == first.Y)
-				x2 = client.Right;
+			Point d1 = displayLines.PointToDisplayPoint(first);
+			Point d2 = line == last.Y ? displayLines.PointToDisplayPoint(Math.Min(last.X, Lines[line].Length + 1), line) : new Point(0, int.MaxValue);
+			if (row < d1.Y || row > d2.Y)
+				return;
+			int x1 = row == d1.Y ? DisplayToScreen(d1.X, row).X : left;
+			int x2 = row == d2.Y ? DisplayToScreen(d2.X, row).X : client.Right;
 			x1 = Math.Max(x1, left);
 			if (x2 > x1)
 				using (SolidBrush brush = new SolidBrush(color))

@@ -689,6 +689,7 @@ namespace QWhale.Editor.TextSource
 		private int groupCounter;
 		private bool lastJoinable;
 		private CodeSnippetRanges codeSnippets = new CodeSnippetRanges();
+		internal int version; // counts the LinesChanged calls (every text change makes one), so views can tell their wrapped lines are stale
 
 		public TextSource()
 		{
@@ -789,6 +790,7 @@ namespace QWhale.Editor.TextSource
 
 		public void LinesChanged(int first, int last)
 		{
+			version++;
 			firstChanged = Math.Min(firstChanged, Math.Min(first, last));
 			lastChanged = Math.Max(lastChanged, Math.Max(first, last));
 		}

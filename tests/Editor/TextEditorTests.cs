@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Devart.Ole.UndoManager;
 using Devart.Shell;
 using Xunit;
@@ -169,6 +172,43 @@ namespace Program.Tests.Editor
 
 				Assert.Equal("abc DEF", editor.Text);
 				Assert.Equal("DEF", editor.SyntaxEdit.Selection.SelectedText);
+			}
+		}
+
+		/// <summary>
+		/// Edit > Advanced > Word Wrap breaks a long line at the view's width, after a space, for
+		/// the display lines, the point mapping and the caret's Down; run again, it is one line.
+		/// </summary>
+		[Fact]
+		public void WordWrapCommandBreaksALongLineAtTheViewsWidthAndJoinsItAgain()
+		{
+			using (EditorHost host = EditorHost.Start())
+			using (ShellTextEditor editor = EditorHost.CreateEditor())
+			{
+				editor.Size = new Size(400, 300);
+				string words = string.Join(" ", Enumerable.Repeat("word", 28));
+				editor.Text = words + NL + "end";
+				QWhale.Editor.SyntaxEdit edit = editor.SyntaxEdit;
+				QWhale.Editor.DisplayLines lines = edit.DisplayLines;
+				TestCommand command = new TestCommand("WordWrap");
+				editor.InvokeCommand(command, null);
+				editor.UpdateCommand(command, null);
+				Assert.True(command.Checked);
+
+				string first = lines[0];
+				Assert.True(lines.Count > 3 && first.Length < 60, lines.Count + " " + first);
+				Assert.EndsWith("word ", first);
+				Assert.Equal(words, string.Concat(Enumerable.Range(0, lines.Count - 1).Select(i => lines[i])));
+				Assert.Equal("end", lines[lines.Count - 1]);
+				Assert.Equal(new Point(2, 1), lines.PointToDisplayPoint(new Point(first.Length + 2, 0)));
+				Assert.Equal(new Point(first.Length + 2, 0), lines.DisplayPointToPoint(2, 1));
+				editor.CaretPosition = new Point(2, 0);
+				typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(edit, new object[] { new KeyEventArgs(Keys.Down) });
+				Assert.Equal(new Point(first.Length + 2, 0), editor.CaretPosition);
+
+				editor.InvokeCommand(command, null);
+				Assert.Equal(new[] { words, "end" }, Enumerable.Range(0, lines.Count).Select(i => lines[i]));
+				Assert.Equal(new Point(first.Length + 2, 0), lines.PointToDisplayPoint(new Point(first.Length + 2, 0)));
 			}
 		}
 
