@@ -77,7 +77,7 @@ namespace Program.Tests.Studio
 
 		private static string FindStudioReg()
 		{
-			for (DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+			for (DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(typeof(StudioHost).Assembly.Location)); dir != null; dir = dir.Parent)
 			{
 				string path = Path.Combine(Path.Combine(dir.FullName, "Studio"), "Studio.reg");
 				if (File.Exists(path))

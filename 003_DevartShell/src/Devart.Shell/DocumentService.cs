@@ -43,6 +43,7 @@ namespace Devart.Shell
 		private IDocument activeDocument;
 		private IFileChangeService fileChange;
 		private IDocument askedReload;
+		private Dictionary<IDocument, DateTime> writeTimes = new Dictionary<IDocument, DateTime>();
 		private MruList recentFiles;
 
 		public event DocumentSavedEventHandler DocumentSaved;
@@ -104,7 +105,8 @@ namespace Devart.Shell
 		}
 
 		/// <summary>
-		/// A document of a file on disk is watched while it is open (Files_FileChanged).
+		/// A document of a file on disk is watched while it is open (Files_FileChanged), from the
+		/// file's write time as it was loaded.
 		/// </summary>
 		public void AddDocument(IDocument document)
 		{
@@ -112,7 +114,10 @@ namespace Devart.Shell
 			{
 				documents.Add(document);
 				if (!document.IsNew && IsFileDocument(document.Moniker) && FileChange != null)
+				{
 					FileChange.AddFile(document.Moniker);
+					writeTimes[document] = File.GetLastWriteTimeUtc(document.Moniker);
+				}
 			}
 		}
 
@@ -120,6 +125,7 @@ namespace Devart.Shell
 		{
 			if (documents.Remove(document) && IsFileDocument(document.Moniker) && FileChange != null)
 				FileChange.RemoveFile(document.Moniker);
+			writeTimes.Remove(document);
 			if (activeDocument == document)
 			{
 				activeDocument = null;
@@ -238,13 +244,18 @@ namespace Devart.Shell
 		/// <summary>
 		/// An open document whose file was changed outside the program reads it again: at once
 		/// when unmodified, when the user agrees (OutsideEditorFileModification) when modified.
-		/// The further notices of the same change that come while the user is asked are dropped.
+		/// The further notices of the same change that come while the user is asked are dropped, and
+		/// so are those that find the file's write time still the one of the document's last load or
+		/// save (under Mono the second notice of an outside write can come after the document was
+		/// reloaded, saved and modified).
 		/// </summary>
 		private void Files_FileChanged(object sender, FileSystemEventArgs e)
 		{
 			IDocument document = FindDocument(e.FullPath);
 			IPersistFileFormat persist = document as IPersistFileFormat;
-			if (persist == null || document == askedReload)
+			DateTime written = File.GetLastWriteTimeUtc(e.FullPath);
+			DateTime loaded;
+			if (persist == null || document == askedReload || (writeTimes.TryGetValue(document, out loaded) && loaded == written))
 				return;
 			if (document.Modified)
 			{
@@ -260,6 +271,7 @@ namespace Devart.Shell
 				}
 			}
 			persist.Load(document.Moniker);
+			writeTimes[document] = written;
 			OnDocumentReloaded(document);
 		}
 		#endregion
@@ -441,13 +453,15 @@ namespace Devart.Shell
 				if (fileName == null)
 					return false;
 			}
-			// The program's own write is no outside change; a new name is watched instead of the old.
+			// The program's own write is no outside change (nor is a late notice of it, by the write
+			// time kept); a new name is watched instead of the old.
 			string target = fileName ?? oldMoniker;
 			if (FileChange != null)
 				FileChange.IgnoreFile(target, true);
 			try
 			{
 				persist.Save(target, formatIndex, false);
+				writeTimes[document] = File.GetLastWriteTimeUtc(target);
 			}
 			finally
 			{
