@@ -132,7 +132,7 @@ namespace Program.Tests.Windows
 		[Fact]
 		public void TheFocusComingIntoAToolWindowsControlRaisesItsActivated()
 		{
-			string path = Path.GetTempFileName() + ".txt";
+			string path = Path.Combine(Path.GetTempPath(), "ProgramTestsTool" + System.Guid.NewGuid().ToString("N") + ".txt");
 			File.WriteAllText(path, "text");
 			using (StudioHost host = new StudioHost())
 			{
