@@ -55,6 +55,7 @@ namespace Devart.EntityDeveloper.Vs
 					entityFwFolder = @"\Entity\EF1";
 					entityFwAssemblyNamePart = providerName + ".Entity.EF1";
 					break;
+				case EntityFrameworkVersion.Version41:
 				case EntityFrameworkVersion.Version4:
 					entityFwFolder = @"\Entity\EF4";
 					entityFwAssemblyNamePart = providerName + ".Entity.EF4";
@@ -114,6 +115,7 @@ namespace Devart.EntityDeveloper.Vs
 					entityFwFolder = @"\Entity\EF1";
 					entityFwAssemblyNamePart = invariantName + ".Entity.EF1";
 					break;
+				case EntityFrameworkVersion.Version41:
 				case EntityFrameworkVersion.Version4:
 					entityFwFolder = @"\Entity\EF4";
 					entityFwAssemblyNamePart = invariantName + ".Entity.EF4";

@@ -324,7 +324,9 @@ namespace Devart.Shell.Studio.Controls
 
 		private void SelectAll_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
-			// Not SelectAll: Mono's selects nothing while the caret is at the end of the text.
+			// Not SelectAll: Mono's selects nothing while the caret is at the end of the text; and after a
+			// selection made with the mouse or Shift+arrow, Mono's Select(0, TextLength) alone selects nothing.
+			tbOutput.Select(0, 0);
 			tbOutput.Select(0, tbOutput.TextLength);
 		}
 

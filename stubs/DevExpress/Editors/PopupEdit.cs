@@ -339,6 +339,15 @@ namespace DevExpress.XtraEditors
 					return handled;
 				return base.ProcessKeyMessage(ref m);
 			}
+
+			/// <summary>
+			/// Mono's ComboBox previews each key with its own handle, then hands it to its inner text box,
+			/// which previews it again; the parents see the first preview only.
+			/// </summary>
+			protected override bool ProcessKeyPreview(ref Message m)
+			{
+				return false;
+			}
 		}
 
 		private string GetItemText(int index)
