@@ -121,10 +121,11 @@ namespace Devart.Shell.Controls
 			{
 				foreach (int selectedRowHandle in view.GetSelectedRows())
 				{
-					BaseCheckController controller = view.IsGroupRow(selectedRowHandle) ? view.GroupCheckColumns[column][selectedRowHandle] : null;
+					GroupCheckController controller = view.IsGroupRow(selectedRowHandle) ? view.GroupCheckColumns[column][selectedRowHandle] as GroupCheckController : null;
 					if (controller != null)
-						controller.Toggle();
+						controller.ToggleInternal();
 				}
+				view.RefreshData();
 				return;
 			}
 			else

@@ -116,6 +116,23 @@ namespace Program.Tests.Controls
 		}
 
 		[Fact]
+		public void ToggleOfOneOfSeveralSelectedGroupsTogglesEachOnce()
+		{
+			table.Rows.Add(true, "x");
+			table.Rows.Add(false, "y");
+			view.AddGroupCheckColumn(column);
+			view.Columns["Name"].GroupIndex = 0;
+			view.OptionsSelection.MultiSelect = true;
+			foreach (int handle in view.GroupCheckColumns[column].Keys)
+				view.SelectRow(handle);
+
+			view.GroupCheckColumns[column][-1].Toggle();
+
+			Assert.Equal(false, table.Rows[0][0]);
+			Assert.Equal(true, table.Rows[1][0]);
+		}
+
+		[Fact]
 		public void DisabledRowsCountApartAndAllDisabledLocksTheHeader()
 		{
 			table.Rows.Add(new Checkable(CheckState.Checked, false), "a");
