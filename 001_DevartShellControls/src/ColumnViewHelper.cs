@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using System.Collections.Generic;
 using DevExpress.XtraBars;
 using DevExpress.Utils.Menu;
 using DevExpress.XtraGrid.Views.Base;
@@ -63,7 +64,9 @@ namespace Devart.Shell.Controls
 			if (menuType == GridMenuType.Unknown || barManager == null)
 				return null;
 
+			ReleaseLastGridMenu();
 			PopupMenu myPopupMenu = new PopupMenu(barManager);
+			lastGridMenu = myPopupMenu;
 
 			for (int i = 0; i < originalMenu.Items.Count; i++)
 			{
@@ -94,6 +97,21 @@ namespace Devart.Shell.Controls
 			}
 
 			return myPopupMenu;
+		}
+
+		private static PopupMenu lastGridMenu;
+
+		private static void ReleaseLastGridMenu()
+		{
+			if (lastGridMenu == null)
+				return;
+			List<BarItem> items = new List<BarItem>();
+			foreach (BarItemLink link in lastGridMenu.ItemLinks)
+				items.Add(link.Item);
+			foreach (BarItem item in items)
+				item.Dispose();
+			lastGridMenu.Dispose();
+			lastGridMenu = null;
 		}
 
 		protected static void PopupMenu_ItemClick(object sender, ItemClickEventArgs e)
