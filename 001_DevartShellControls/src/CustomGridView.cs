@@ -631,7 +631,7 @@ namespace Devart.Shell.Controls
       {
         if (this.customizationForm == null)
         {
-          this.customizationForm = new FormCustomizeColumns(this, false);
+          this.customizationForm = new FormCustomizeColumns(this, this.allowReorderingDuringCustomization);
           this.customizationForm.HelpRequested += customizationForm_HelpRequested;
         }
         return this.customizationForm;
