@@ -73,9 +73,10 @@ namespace Devart.Shell.Controls
     protected override void OnForeColorChanged(EventArgs e)
     {
       base.OnForeColorChanged(e);
-      // An explicit ForeColor turns off the theme colour from the next UpdateTextColor on, which
-      // runs on enable or theme change.
+      // An explicit ForeColor turns off the theme colour and is applied to the caption at once.
       useThemeTextColor = false;
+      UpdateTextColor();
+      Invalidate();
     }
 
     protected override void OnEnabledChanged(EventArgs e)
