@@ -172,9 +172,10 @@ namespace Devart.Shell
 			// Setting index 0 raises no event if the index was already 0, so the handler is called
 			// directly to refresh the colours and the sample.
 			lbItemsSelectedIndexChanged(null, null);
-			// Passing true lets the family handler take the matched combo item as currentFontName
-			// and redraw.
-			UpdateCbFontSelectedIndex(FindComboBoxIndexByString(cbFontFamily, currentFontName), true);
+			// When a combo item matches, passing true lets the family handler take it as
+			// currentFontName and redraw. Otherwise the saved name is kept.
+			int fontIndex = FindComboBoxIndexByString(cbFontFamily, currentFontName);
+			UpdateCbFontSelectedIndex(fontIndex, fontIndex >= 0);
             cbSize.Text = currentFontSize.ToString(CultureInfo.InvariantCulture);
 		}
 
