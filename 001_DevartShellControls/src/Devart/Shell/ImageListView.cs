@@ -85,6 +85,8 @@ namespace Devart.Shell
                 drawImageHeight = this.SmallImageList.ImageSize.Width;
 
                 image = item.SmallImage;
+                if (image == null)
+                    return;
                 imageWidth = image.Width;
                 imageHeight = image.Height;
 
@@ -98,6 +100,8 @@ namespace Devart.Shell
                 drawImageWidth = this.LargeImageList.ImageSize.Width;
                 drawImageHeight = this.LargeImageList.ImageSize.Width;
                 image = item.LargeImage;
+                if (image == null)
+                    return;
                 imageWidth = image.Width;
                 imageHeight = image.Height;
                 // The image is centred horizontally: a 76-pixel cell with a 32-pixel image starts
