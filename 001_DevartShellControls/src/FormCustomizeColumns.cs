@@ -380,10 +380,11 @@ namespace Devart.Shell.Controls
 				// Get the position of each column				
 				if (allowReorder)
 				{
-					// Every column is hidden first, including unlisted ones. Each checked item
+					// Every listed column is hidden first; unlisted ones keep their visibility. Each checked item
 					// then takes the next visible index, so grid order follows list order.
 					foreach (GridColumn column in view.Columns)
-						column.VisibleIndex = -1; // Temporarily hide
+						if (column.OptionsColumn.ShowInCustomizationForm)
+							column.VisibleIndex = -1; // Temporarily hide
 
 					for (int i = 0; i < chkColumns.Items.Count; i++)
 					{

@@ -77,6 +77,25 @@ namespace Program.Tests.Controls
 		}
 
 		[Fact]
+		public void ReorderingChooserKeepsAnUnlistedColumnShown()
+		{
+			view.AllowReorderingDuringCustomization = true;
+			view.Columns["Name"].OptionsColumn.ShowInCustomizationForm = false;
+			ControlsHost.RunModal(null, delegate
+			{
+				view.ColumnsCustomization(Point.Empty);
+				return DialogResult.None;
+			}, delegate(Form shown)
+			{
+				Assert.True(((CheckedListBox)shown.Controls.Find("chkColumns", true)[0]).AllowDrop);
+				((IButtonControl)shown.Controls.Find("btOk", true)[0]).PerformClick();
+			});
+
+			Assert.True(view.Columns["Name"].Visible);
+			Assert.True(view.Columns["Category"].Visible);
+		}
+
+		[Fact]
 		public void FilterBuilderIsTheGridsOwnAndItsFilterApplies()
 		{
 			ControlsHost.RunModal(null, delegate
