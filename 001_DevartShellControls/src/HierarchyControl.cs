@@ -404,8 +404,8 @@ namespace Devart.Shell.Controls
 		public override bool OnBeforeExpand(Node n)
 		{
 			INode nodeTag = n == null ? null : n.Tag as INode;
-			// Nodes that are always leaves never expand.
-			if (nodeTag != null && nodeTag.IsAlwaysLeaf)
+			// Nodes that are always leaves never expand, unless they carry a nested hierarchy.
+			if (nodeTag != null && nodeTag.IsAlwaysLeaf && !nodeTag.HasNestedHierarchy)
 				return false;
 			return base.OnBeforeExpand(n);
 		}
@@ -2861,7 +2861,11 @@ namespace Devart.Shell.Controls
 			if (processingDialogKey)
 				return;
 			if (navigationHistory.Count == 50)
+			{
 				navigationHistory.RemoveAt(0);
+				if (navigationIndex > 0)
+					navigationIndex--;
+			}
 			// Forward entries past the current one are discarded. Example: with 5 entries and
 			// navigationIndex 2, entries 3 and 4 are dropped and the new one becomes index 3. With
 			// removeCurrent, the current entry is replaced, and entries under its path are dropped

@@ -116,6 +116,21 @@ namespace Program.Tests.Controls
 		}
 
 		[Fact]
+		public void ALeafWithANestedHierarchyExpandsIntoIt()
+		{
+			Tree nested = new Tree();
+			nested.Add(null, "N1");
+			b.Nested = nested;
+			control.AddHierarchy(tree);
+
+			control.ExpandNode(b);
+
+			Assert.True(control.IsNodeExpanded(b));
+			Assert.Equal(1, control.Nodes[1].Nodes.Count);
+			Assert.Same(nested.Roots[0], control.Nodes[1].Nodes[0].Tag);
+		}
+
+		[Fact]
 		public void DeletingTheSelectedNodeSelectsItsNextSibling()
 		{
 			control.AddHierarchy(tree);
@@ -151,9 +166,10 @@ namespace Program.Tests.Controls
 			public int OverlayIndex { get { return 0; } }
 			public Font Font { get { return null; } }
 			public bool IsExpanded { get; set; }
-			public bool IsAlwaysLeaf { get { return false; } }
-			public bool HasNestedHierarchy { get { return false; } }
-			public IHierarchy NestedHierarchy { get { return null; } }
+			public IHierarchy Nested;
+			public bool IsAlwaysLeaf { get { return Nested != null; } }
+			public bool HasNestedHierarchy { get { return Nested != null; } }
+			public IHierarchy NestedHierarchy { get { return Nested; } }
 			public IHierarchy ParentHierarchy { get { return tree; } }
 			public bool CanDeleteNode { get { return false; } }
 			public bool ConfirmDeleteNode() { return false; }
