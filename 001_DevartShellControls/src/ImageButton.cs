@@ -17,6 +17,7 @@ namespace Devart.Shell.Controls
 			set
 			{
 				text = value;
+				Invalidate();
 			}
 		}
 
