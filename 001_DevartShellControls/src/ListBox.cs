@@ -149,6 +149,7 @@ namespace Devart.Shell.Controls
       {
         ScrollToItem(value, ScrollingOptions.ItemOnTop);
         SetSelectedIndex(value);
+        Invalidate();
       }
     }
 
