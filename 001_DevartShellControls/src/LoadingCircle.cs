@@ -503,15 +503,15 @@ namespace Devart.Shell.Controls
         protected override void OnBackColorChanged(EventArgs e)
         {
 
-            // The new brush is created inside Reinitialize so the timer thread does not draw with
+            // The brush is replaced inside Reinitialize so the timer thread does not draw with
             // a brush while it is being replaced.
-            if (backBrush != null)
-            {
-                backBrush.Dispose();
-
-            }
             this.Reinitialize(new MethodInvoker(() =>
                 {
+                    if (backBrush != null)
+                    {
+                        backBrush.Dispose();
+
+                    }
                     backBrush = new SolidBrush(this.BackColor);
                 }));
             base.OnBackColorChanged(e);
@@ -574,13 +574,22 @@ namespace Devart.Shell.Controls
                     FreeBuffer();
                     if (change != null)
                         change.Invoke();
-                    this.InitBuffer();
+                    if (this.g == null)
+                        this.InitBuffer();
                 }
             }
             else
             {
-                if (change != null)
-                    change.Invoke();
+                lock (syncRoot)
+                {
+                    if (change != null)
+                        change.Invoke();
+                    if (this.g != null)
+                    {
+                        FreeBuffer();
+                        this.InitBuffer();
+                    }
+                }
             }
             if (this.Active)
                 this.ActiveTimer();
@@ -607,7 +616,7 @@ namespace Devart.Shell.Controls
                         parentBitmap.Dispose();
                     parentBitmap = new Bitmap(Parent.Width, Parent.Height);
                 }
-                Parent.DrawToBitmap(parentBitmap, Bounds);
+                Parent.DrawToBitmap(parentBitmap, new Rectangle(0, 0, Parent.Width, Parent.Height));
             }
             inPaint = false;
             if (newDc == IntPtr.Zero && bm != null)

@@ -46,6 +46,30 @@ namespace Program.Tests.Controls
 			}
 		}
 
+		[Fact]
+		public void CircleResizedWhileStoppedDrawsItsSpokesAtTheNewSizeOnceStarted()
+		{
+			using (Form form = new Form())
+			{
+				LoadingCircle circle = new LoadingCircle();
+				circle.Size = new Size(20, 20);
+				form.Controls.Add(circle);
+				form.Show();
+				circle.Size = new Size(80, 80);
+				circle.Active = true;
+				// The spokes sit around the new centre (40, 39), outside a buffer left at 20 x 20.
+				using (Bitmap frame = new Bitmap(80, 80))
+					Assert.True(ShellHost.Pump(delegate
+					{
+						circle.DrawToBitmap(frame, new Rectangle(Point.Empty, frame.Size));
+						for (int x = 20; x < frame.Width; x++)
+							if (frame.GetPixel(x, 39).G > frame.GetPixel(x, 39).R + 40)
+								return true;
+						return false;
+					}));
+			}
+		}
+
 		private static Control Find(Control parent, System.Type type)
 		{
 			foreach (Control child in parent.Controls)
