@@ -341,6 +341,9 @@ namespace Devart.Shell.Controls
         }
       }
 
+      if (row == null)
+        return;
+
       row[colValue.Ordinal] = GetOptionValue(optionName);
       row[colText.Ordinal] = GetOptionDisplayText(optionName);
     }

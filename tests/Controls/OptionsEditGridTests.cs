@@ -128,6 +128,17 @@ namespace Program.Tests.Controls
 			Assert.Equal(true, View.GetRowCellValue(RowOf("Second"), "Value"));
 		}
 
+		[Fact]
+		public void ARefreshOfAnOptionNotShownIsSkipped()
+		{
+			RefreshHiddenOptions group = new RefreshHiddenOptions();
+			editor.EditOptionGroup(group, null);
+
+			Edit("First", true);
+
+			Assert.Equal(true, View.GetRowCellValue(RowOf("Second"), "Value"));
+		}
+
 		private static string[] Names(IList<CategoryInfoAttribute> categories)
 		{
 			List<string> names = new List<string>();
@@ -243,6 +254,15 @@ namespace Program.Tests.Controls
 			public bool OnValueChanging(object context, IOptionGroup optionGroup, string optionName, object newValue, IList<string> optionsToRefresh) { return true; }
 			public bool HasSpecialEditor(object context, IOptionGroup optionGroup, string optionName) { return false; }
 			public bool Edit(object context, IOptionGroup optionGroup, string optionName, IList<string> optionsToRefresh) { return false; }
+		}
+
+		public class RefreshHiddenOptions : ControlledOptions, IOptionGroupController
+		{
+			void IOptionGroupController.SetValue(object context, IOptionGroup optionGroup, string optionName, object value, IList<string> optionsToRefresh)
+			{
+				SetValue(context, optionGroup, optionName, value, optionsToRefresh);
+				optionsToRefresh.Add("Hidden");
+			}
 		}
 	}
 }
