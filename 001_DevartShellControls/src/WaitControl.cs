@@ -149,6 +149,8 @@ namespace Devart.Shell.Controls
     {
       // Centers the control in the parent. A parent 400 wide with this control 139 wide gives Left
       // = 130.
+      if (Parent == null)
+        return;
       Left = (Parent.ClientSize.Width - Width) / 2;
       Top = (Parent.ClientSize.Height - Height) / 2;
     }
@@ -158,6 +160,10 @@ namespace Devart.Shell.Controls
       if (disposing && (components != null))
       {
         components.Dispose();
+      }
+      if (disposing && Parent != null)
+      {
+        Parent.SizeChanged -= ParentResized;
       }
       base.Dispose(disposing);
     }

@@ -70,6 +70,18 @@ namespace Program.Tests.Controls
 			}
 		}
 
+		[Fact]
+		public void WaitControlTakenOffItsPanelIgnoresThePanelsResize()
+		{
+			using (Panel panel = new Panel())
+			using (WaitControl wait = WaitControl.PlaceStandardWaitControl(panel, "Loading rows"))
+			{
+				panel.Controls.Remove(wait);
+				panel.Size = new Size(300, 200);
+				Assert.Null(wait.Parent);
+			}
+		}
+
 		private static Control Find(Control parent, System.Type type)
 		{
 			foreach (Control child in parent.Controls)
