@@ -151,8 +151,9 @@ namespace Devart.Shell {
 
       // Setting Checked raises chkBoldCheckedChanged, which rewrites the element's FontStyle from
       // both boxes; once both are assigned it again equals the stored style.
-      chkBold.Checked = ((currentElement.FontStyle & FontStyle.Bold) != 0);
-      chkItalic.Checked = (currentElement.FontStyle & FontStyle.Italic) != 0;
+      FontStyle storedStyle = currentElement.FontStyle;
+      chkBold.Checked = ((storedStyle & FontStyle.Bold) != 0);
+      chkItalic.Checked = (storedStyle & FontStyle.Italic) != 0;
       base.lbItemsSelectedIndexChanged(sender, e);
     }
 

@@ -82,5 +82,21 @@ namespace Program.Tests.Editor
 				page.DiscardChanges();
 			}
 		}
+
+		[Fact]
+		public void FontColorsPageShowsTheSelectedItemsOwnBoldAndItalic()
+		{
+			using (EditorHost host = EditorHost.Start())
+			using (TextEditorFontColorsOptions page = (TextEditorFontColorsOptions)((IOptionProvider)ServiceManager.Modules.LoadModule(TextEditorModule.ModuleId)).CreateOptionPage("TextEditorFontColors"))
+			{
+				page.LoadToControls();
+				Find<CheckEdit>(page, "chkItalic").Checked = true;
+				// Brace Matching is stored Bold, not italic: the boxes show that, whatever Plain Text had.
+				Find<ListBoxControl>(page, "lbItems").SelectedItem = "Brace Matching";
+				Assert.True(Find<CheckEdit>(page, "chkBold").Checked);
+				Assert.False(Find<CheckEdit>(page, "chkItalic").Checked);
+				page.DiscardChanges();
+			}
+		}
 	}
 }
