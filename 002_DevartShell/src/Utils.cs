@@ -283,13 +283,13 @@ namespace Devart.Shell
         {
           start = bookMark.Range.StartPoint;
           if (bookMarkCleared)
-            start = ((QWhale.Editor.TextSource.BookMark)List[0]).Range.StartPoint;
+            start = ((QWhale.Editor.TextSource.BookMark)List[1]).Range.StartPoint;
         }
         else if (index == List.Count - 1)
         {
           end = bookMark.Range.EndPoint;
           if (bookMarkCleared)
-            end = ((QWhale.Editor.TextSource.BookMark)List[0]).Range.EndPoint;
+            end = ((QWhale.Editor.TextSource.BookMark)List[index - 1]).Range.EndPoint;
         }
         marker.TextSpan = new TextSpan(start, end);
       }

@@ -134,5 +134,20 @@ namespace Program.Tests.Editor
 				Assert.Equal(1, deleted);
 			}
 		}
+
+		[Fact]
+		public void MultiLineMarkerEndsOnTheLineBeforeItsDeletedLastLine()
+		{
+			using (EditorHost host = EditorHost.Start())
+			using (ShellTextEditor editor = EditorHost.CreateEditor())
+			{
+				editor.Text = string.Join(NL, "l0", "l1", "l2", "l3", "l4");
+				ITextMarker marker = editor.Markers.Add(TextMarkerType.ErrorMarker, new TextSpan(0, 1, 0, 3));
+
+				DeleteLine(editor, 3);
+				Assert.Equal(new Point(0, 1), marker.TextSpan.Start);
+				Assert.Equal(new Point(0, 2), marker.TextSpan.End);
+			}
+		}
 	}
 }
