@@ -49,7 +49,7 @@ namespace Devart.Shell {
 				// activeSet is read only when set is given. It either names a stored set or is a
 				// ';'-separated folder list loaded into the unnamed list, so "C:\A;D:\B" becomes
 				// two entries.
-				if (namedSets.ContainsKey(activeSet))
+				if (activeSet != null && namedSets.ContainsKey(activeSet))
 					cbNamedFolders.SelectedIndex = cbNamedFolders.Properties.Items.IndexOf(activeSet); 
 				else if (!String.IsNullOrEmpty(activeSet)) {
 					string[] set_elements = activeSet.Split(";".ToCharArray());
@@ -657,7 +657,7 @@ namespace Devart.Shell {
 				// nothing modified and shows no save prompt.
 				currentSet = ShellRes.ChooseFolderForm_cbNamedFolders_Text;
 				cbNamedFolders.SelectedIndex = 0;
-				btnRemoveFolder.Enabled = namedSets.Count != 0;
+				btnRemoveFolder.Enabled = lbxSelectedFolders.Items.Count > 0 && lbxSelectedFolders.SelectedIndex >= 0;
 			} finally {
 				disableValueChanging = false;
 			}

@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Windows.Forms;
 using Devart.Shell;
+using Program.Tests.Studio;
+using Program.Tests.Windows;
 using Xunit;
 
 namespace Program.Tests.Features
 {
+	[Collection("Shell")]
 	public class FileSearchTests : IDisposable
 	{
 		private readonly string folder = Path.Combine(Path.GetTempPath(), "ProgramTestsFind_" + Guid.NewGuid().ToString("N"));
@@ -71,6 +75,31 @@ namespace Program.Tests.Features
 			Assert.Equal(2, provider.ItemCount);
 			provider.SetSearchFilter("c.*");
 			Assert.Equal(0, provider.ItemCount);
+		}
+
+		/// <summary>
+		/// Deleting the shown named folder set empties the list, so the remove button goes off
+		/// (it takes the last selected folder).
+		/// </summary>
+		[Fact]
+		public void DeletingANamedFolderSetLeavesNothingToRemove()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					Dictionary<string, string[]> sets = new Dictionary<string, string[]>();
+					sets["A"] = new[] { folder };
+					sets["B"] = new[] { folder };
+					using (ChooseFolderForm form = new ChooseFolderForm(sets, "A"))
+					{
+						form.Show();
+						StudioWindowRun.Find<Button>(form, "btnDelete").PerformClick();
+						Assert.Equal(0, StudioWindowRun.Find<ListBox>(form, "lbxSelectedFolders").Items.Count);
+						Assert.False(StudioWindowRun.Find<Button>(form, "btnRemoveFolder").Enabled);
+					}
+				}));
+			}
 		}
 	}
 }
