@@ -600,7 +600,6 @@ namespace Devart.Shell
         sifPattern = control.SearchInFiles ? control.CurrentPattern : control.sifPattern;
         sifSearchOptions = control.SearchInFiles ? control.CurrentOptions : control.sifOptions;
         TextSearchOptions tempOptions = control.SearchInFiles ? control.options : control.CurrentOptions;
-        sifSearchOptions = tempOptions;
         searchOptions = tempOptions;
         useBoxIndex = control.cbUse.SelectedIndex;
       }
@@ -2644,7 +2643,7 @@ namespace Devart.Shell
 
     private void btnPatternListFind_Clicked(object sender, EventArgs e)
     {
-      (CurrentPattern == SearchPattern.Simple ? regexPopup : wildcardPopup).ShowPopup(btnPatternListFind.Parent.PointToScreen(new Point(btnPatternListFind.Right, btnPatternListFind.Top)));
+      (CurrentPattern == SearchPattern.Regex ? regexPopup : wildcardPopup).ShowPopup(btnPatternListFind.Parent.PointToScreen(new Point(btnPatternListFind.Right, btnPatternListFind.Top)));
     }
     private void btnPatternListReplace_Clicked(object sender, EventArgs e)
     {

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
 using Devart.Shell;
 using Devart.Shell.Studio;
 using Devart.Shell.Wizard;
@@ -159,6 +161,30 @@ namespace Program.Tests.Features
 					return true;
 				});
 				Assert.Equal(new[] { "mine.settings" }, Array.ConvertAll(Directory.GetFiles(folder), Path.GetFileName));
+			}
+		}
+
+		/// <summary>
+		/// With Find and Replace open on Find, the exported Find in Files options are the stored
+		/// ones, not those of Find.
+		/// </summary>
+		[Fact]
+		public void ExportKeepsTheFindInFilesOptionsWhileFindIsShown()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(host.Root + @"Tool Windows\Find And Replace"))
+					key.SetValue("sifOptions", (int)TextSearchOptions.FileNamesOnly, RegistryValueKind.DWord);
+				StringWriter text = new StringWriter();
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					// The helper keeps the window of the process's first shell.
+					FindReplaceHelper.FindReplaceWindow = ServiceManager.Windows.FindToolWindow(ToolWindows.FindReplace);
+					typeof(FindReplaceHelper).GetField("findAndReplace", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+					FindReplaceHelper.StartSearch(SearchMode.Find);
+					FindReplaceControl.SaveOptionsToXml(new XmlTextWriter(text));
+				}));
+				Assert.Contains("<sifOptions>FileNamesOnly</sifOptions>", text.ToString());
 			}
 		}
 
