@@ -534,6 +534,7 @@ namespace Devart.Shell
 							FindReplaceControl.CurrentOptions, FindReplaceControl.Regex) : 
 						searchTarget.FindNext(),
 						(FindReplaceControl.CurrentOptions & TextSearchOptions.NoMessages) != 0);
+				return lastResult;
 			}
 			catch (OperationAbortedException)
 			{ }
@@ -597,7 +598,7 @@ namespace Devart.Shell
 					try
 					{
 						inSearchProcess = true;
-						if (searchTarget.FindAll(FindReplaceControl.FindWhat, FindReplaceControl.CurrentOptions, FindReplaceControl.Regex, resultsList))
+						if (searchTarget != null && searchTarget.FindAll(FindReplaceControl.FindWhat, FindReplaceControl.CurrentOptions, FindReplaceControl.Regex, resultsList))
 						{
 							//we need show only one result - when The "FindAll" is clicked in the FindReplaceWindow.
 
@@ -694,6 +695,7 @@ namespace Devart.Shell
 			}
 			catch (OperationAbortedException)
 			{
+				disableProcessResult = false;
 				// Here the rule is inverted: the nested per-document call (allTargets false)
 				// rethrows to its caller and the top-level call swallows it.
 				if (!allTargets)
@@ -789,7 +791,7 @@ namespace Devart.Shell
 					} while (searchTarget != null);
 					searchTarget = firstTarget;
 				}
-				else
+				else if (searchTarget != null)
 				{
 					List<ISearchResult> resultsList = new List<ISearchResult>();
 					try
@@ -1085,7 +1087,8 @@ namespace Devart.Shell
 				// FirstSearch makes PerformFind start with Find on the new text instead of
 				// continuing the previous search.
 				searchTarget = searchProvider.SearchTarget as ISearchable;
-				searchTarget.FirstSearch = true;
+				if (searchTarget != null)
+					searchTarget.FirstSearch = true;
 			}
 		}
 		#endregion
