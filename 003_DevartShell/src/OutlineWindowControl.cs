@@ -149,17 +149,20 @@ namespace Devart.Shell
       {
         // Cleared first so the empty label is shown before the closed document's controls go.
         CurrentControl = null;
+        document = null;
+      }
+      if (document != doc)
+      {
         int i = 0;
         // The index advances only when nothing was removed, so consecutive matches are not
         // skipped. The empty label has no Tag and stays.
         while (i < Controls.Count)
         {
-          if (Controls[i].Tag == document)
+          if (Controls[i].Tag == doc)
             Controls.RemoveAt(i);
           else
             i++;
         }
-        document = null;
       }
     }
   }
