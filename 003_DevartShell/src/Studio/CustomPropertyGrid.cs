@@ -136,6 +136,7 @@ namespace Devart.Shell.Studio {
 			// 
 			this.Name = "CustomPropertyGrid";
 			this.Controls.Add(this.propertyGrid);
+			this.Controls.Add(this.barDockControlTop);
 			((System.ComponentModel.ISupportInitialize)(this.barManager)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.barAndDockingController)).EndInit();
 			this.ResumeLayout(false);
