@@ -100,6 +100,27 @@ namespace Program.Tests.Windows
 		}
 
 		/// <summary>
+		/// Of several objects shown in Properties, the one picked in its list is the one its grid
+		/// shows.
+		/// </summary>
+		[Fact]
+		public void AnObjectPickedInPropertiesIsTheOneItsGridShows()
+		{
+			using (StudioHost host = new StudioHost())
+			{
+				StudioWindowRun.Run(host, StudioWindowRun.Do(delegate
+				{
+					IToolWindow properties = ServiceManager.Windows.FindToolWindow(ToolWindows.PropertyBrowser);
+					properties.Activate();
+					System.Version picked = new System.Version(1, 2);
+					((PropertyBrowserService)ServiceManager.PropertyBrowser).SelectedObjects = new object[] { new System.Version(3, 4), picked };
+					StudioWindowRun.Find<ComboBox>(properties.HostedControl, "lbName").SelectedItem = picked;
+					Assert.Same(picked, StudioWindowRun.Find<CustomPropertyGrid>(properties.HostedControl, "propertyGrid").Properties.SelectedObject);
+				}));
+			}
+		}
+
+		/// <summary>
 		/// Choosing another tab of a docked window makes its tool window the active one, so Window >
 		/// Hide hides that window.
 		/// </summary>

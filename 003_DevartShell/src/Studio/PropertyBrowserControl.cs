@@ -374,9 +374,10 @@ namespace Devart.Shell.Studio
 			// The site is reset before the object changes and set afterwards, so the grid's object
 			// and site always come from the same item.
 			propertyGrid.Properties.Site = null;
-			IComponent item = cbComponents.SelectedItem as IComponent;
-			if (item != null)
-				site = item.Site;
+			object item = cbComponents.SelectedItem;
+			IComponent component = item as IComponent;
+			if (component != null)
+				site = component.Site;
 
 			propertyGrid.Properties.SelectedObject = item;
 			propertyGrid.Properties.Site = site;
