@@ -176,5 +176,26 @@ namespace Program.Tests.Windows
 				Assert.Equal(new[] { shownLine }, linkedLines.ToArray());
 			}
 		}
+
+		/// <summary>
+		/// Without an Output window the text is dropped, and more than the 10 MB output limit
+		/// dropped so does not hold up a later write from another thread.
+		/// </summary>
+		[Fact]
+		public void TextDroppedWithoutAWindowDoesNotBlockLaterWritesFromAnotherThread()
+		{
+			using (Program.Tests.Shell.ShellHost host = Program.Tests.Shell.ShellHost.Start())
+			{
+				StudioOutputService output = new StudioOutputService();
+				output.OutputString(OutputService.GeneralPane, new string('x', 10 * 1048576 + 1), false);
+				System.Threading.Thread writer = new System.Threading.Thread(delegate() { output.OutputString(OutputService.GeneralPane, "x", false); });
+				writer.IsBackground = true;
+				writer.Start();
+				bool returned = writer.Join(3000);
+				if (!returned)
+					writer.Abort();
+				Assert.True(returned);
+			}
+		}
 	}
 }

@@ -121,8 +121,14 @@ namespace Devart.Shell.Studio {
 		protected override void OnOutputAction(OutputAction action, string paneName, object[] args) {
             // Without an output window every action, including ones already queued by BeginInvoke,
             // is dropped.
-            if(outputWindow == null)
+            if(outputWindow == null) {
+                if(action == OutputAction.OutputText) {
+                    lock(syncObject) {
+                        currentTotalOutputSize -= ((string)args[0]).Length;
+                    }
+                }
 				return;
+            }
 
 			switch(action) {
 				case OutputAction.OutputError:
