@@ -198,6 +198,8 @@ namespace Devart.Shell
       {
         sw.Close();
       }
+      if (saveCopy)
+        return;
       isNew = false;
       if (fileName != FileName)
       {
