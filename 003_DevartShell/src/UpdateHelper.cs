@@ -134,7 +134,17 @@ namespace Devart.Shell
         string latestVersion = e.Result;
         // Only a strictly newer server version opens the update manager. An equal or older version
         // ends the check here.
-        if (new Version(latestVersion) > productInfo.Version)
+        Version serverVersion;
+        try
+        {
+          serverVersion = new Version(latestVersion);
+        }
+        catch
+        {
+          checkUpdatesStarted = false;
+          throw;
+        }
+        if (serverVersion > productInfo.Version)
         {
           ShowUpdateManager(productInfo, productSiteCode, latestVersion, optionsUpdate);
           return;

@@ -113,7 +113,15 @@ namespace Devart.Shell {
 
         string latestVersion = e.Result;
         // An update is offered only for a strictly newer version.
-        if (new Version(latestVersion) > productInfo.Version) {
+        Version serverVersion;
+        try {
+          serverVersion = new Version(latestVersion);
+        }
+        catch {
+          checkUpdatesStarted = false;
+          throw;
+        }
+        if (serverVersion > productInfo.Version) {
           ShowUpdateManager(productInfo, productSiteCode, latestVersion, optionsUpdate);
         }
         else {
