@@ -131,7 +131,7 @@ namespace Devart.Shell {
           xmlOut.Close();
       }
       // File and XML errors are reported only after the writer is closed, and result stays false.
-      if (settingsException != null) {
+      if (settingsException != null && errorHandler != null) {
         bool errorHandlePosted = true;
         errorHandler(UserSettingInfo.Empty, null, settingsException, ref errorHandlePosted);
       }
@@ -195,7 +195,7 @@ namespace Devart.Shell {
           }
           catch(Exception x) {
             if (errorHandler != null) {
-              if (ProcessError(errorHandler, controller, info, x))
+              if (!ProcessError(errorHandler, controller, info, x))
                 break;
             }
             else
@@ -235,6 +235,8 @@ namespace Devart.Shell {
         // Empty elements carry no settings content, so they are passed over.
         while (xmlIn.IsEmptyElement)
           xmlIn.Skip();
+        if (xmlIn.NodeType == XmlNodeType.EndElement)
+          return result;
 
         ReadInfo(out serialized, xmlIn);
 

@@ -56,6 +56,26 @@ namespace Program.Tests.Shell
 			}
 		}
 
+		/// <summary>
+		/// A category with nothing to export is written as an empty element; one at the end of the
+		/// file does not make the import fail.
+		/// </summary>
+		[Fact]
+		public void ImportReadsAFileThatEndsWithAnEmptyCategory()
+		{
+			using (ShellHost host = ShellHost.Start())
+			{
+				Set("Shell", "ShowSplash", false);
+				Assert.True(UserSettingsManager.ExportSettings(file, Categories("Shell", "Missing"), OnError));
+				Set("Shell", "ShowSplash", true);
+
+				Assert.True(UserSettingsManager.ImportSettings(file, Categories("Shell"), OnError));
+
+				Assert.Equal(false, ServiceManager.Options.GetValue("Shell", "ShowSplash"));
+				Assert.Empty(errors);
+			}
+		}
+
 		[Fact]
 		public void NothingSelectedExportsNothing()
 		{
