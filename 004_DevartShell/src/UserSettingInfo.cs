@@ -23,13 +23,13 @@ namespace Devart.Shell {
 			if (obj != null) {
 				UserSettingInfo usi = (UserSettingInfo)obj;
 				// Category compares case-sensitively.
-				eq = (ModuleId == usi.ModuleId) && (Category.CompareTo(usi.Category) == 0);
+				eq = (ModuleId == usi.ModuleId) && (string.Compare(Category, usi.Category) == 0);
 			}
 			return eq;
         }
 		// ---
         public override int GetHashCode() {
-			return Category.GetHashCode() ^ ModuleId.GetHashCode();
+			return (Category == null ? 0 : Category.GetHashCode()) ^ ModuleId.GetHashCode();
         }
 		// ---
         public static bool IsEmpty(UserSettingInfo setting) {
