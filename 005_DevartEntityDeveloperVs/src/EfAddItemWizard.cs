@@ -40,7 +40,7 @@ namespace Devart.EntityDeveloper.Vs
       EntityFrameworkVersion defaultDatabaseVersion;
       TargetFramework defaultTargetVersion;
 
-      // 262146 or above gives Net40 with Version41. 262144 or 262145 gives Net35 with Version4.
+      // 262146 or above gives Net40 with Version41. 262144 or 262145 gives Net40 with Version4.
       // Anything lower gives Net30 with Version1.
       if (targetFrameworkValue >= 262146)
       {
@@ -49,7 +49,7 @@ namespace Devart.EntityDeveloper.Vs
       }
       else if (targetFrameworkValue >= 262144)
       {
-        defaultTargetVersion = TargetFramework.Net35;
+        defaultTargetVersion = TargetFramework.Net40;
         defaultDatabaseVersion = EntityFrameworkVersion.Version4;
       }
       else

@@ -130,7 +130,7 @@ namespace Program.Tests.Vs
 			VisualStudioExample.OutputPane pane = fixture.Host.Output.Panes[NuGetConsole.OutputConsole.PackageManagerPane];
 			Assert.Contains("Installed package 'EntityFramework' 5.0.0 into project 'App'.", pane.Text.ToString());
 
-			// A .NET 3.5 project gets Entity Framework 4, not 4.1.
+			// A .NET 4.0 project (0x40000) gets Entity Framework 4, not 4.1, and targets .NET 4.0.
 			fixture.Project.Properties["TargetFramework"] = 262144;
 			try
 			{
@@ -141,7 +141,7 @@ namespace Program.Tests.Vs
 				fixture.Project.Properties["TargetFramework"] = 262152;
 			}
 			Assert.Contains("EntityFrameworkVersion=\"Version4\"", model);
-			Assert.Contains("TargetFramework=\"Net35\"", model);
+			Assert.Contains("TargetFramework=\"Net40\"", model);
 		}
 
 		[Fact]
