@@ -230,25 +230,32 @@ namespace Devart.EntityDeveloper.Vs
 
     internal void ResetUserValues()
     {
-      // Requires all three windows to be attached, otherwise the indexer throws. Explorers default
+      // Windows that are not attached are skipped. Explorers default
       // to visible in both contexts, Diagram Overview only in the designer context. Debug mode
       // starts empty, so all are hidden while debugging.
-      WindowVisibility visibility = visibilities[typeof(ModelExplorerToolWindow).GUID];
-      visibility.designModeVisibility.Clear();
-      visibility.debugModeVisibility.Clear();
-      visibility.designModeVisibility[edDocumentContext] = true;
-      visibility.designModeVisibility[otherDocumentContext] = true;
+      WindowVisibility visibility;
+      if (visibilities.TryGetValue(typeof(ModelExplorerToolWindow).GUID, out visibility))
+      {
+        visibility.designModeVisibility.Clear();
+        visibility.debugModeVisibility.Clear();
+        visibility.designModeVisibility[edDocumentContext] = true;
+        visibility.designModeVisibility[otherDocumentContext] = true;
+      }
 
-      visibility = visibilities[typeof(DatabaseExplorerToolWindow).GUID];
-      visibility.designModeVisibility.Clear();
-      visibility.debugModeVisibility.Clear();
-      visibility.designModeVisibility[edDocumentContext] = true;
-      visibility.designModeVisibility[otherDocumentContext] = true;
+      if (visibilities.TryGetValue(typeof(DatabaseExplorerToolWindow).GUID, out visibility))
+      {
+        visibility.designModeVisibility.Clear();
+        visibility.debugModeVisibility.Clear();
+        visibility.designModeVisibility[edDocumentContext] = true;
+        visibility.designModeVisibility[otherDocumentContext] = true;
+      }
 
-      visibility = visibilities[typeof(DiagramOverviewToolWindow).GUID];
-      visibility.designModeVisibility.Clear();
-      visibility.debugModeVisibility.Clear();
-      visibility.designModeVisibility[edDocumentContext] = true;
+      if (visibilities.TryGetValue(typeof(DiagramOverviewToolWindow).GUID, out visibility))
+      {
+        visibility.designModeVisibility.Clear();
+        visibility.debugModeVisibility.Clear();
+        visibility.designModeVisibility[edDocumentContext] = true;
+      }
     }
 
     public void Dispose()
