@@ -18,8 +18,8 @@ namespace Devart.EntityDeveloper.Vs
   /// </summary>
   class EfAddItemWizard : AddItemWizard
   {
-    private global::EntityDeveloper.r itemWizardStarting;
-    private global::EntityDeveloper.r itemWizardFinished;
+    private global::EntityDeveloper.ItemWizardEventHandler itemWizardStarting;
+    private global::EntityDeveloper.ItemWizardEventHandler itemWizardFinished;
 
     protected override global::EntityDeveloper.ModelDescriptor GetModelDescriptor()
     {
@@ -74,25 +74,25 @@ namespace Devart.EntityDeveloper.Vs
       model.Settings.EntityFrameworkVersion = defaultDatabaseVersion;
     }
 
-    protected override void UpdateWizardStarting(global::EntityDeveloper.q wizard)
+    protected override void UpdateWizardStarting(global::EntityDeveloper.ItemWizard wizard)
     {
       // The delegates are kept in fields so that UpdateWizardFinished passes the same instances
       // back to the wizard.
-      this.itemWizardStarting = new global::EntityDeveloper.r(this.OnItemWizardStarting);
-      wizard.a(this.itemWizardStarting);
-      this.itemWizardFinished = new global::EntityDeveloper.r(this.OnItemWizardFinished);
-      wizard.c(this.itemWizardFinished);
+      this.itemWizardStarting = new global::EntityDeveloper.ItemWizardEventHandler(this.OnItemWizardStarting);
+      wizard.AddStarting(this.itemWizardStarting);
+      this.itemWizardFinished = new global::EntityDeveloper.ItemWizardEventHandler(this.OnItemWizardFinished);
+      wizard.AddFinished(this.itemWizardFinished);
     }
 
-    protected override void UpdateWizardFinished(global::EntityDeveloper.q wizard)
+    protected override void UpdateWizardFinished(global::EntityDeveloper.ItemWizard wizard)
     {
-      wizard.b(this.itemWizardStarting);
-      wizard.d(this.itemWizardFinished);
+      wizard.RemoveStarting(this.itemWizardStarting);
+      wizard.RemoveFinished(this.itemWizardFinished);
     }
 
-    private void OnItemWizardStarting(object sender, global::EntityDeveloper.s args)
+    private void OnItemWizardStarting(object sender, global::EntityDeveloper.ItemWizardEventArgs args)
     {
-      EntityContextModel model = (EntityContextModel) args.a();
+      EntityContextModel model = (EntityContextModel) args.GetModel();
       Project project = GetActiveProject();
       // With no active project the arguments are left untouched.
       if (project == null)
@@ -104,29 +104,29 @@ namespace Devart.EntityDeveloper.Vs
         // Set options for Entity Framework 6.0.
         if (model.Settings.EntityFrameworkVersion >= EntityFrameworkVersion.Version6)
         {
-          args.a("EntityFramework");
-          args.b(true);
-          args.b(null);
-          args.c(false);
+          args.SetPackageName("EntityFramework");
+          args.SetInstallPackage(true);
+          args.SetPackageVersion(null);
+          args.SetPreRelease(false);
         }
         else
         {
           // Set options for Entity Framework 5.0.
           if (model.Settings.Templates.Any(t => t.Name.Contains("DbContext") && t.Enabled))
           {
-            args.a("EntityFramework");
-            args.b(true);
-            args.b("5.0.0");
-            args.c(false);
+            args.SetPackageName("EntityFramework");
+            args.SetInstallPackage(true);
+            args.SetPackageVersion("5.0.0");
+            args.SetPreRelease(false);
           }
         }
       }
 
-      if (args.c())
+      if (args.GetInstallPackage())
       {
         Version actualVersion = GetEntityFrameworkVersion(project);
 
-        // args.b(false) is called when the project already references EntityFramework and the
+        // args.SetInstallPackage(false) is called when the project already references EntityFramework and the
         // model is below Version6, or the reference is 6.0 or later. A 5.0 reference with a
         // Version6 model leaves it alone.
         if (actualVersion != null && model.Settings.EntityFrameworkVersion >= EntityFrameworkVersion.Version4)
@@ -134,30 +134,30 @@ namespace Devart.EntityDeveloper.Vs
           if (model.Settings.EntityFrameworkVersion < EntityFrameworkVersion.Version6 ||
               actualVersion >= new Version(6, 0))
           {
-            args.b(false);
+            args.SetInstallPackage(false);
           }
         }
 
-        args.a(NuGetLoader.IsAvailable(this.dte));
+        args.SetNuGetAvailable(NuGetLoader.IsAvailable(this.dte));
       }
     }
 
-    private void OnItemWizardFinished(object sender, global::EntityDeveloper.s args)
+    private void OnItemWizardFinished(object sender, global::EntityDeveloper.ItemWizardEventArgs args)
     {
-      if (!args.c())
+      if (!args.GetInstallPackage())
         return;
 
       Project project = GetActiveProject();
       if (project == null)
         return;
 
-      EntityContextModel model = (EntityContextModel)args.a();
-      // Models below Version4 never trigger an install, even when args.c() is true.
+      EntityContextModel model = (EntityContextModel)args.GetModel();
+      // Models below Version4 never trigger an install, even when args.GetInstallPackage() is true.
       if (model.Settings.EntityFrameworkVersion >= EntityFrameworkVersion.Version4 &&
           NuGetLoader.IsAvailable(this.dte))
       {
-        string projectFullName = project.Name;
-        NuGetLoader.InstallPackage(this.dte, args.d(), args.e(), args.f(), projectFullName);
+        string projectName = project.Name;
+        NuGetLoader.InstallPackage(this.dte, args.GetPackageName(), args.GetPackageVersion(), args.GetPreRelease(), projectName);
       }
     }
 

@@ -20,8 +20,8 @@ namespace Devart.EntityDeveloper.Vs
   /// </summary>
   class HibernateAddItemWizard : AddItemWizard
   {
-    private global::EntityDeveloper.r itemWizardStarting;
-    private global::EntityDeveloper.r itemWizardFinished;
+    private global::EntityDeveloper.ItemWizardEventHandler itemWizardStarting;
+    private global::EntityDeveloper.ItemWizardEventHandler itemWizardFinished;
 
     protected override global::EntityDeveloper.ModelDescriptor GetModelDescriptor()
     {
@@ -64,55 +64,55 @@ namespace Devart.EntityDeveloper.Vs
       }
     }
 
-    protected override void UpdateWizardStarting(global::EntityDeveloper.q wizard)
+    protected override void UpdateWizardStarting(global::EntityDeveloper.ItemWizard wizard)
     {
       // The delegates are kept in fields so that UpdateWizardFinished passes the same instances
       // back to the wizard.
-      this.itemWizardStarting = new global::EntityDeveloper.r(this.OnItemWizardStarting);
-      wizard.a(this.itemWizardStarting);
-      this.itemWizardFinished = new global::EntityDeveloper.r(this.OnItemWizardFinished);
-      wizard.c(this.itemWizardFinished);
+      this.itemWizardStarting = new global::EntityDeveloper.ItemWizardEventHandler(this.OnItemWizardStarting);
+      wizard.AddStarting(this.itemWizardStarting);
+      this.itemWizardFinished = new global::EntityDeveloper.ItemWizardEventHandler(this.OnItemWizardFinished);
+      wizard.AddFinished(this.itemWizardFinished);
     }
 
-    protected override void UpdateWizardFinished(global::EntityDeveloper.q wizard)
+    protected override void UpdateWizardFinished(global::EntityDeveloper.ItemWizard wizard)
     {
-      wizard.b(this.itemWizardStarting);
-      wizard.d(this.itemWizardFinished);
+      wizard.RemoveStarting(this.itemWizardStarting);
+      wizard.RemoveFinished(this.itemWizardFinished);
     }
 
-    private void OnItemWizardStarting(object sender, global::EntityDeveloper.s args)
+    private void OnItemWizardStarting(object sender, global::EntityDeveloper.ItemWizardEventArgs args)
     {
-      var model = (global::EntityDeveloper.NHibernate.HibernateContextModel) args.a();
+      var model = (global::EntityDeveloper.NHibernate.HibernateContextModel) args.GetModel();
 
       // Change options for FluentNHibernate.
       if (model.Settings.Templates.Any(t => t.Name.Contains("Fluent") && t.Enabled))
       {
-        args.a("FluentNHibernate");
-        args.b(true);
-        args.b(null);
-        args.c(false);
+        args.SetPackageName("FluentNHibernate");
+        args.SetInstallPackage(true);
+        args.SetPackageVersion(null);
+        args.SetPreRelease(false);
 
-        args.a(NuGetLoader.IsAvailable(this.dte));
+        args.SetNuGetAvailable(NuGetLoader.IsAvailable(this.dte));
 
         return;
       }
 
       // Set options for NHibernate with XML.
-      args.a("NHibernate");
-      args.b(true);
-      args.b(null);
-      args.c(false);
+      args.SetPackageName("NHibernate");
+      args.SetInstallPackage(true);
+      args.SetPackageVersion(null);
+      args.SetPreRelease(false);
 
-      args.a(NuGetLoader.IsAvailable(this.dte));
+      args.SetNuGetAvailable(NuGetLoader.IsAvailable(this.dte));
     }
 
     /// <summary>
-    /// Nothing is installed when args.c() is false, no project is active, or NuGet is not
+    /// Nothing is installed when args.GetInstallPackage() is false, no project is active, or NuGet is not
     /// registered.
     /// </summary>
-    private void OnItemWizardFinished(object sender, global::EntityDeveloper.s args)
+    private void OnItemWizardFinished(object sender, global::EntityDeveloper.ItemWizardEventArgs args)
     {
-      if (!args.c())
+      if (!args.GetInstallPackage())
         return;
 
       Project project = GetActiveProject();
@@ -122,8 +122,8 @@ namespace Devart.EntityDeveloper.Vs
       if (NuGetLoader.IsAvailable(this.dte))
       {
         // Only the project name is passed as the target, not its full path.
-        string projectFullName = project.Name;
-        NuGetLoader.InstallPackage(this.dte, args.d(), args.e(), args.f(), projectFullName);
+        string projectName = project.Name;
+        NuGetLoader.InstallPackage(this.dte, args.GetPackageName(), args.GetPackageVersion(), args.GetPreRelease(), projectName);
       }
     }
   }

@@ -18,14 +18,14 @@ namespace Devart.EntityDeveloper.Vs
 		protected DTE dte;
 		private ModelDescriptor descriptor;
 		private ContextModel model;
-		private q wizard;
-		private s wizardArgs;
+		private ItemWizard wizard;
+		private ItemWizardEventArgs wizardArgs;
 
 		protected abstract ModelDescriptor GetModelDescriptor();
 
-		protected abstract void UpdateWizardStarting(q wizard);
+		protected abstract void UpdateWizardStarting(ItemWizard wizard);
 
-		protected abstract void UpdateWizardFinished(q wizard);
+		protected abstract void UpdateWizardFinished(ItemWizard wizard);
 
 		/// <summary>
 		/// Presets the new model from the project; the base does nothing.
@@ -59,7 +59,7 @@ namespace Devart.EntityDeveloper.Vs
 				this.model.FileName = Path.GetFileNameWithoutExtension(rootName);
 			SetModelSettings(this.model, this.dte);
 
-			this.wizard = new q(this.model);
+			this.wizard = new ItemWizard(this.model);
 			UpdateWizardStarting(this.wizard);
 			this.wizardArgs = this.wizard.Start();
 		}

@@ -5,13 +5,13 @@ namespace EntityDeveloper
 	/// <summary>
 	/// Handler of the item wizard's starting and finished events.
 	/// </summary>
-	public delegate void r(object sender, s args);
+	public delegate void ItemWizardEventHandler(object sender, ItemWizardEventArgs args);
 
 	/// <summary>
 	/// The item wizard's event arguments: the model and the NuGet package to install for it (name,
 	/// version, pre-release, whether to install, whether NuGet is available).
 	/// </summary>
-	public class s : EventArgs
+	public class ItemWizardEventArgs : EventArgs
 	{
 		private readonly ContextModel model;
 		private string packageName;
@@ -20,27 +20,27 @@ namespace EntityDeveloper
 		private bool preRelease;
 		private bool nuGetAvailable;
 
-		public s(ContextModel model)
+		public ItemWizardEventArgs(ContextModel model)
 		{
 			this.model = model;
 		}
 
-		public ContextModel a()
+		public ContextModel GetModel()
 		{
 			return this.model;
 		}
 
-		public void a(string packageName)
+		public void SetPackageName(string packageName)
 		{
 			this.packageName = packageName;
 		}
 
-		public void a(bool nuGetAvailable)
+		public void SetNuGetAvailable(bool nuGetAvailable)
 		{
 			this.nuGetAvailable = nuGetAvailable;
 		}
 
-		public void b(bool installPackage)
+		public void SetInstallPackage(bool installPackage)
 		{
 			this.installPackage = installPackage;
 		}
@@ -48,37 +48,37 @@ namespace EntityDeveloper
 		/// <summary>
 		/// Sets the package version; null means the latest.
 		/// </summary>
-		public void b(string packageVersion)
+		public void SetPackageVersion(string packageVersion)
 		{
 			this.packageVersion = packageVersion;
 		}
 
-		public void c(bool preRelease)
+		public void SetPreRelease(bool preRelease)
 		{
 			this.preRelease = preRelease;
 		}
 
-		public bool c()
+		public bool GetInstallPackage()
 		{
 			return this.installPackage;
 		}
 
-		public string d()
+		public string GetPackageName()
 		{
 			return this.packageName;
 		}
 
-		public string e()
+		public string GetPackageVersion()
 		{
 			return this.packageVersion;
 		}
 
-		public bool f()
+		public bool GetPreRelease()
 		{
 			return this.preRelease;
 		}
 
-		public bool g()
+		public bool GetNuGetAvailable()
 		{
 			return this.nuGetAvailable;
 		}
@@ -88,13 +88,13 @@ namespace EntityDeveloper
 	/// The item wizard of a new model. Its starting handlers choose the package options for the model,
 	/// its finished handlers act on them once the model item exists.
 	/// </summary>
-	public class q
+	public class ItemWizard
 	{
 		private readonly ContextModel model;
-		private r starting;
-		private r finished;
+		private ItemWizardEventHandler starting;
+		private ItemWizardEventHandler finished;
 
-		public q(ContextModel model)
+		public ItemWizard(ContextModel model)
 		{
 			this.model = model;
 		}
@@ -104,22 +104,22 @@ namespace EntityDeveloper
 			get { return this.model; }
 		}
 
-		public void a(r handler)
+		public void AddStarting(ItemWizardEventHandler handler)
 		{
 			this.starting += handler;
 		}
 
-		public void b(r handler)
+		public void RemoveStarting(ItemWizardEventHandler handler)
 		{
 			this.starting -= handler;
 		}
 
-		public void c(r handler)
+		public void AddFinished(ItemWizardEventHandler handler)
 		{
 			this.finished += handler;
 		}
 
-		public void d(r handler)
+		public void RemoveFinished(ItemWizardEventHandler handler)
 		{
 			this.finished -= handler;
 		}
@@ -127,17 +127,17 @@ namespace EntityDeveloper
 		/// <summary>
 		/// Raises the starting event. Without NuGet no package is installed.
 		/// </summary>
-		public s Start()
+		public ItemWizardEventArgs Start()
 		{
-			s args = new s(this.model);
+			ItemWizardEventArgs args = new ItemWizardEventArgs(this.model);
 			if (this.starting != null)
 				this.starting(this, args);
-			if (!args.g())
-				args.b(false);
+			if (!args.GetNuGetAvailable())
+				args.SetInstallPackage(false);
 			return args;
 		}
 
-		public void Finish(s args)
+		public void Finish(ItemWizardEventArgs args)
 		{
 			if (this.finished != null)
 				this.finished(this, args);
