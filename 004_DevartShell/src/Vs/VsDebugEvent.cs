@@ -295,7 +295,7 @@ namespace Devart.Shell.Vs
 			Out(System.String.Format("IDebugEvent2.GetAttributes  pdwAttrib={0}", this.eventType));
 			// Returns 0 if Send has not run yet.
 			pdwAttrib = (uint)this.eventType;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		
 		#region Implementation of IDebugActivateDocumentEvent2
@@ -313,7 +313,7 @@ namespace Devart.Shell.Vs
 			// two interfaces the slot 0 object implements is returned; the other getter yields
 			// null.
 			ppDoc = (this.objects != null && this.objects.Length > 0 ? (this.objects[0] as IDebugDocument2) : null);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -326,7 +326,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugActivateDocumentEvent2.GetDocumentContext");
 			ppDocContext = (this.objects != null && this.objects.Length > 0 ? (this.objects[0] as IDebugDocumentContext2) : null);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -346,7 +346,7 @@ namespace Devart.Shell.Vs
 			// Layout for this event: slot 0 holds the bound-breakpoint enumerator and slot 1 the
 			// pending breakpoint.
 			ppEnum = (this.objects != null && this.objects.Length > 0 ? (this.objects[0] as IEnumDebugBoundBreakpoints2) : null);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -359,7 +359,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugBreakpointBoundEvent2.GetPendingBreakpoint");
 			ppPendingBP = (this.objects != null && this.objects.Length > 1 ? (this.objects[1] as IDebugPendingBreakpoint2) : null);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -375,7 +375,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugBreakpointErrorEvent2.GetErrorBreakpoint");
 			ppErrorBP = (objects != null && objects.Length > 0 ? (this.objects[0] as IDebugErrorBreakpoint2) : null);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -392,7 +392,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugBreakpointUnboundEvent2.GetBreakpoint");
 			ppBP = (objects != null && objects.Length > 0 ? (this.objects[0] as IDebugBoundBreakpoint2) : null);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -408,7 +408,7 @@ namespace Devart.Shell.Vs
 			// Slot 1 must hold a boxed uint. Unboxing a boxed int or any other type throws
 			// InvalidCastException, and nothing here catches it. A missing slot gives 0.
 			pdwUnboundReason[0] = (enum_BP_UNBOUND_REASON)(this.objects != null && this.objects.Length > 1 ? (uint)this.objects[1] : 0);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -425,7 +425,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugBreakpointEvent2.EnumBreakpoints");
 			ppEnum = (this.objects != null && this.objects.Length > 0 ? (this.objects[0] as IEnumDebugBoundBreakpoints2) : null);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -441,7 +441,7 @@ namespace Devart.Shell.Vs
 		int IDebugCanStopEvent2.CanStop(int fCanStop)
 		{
 			Out("IDebugCanStopEvent2.CanStop");
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -455,7 +455,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugCanStopEvent2.GetCodeContext");
 			ppCodeContext = null;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -469,7 +469,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugCanStopEvent2.GetDocumentContext");
 			ppDocCxt = null;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -483,7 +483,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugCanStopEvent2.GetReason");
 			pcr[0] = 0;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -497,7 +497,7 @@ namespace Devart.Shell.Vs
 		int IDebugDocumentTextEvents2.onDestroy()
 		{
 			Out("IDebugDocumentTextEvents2.onDestroy");
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -511,7 +511,7 @@ namespace Devart.Shell.Vs
 		int IDebugDocumentTextEvents2.onInsertText(TEXT_POSITION pos, uint dwNumToInsert)
 		{
 			Out("IDebugDocumentTextEvents2.onInsertText");
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		
 		/// <summary>
@@ -525,7 +525,7 @@ namespace Devart.Shell.Vs
 		int IDebugDocumentTextEvents2.onRemoveText(TEXT_POSITION pos, uint dwNumToRemove)
 		{
 			Out("IDebugDocumentTextEvents2.onRemoveText");
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -538,7 +538,7 @@ namespace Devart.Shell.Vs
 		int IDebugDocumentTextEvents2.onReplaceText(TEXT_POSITION pos, uint dwNumToReplace)
 		{
 			Out("IDebugDocumentTextEvents2.onReplaceText");
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -550,7 +550,7 @@ namespace Devart.Shell.Vs
 		int IDebugDocumentTextEvents2.onUpdateDocumentAttributes(uint textdocattr)
 		{ 
 			Out("IDebugDocumentTextEvents2.onUpdateDocumentAttributes");
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -563,7 +563,7 @@ namespace Devart.Shell.Vs
 		int IDebugDocumentTextEvents2.onUpdateTextAttributes(TEXT_POSITION pos, uint dwNumToUpdate)
 		{
 			Out("IDebugDocumentTextEvents2.onUpdateTextAttributes");
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -580,7 +580,7 @@ namespace Devart.Shell.Vs
 			Out("IDebugEngineCreateEvent2.GetEngine");
 			// Reports the owning engine, not anything from the payload.
 			pEngine = this.debugEngine;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -612,7 +612,7 @@ namespace Devart.Shell.Vs
 			pdwType = (uint)(this.objects != null && this.objects.Length > 3 ? (uint)this.objects[3] : 0);
 			pbstrHelpFileName = this.objects != null && this.objects.Length > 4 ? this.objects[4] as string : string.Empty;
 			pdwHelpId = (uint)(this.objects != null && this.objects.Length > 5 ? (uint)this.objects[5] : 0);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -631,7 +631,7 @@ namespace Devart.Shell.Vs
 			// With no payload this returns 0. Otherwise slot 0 must be a boxed int, and it is
 			// returned as the HRESULT answer itself.
 			if (this.objects == null || this.objects.Length == 0)
-				return 0;
+				return VsDebugConstants.S_OK;
 			return (int)this.objects[0];
 		}
 
@@ -652,7 +652,7 @@ namespace Devart.Shell.Vs
 			if (this.objects == null || this.objects.Length < 2)
 				return unchecked((int)0x80004001);
 			pExceptionInfo[0] = (EXCEPTION_INFO)this.objects[1];
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -667,7 +667,7 @@ namespace Devart.Shell.Vs
 			// Slot 2 holds the description. A missing slot gives an empty string and a non-string
 			// gives null.
 			pbstrDescription = this.objects != null && this.objects.Length > 2 ? this.objects[2] as string : string.Empty;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -691,7 +691,7 @@ namespace Devart.Shell.Vs
 				Tracer.WriteException(ex);
 				return -2147467259;
 			}
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -709,7 +709,7 @@ namespace Devart.Shell.Vs
 			// Layout for this event: slot 0 holds the expression and slot 1 (read by GetResult)
 			// the result property.
 			ppExpr = this.objects != null && this.objects.Length > 0 ? this.objects[0] as IDebugExpression2 : null;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 
 		/// <summary>
@@ -722,7 +722,7 @@ namespace Devart.Shell.Vs
 		{
 			Out("IDebugExpressionEvaluationCompleteEvent2.GetResult");
 			ppResult = this.objects != null && this.objects.Length > 1 ? this.objects[1] as IDebugProperty2 : null;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -742,7 +742,7 @@ namespace Devart.Shell.Vs
 			// Slot 0 must be a boxed uint, not a ulong, since unboxing any other type throws. The
 			// value is widened, so the cookie never exceeds 32 bits.
 			pqwCookie = (uint)(this.objects != null && this.objects.Length > 0 ? (uint)this.objects[0] : 0);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -771,7 +771,7 @@ namespace Devart.Shell.Vs
 			pdwType = (uint)(this.objects != null && this.objects.Length > 2 ? (uint)this.objects[2] : 0);
 			pbstrHelpFileName = this.objects != null && this.objects.Length > 3 ? this.objects[3] as string : string.Empty;
 			pdwHelpId = (uint)(this.objects != null && this.objects.Length > 4 ? (uint)this.objects[4] : 0);
-			return 0;
+			return VsDebugConstants.S_OK;
 		
 		}
 
@@ -784,7 +784,7 @@ namespace Devart.Shell.Vs
 		int IDebugMessageEvent2.SetResponse(uint dwResponse)
 		{
 			Out("IDebugMessageEvent2.SetResponse");
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -808,7 +808,7 @@ namespace Devart.Shell.Vs
 			pModule = null;
 			pbstrDebugMessage = "";
 			pbLoad = 0;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -826,7 +826,7 @@ namespace Devart.Shell.Vs
 			// Slot 0 holds the string. A missing slot gives an empty string and a non-string gives
 			// null.
 			pbstrString = this.objects != null && this.objects.Length > 0 ? this.objects[0] as string : string.Empty;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -845,7 +845,7 @@ namespace Devart.Shell.Vs
 			// Slot 0 must be a boxed uint exit code, or the unboxing throws. A missing slot gives
 			// 0.
 			pdwExit = (uint)(this.objects != null && this.objects.Length > 0 ? (uint)this.objects[0] : 0);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -862,7 +862,7 @@ namespace Devart.Shell.Vs
 			Out("IDebugPropertyCreateEvent2.GetDebugProperty");
 			// Slot 0 holds the created property. A non-IDebugProperty2 object gives null.
 			ppProperty = this.objects != null && this.objects.Length > 0 ? this.objects[0] as IDebugProperty2 : null;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -879,7 +879,7 @@ namespace Devart.Shell.Vs
 			Out("IDebugPropertyDestroyEvent2.GetDebugProperty");
 			// Slot 0 holds the destroyed property. A non-IDebugProperty2 object gives null.
 			ppProperty = this.objects != null && this.objects.Length > 0 ? this.objects[0] as IDebugProperty2 : null;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -896,7 +896,7 @@ namespace Devart.Shell.Vs
 			Out("IDebugReturnValueEvent2.GetReturnValue");
 			// Slot 0 holds the step-out return value as an IDebugProperty2, otherwise null.
 			ppReturnValue = this.objects != null && this.objects.Length > 0 ? this.objects[0] as IDebugProperty2 : null;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -918,7 +918,7 @@ namespace Devart.Shell.Vs
 			Out("IDebugSymbolSearchEvent2.GetSymbolSearchInfo");
 			pbstrDebugMessage = "";
 			pdwModuleInfoFlags[0] = 0;
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 
@@ -937,7 +937,7 @@ namespace Devart.Shell.Vs
 			// Slot 0 must be a boxed uint thread exit code, or the unboxing throws. A missing slot
 			// gives 0.
 			pdwExit = (uint)(this.objects != null && this.objects.Length > 0 ? (uint)this.objects[0] : 0);
-			return 0;
+			return VsDebugConstants.S_OK;
 		}
 		#endregion
 		
