@@ -152,8 +152,8 @@ namespace Devart.Shell.Controls
 
 		private bool ProcessActiveItem(System.Windows.Forms.Message m)
 		{
-			if (m.Msg == 0x100 && !this.IsPopupOpen)
-			{ //WM_KEYDOWN = 0x100
+			if (m.Msg == Devart.Common.NativeMethods.WM_KEYDOWN && !this.IsPopupOpen)
+			{
 				System.Windows.Forms.Keys key = (System.Windows.Forms.Keys)(int)m.WParam;
 				if (!Initialized)
 				{

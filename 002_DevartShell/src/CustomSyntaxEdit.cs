@@ -234,7 +234,7 @@ namespace Devart.Shell
       // Redraw is switched off by the outermost BeginUpdate and back on, with a full refresh, by
       // the matching outermost EndUpdate. An EndUpdate with no open update does nothing.
       if (this.updateCount == 0)
-        UnsafeNativeMethods.SendMessage(this.Handle, 0xB, 0, 0);
+        UnsafeNativeMethods.SendMessage(this.Handle, UnsafeNativeMethods.WM_SETREDRAW, 0, 0);
       this.updateCount++;
     }
 
@@ -246,7 +246,7 @@ namespace Devart.Shell
       this.updateCount--;
       if (this.updateCount == 0)
       {
-        UnsafeNativeMethods.SendMessage(this.Handle, 0xB, 1, 0);
+        UnsafeNativeMethods.SendMessage(this.Handle, UnsafeNativeMethods.WM_SETREDRAW, 1, 0);
         this.Refresh();
       }
     }

@@ -108,7 +108,7 @@ namespace Program.Tests.Controls
 
 			public void Key(Keys key)
 			{
-				Message m = Message.Create(Handle, 0x100, (System.IntPtr)(int)key, System.IntPtr.Zero);
+				Message m = Message.Create(Handle, Devart.Common.NativeMethods.WM_KEYDOWN, (System.IntPtr)(int)key, System.IntPtr.Zero);
 				WndProc(ref m);
 			}
 		}
