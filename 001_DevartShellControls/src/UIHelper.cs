@@ -253,8 +253,7 @@ namespace Devart.Shell.Controls
     
     public static ComboBoxEdit CreateComboBoxEdit()
     {
-      ComboBoxEdit comboBoxEdit = new ComboBoxEdit();
-      return comboBoxEdit;
+      return new ComboBoxEdit();
     }
     
     public static ComboBoxWithActiveItem CreateComboBoxWithActiveItem()

@@ -511,7 +511,7 @@ namespace Devart.Common
 		{
 			if (!hasWin32)
 				return IntPtr.Zero;
-			return SendMessageNative(hWnd, msg, new IntPtr((long)wParam), new IntPtr((long)lParam));
+			return SendMessageNative(hWnd, msg, new IntPtr(wParam), new IntPtr(lParam));
 		}
 
 		public static IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, ref NativeMethods.COPYDATASTRUCT data)
