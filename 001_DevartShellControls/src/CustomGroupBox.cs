@@ -172,7 +172,7 @@ namespace Devart.Shell.Controls
         }
       }
       else 
-        if (m.Msg == 0x14) // WM_ERASEBKGND
+        if (m.Msg == NativeMethods.WM_ERASEBKGND)
         {
           // Background erasing is swallowed because OnPaint fills the background into the buffer.
           m.Result = new IntPtr(0);

@@ -665,7 +665,7 @@ namespace Devart.Shell.Controls
       bool processed = false;
       // Key messages are handled only when there is data. The window-position branch applies only
       // to row-based scrolling.
-      if (IsDataSourceValid && m.Msg == 0x100)
+      if (IsDataSourceValid && m.Msg == NativeMethods.WM_KEYDOWN)
         processed = ProcessKeyDown((int)m.WParam);
       else if (m.Msg == 0x20A) //Forces the mouse wheel scrolling to be handled in the OnMouseWheel 
         processed = true;
