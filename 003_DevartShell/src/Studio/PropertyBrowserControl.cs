@@ -173,10 +173,7 @@ namespace Devart.Shell.Studio
 							GetItemTexts(component2, out text2, out type, false);
 							return string.Compare(text1, text2, StringComparison.OrdinalIgnoreCase);
 						});
-						var list2 = new IComponent[list.Count];
-						list.CopyTo(list2);
-
-						cbComponents.Items.AddRange(list2);
+						cbComponents.Items.AddRange(list.ToArray());
 					}
 					// Without a site, or with an empty container, the selected objects themselves
 					// are listed, unsorted and with no type name.
