@@ -134,7 +134,7 @@ namespace Program.Tests.Vs
 			fixture.Project.Properties["TargetFramework"] = 262144;
 			try
 			{
-				model = RunEfWizard("Model35.edml");
+				model = RunEfWizard("Model40.edml");
 			}
 			finally
 			{
