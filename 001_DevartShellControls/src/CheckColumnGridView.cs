@@ -209,9 +209,11 @@ namespace Devart.Shell.Controls
                 throw new ArgumentException("column cannot be null");
             }
 
-            // Replacing the dictionary drops any existing group controllers. EndGrouping refills
-            // it.
+            // Replacing the dictionary drops any existing group controllers. The current groups
+            // get new ones here, and EndGrouping refills it after each regrouping.
             GroupCheckColumns[checkColumn] = new Dictionary<int, BaseCheckController>();
+            foreach (GroupRowInfo info in DataControllerCore.GroupInfo)
+                GroupCheckColumns[checkColumn][info.Handle] = new GroupCheckController(checkColumn, info.Handle);
             UpdateCheckStates(checkColumn);
         }
 
@@ -237,8 +239,8 @@ namespace Devart.Shell.Controls
 
         /// <summary>
         /// Recounts the header controller of a column. When the view is grouped and the column has
-        /// group controllers, the header totals are the sums of the group totals. Otherwise the
-        /// visible rows are scanned. Counts accumulate, so Reset must come first.
+        /// group controllers, the header totals are the sums of the top-level group totals.
+        /// Otherwise the visible rows are scanned. Counts accumulate, so Reset must come first.
         /// </summary>
         public virtual void UpdateCheckStates(GridColumn checkColumn)
         {
@@ -269,7 +271,9 @@ namespace Devart.Shell.Controls
 
                         GroupCheckController groupCheck = GetGroupCheckController(checkColumn, rowHandle);
 
-                        if (activeCheckController != null)
+                        // Only top-level groups are added up: an inner group's rows are already
+                        // counted by its outer group.
+                        if (activeCheckController != null && GetRowLevel(rowHandle) == 0)
                         {
                             activeCheckController.CheckedCount += groupCheck.CheckedCount;
                             activeCheckController.UncheckedCount += groupCheck.UncheckedCount;
@@ -330,7 +334,7 @@ namespace Devart.Shell.Controls
         }
 
         /// <summary>
-        /// Recounts the controller of a single group row from that group's child rows. Handles that
+        /// Recounts the controller of a single group row from that group's data rows. Handles that
         /// are not group rows, columns without a check editor, and rows without a controller are
         /// ignored.
         /// </summary>
@@ -358,12 +362,14 @@ namespace Devart.Shell.Controls
                 {
                     if (info.Handle == rowHandle)
                     {
-                        int n = GetChildRowCount(info.Handle);
+                        // The group's data rows, those of its inner groups included, follow one
+                        // another from its first data row.
+                        int n = info.ChildControllerRowCount;
                         activeCheckController.TotalCount = n;
 
                         for (int i = 0; i < n; i++)
                         {
-                            object cellValue = GetDataRow(GetChildRowHandle(info.Handle, i))[columnIndex];
+                            object cellValue = GetDataRow(info.ChildControllerRow + i)[columnIndex];
                             CheckState state = checkEdit.Properties.GetStateByValue(cellValue);
                             var checkValue = cellValue as ICheckable;
                             if (checkValue != null && !checkValue.Enabled)
@@ -850,12 +856,16 @@ namespace Devart.Shell.Controls
                 }
                 else if (info.HitTest == GridHitTest.Row && IsGroupRow(info.RowHandle))
                 {
-                    // A group row press uses the nearest column's group controller for that row.
-                    // No controller means the click is left to the grid.
+                    // A group row press on the box of the nearest column, where
+                    // CustomDrawGroupRow draws it, uses that column's group controller for the
+                    // row. Elsewhere, or with no controller, the click is left to the grid.
                     GridColumn column = ViewInfo.GetNearestColumn(e.Location);
+                    int boxLeft = ViewInfo.GetColumnLeftCoord(column) + ViewInfo.ViewRects.ColumnPanelLeft + (column.OptionsColumn.ShowCaption ? 2 : column.VisibleWidth / 2 - 6);
 
-                    ProcessMouseDown(info, ea);
-                    activeCheck = GetGroupCheckController(column, info.RowHandle);
+                    if (e.X >= boxLeft && e.X < boxLeft + (WinUtils.SystemHasLargeFonts ? 16 : 13))
+                        activeCheck = GetGroupCheckController(column, info.RowHandle);
+                    if (activeCheck != null)
+                        ProcessMouseDown(info, ea);
                 }
 
                 if (activeCheck != null)

@@ -154,8 +154,9 @@ namespace Devart.Shell.Controls
 			{
 				for (; i < numberOfChecks; i++)
 				{
-					// i is a child index within this group, not a row handle.
-					int nestedRowHandle = view.GetChildRowHandle(this.rowHandle, i);
+					// The group's data rows, those of its inner groups included, follow its first
+					// data row.
+					int nestedRowHandle = view.GetDataRowHandleByGroupRowHandle(this.rowHandle) + i;
 					view.SetCellCheckState(Column, nestedRowHandle, this.State, repository);
 				}
 			}

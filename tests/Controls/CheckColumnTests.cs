@@ -22,6 +22,7 @@ namespace Program.Tests.Controls
 		{
 			table.Columns.Add("Checked", typeof(object));
 			table.Columns.Add("Name", typeof(string));
+			table.Columns.Add("Kind", typeof(string));
 			grid.MainView = view;
 			grid.DataSource = table;
 			grid.CreateControl();
@@ -113,6 +114,59 @@ namespace Program.Tests.Controls
 			view.UpdateCheckStates(column);
 			Assert.Equal(CheckState.Checked, Header.State);
 			Assert.Equal(3, view.GetCheckedCount(column, true));
+		}
+
+		[Fact]
+		public void OuterGroupsCountTheRowsOfTheirInnerGroupsAndTheHeaderEachRowOnce()
+		{
+			table.Rows.Add(true, "x", "k");
+			table.Rows.Add(false, "x", "k");
+			table.Rows.Add(true, "y", "k");
+			view.AddCheckColumn(column);
+			view.AddGroupCheckColumn(column);
+			view.Columns["Name"].GroupIndex = 0;
+			view.Columns["Kind"].GroupIndex = 1;
+
+			// Handles run in tree order: -1 is group x, -2 its group k.
+			Assert.Equal(CheckState.Indeterminate, view.GroupCheckColumns[column][-1].State);
+			Assert.Equal(1, view.GetCheckedCount(column, -2, true));
+			Assert.Equal(2, view.GetCheckedCount(column, true));
+			Assert.Equal(1, view.GetCheckedCount(column, false));
+
+			view.GroupCheckColumns[column][-1].Toggle();
+			Assert.Equal(false, table.Rows[0][0]);
+			Assert.Equal(false, table.Rows[1][0]);
+			Assert.Equal(true, table.Rows[2][0]);
+		}
+
+		[Fact]
+		public void AGroupCheckColumnAddedToAGroupedViewHasABoxOnEachGroup()
+		{
+			table.Rows.Add(true, "x");
+			table.Rows.Add(false, "y");
+			view.Columns["Name"].GroupIndex = 0;
+
+			view.AddGroupCheckColumn(column);
+
+			Assert.Equal(CheckState.Checked, view.GroupCheckColumns[column][-1].State);
+			Assert.Equal(CheckState.Unchecked, view.GroupCheckColumns[column][-2].State);
+		}
+
+		[Fact]
+		public void APressOnAGroupRowTogglesItsBoxOnlyOverTheBox()
+		{
+			table.Rows.Add(false, "x");
+			view.AddGroupCheckColumn(column);
+			view.Columns["Name"].GroupIndex = 0;
+			// The column shows its caption, so the group's box sits 2 px into the column.
+			int boxLeft = view.HeaderBounds(column).X + 2;
+			Rectangle row = view.RowBounds(-1);
+
+			grid.Click(new Point(boxLeft + 30, row.Y + row.Height / 2));
+			Assert.Equal(false, table.Rows[0][0]);
+
+			grid.Click(new Point(boxLeft + 6, row.Y + row.Height / 2));
+			Assert.Equal(true, table.Rows[0][0]);
 		}
 
 		[Fact]
@@ -221,6 +275,11 @@ namespace Program.Tests.Controls
 			public Rectangle HeaderBounds(GridColumn column)
 			{
 				return ViewInfo.ColumnsInfo[column].Bounds;
+			}
+
+			public Rectangle RowBounds(int rowHandle)
+			{
+				return ViewInfo.GetGridRowInfo(rowHandle).Bounds;
 			}
 		}
 
