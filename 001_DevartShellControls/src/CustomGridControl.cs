@@ -573,7 +573,7 @@ namespace Devart.Shell.Controls
 						// was read. For example, reading column 2 forward leaves 3, and 3 - 1 = 2;
 						// reading column 2 backward leaves 1, and 1 - (-1) = 2.
 						int column = this.currentPosition.column - searchDirection;
-						GridColumn gridColumn = ((CustomGridView) MainView).Columns[column];
+						GridColumn gridColumn = GetView(this.currentPosition.viewLocation).Columns[column];
 						if (gridColumn != null)
 						{
 							if (this.ColumnsToSearch == null || this.ColumnsToSearch.Contains(gridColumn.Name))
@@ -641,9 +641,9 @@ namespace Devart.Shell.Controls
 					{
 						this.textSearcher.Text = textToSearch;
 						firstEntry = this.textSearcher.GetFirst();
-						// The column that matched is one step behind currentPosition.column,
-						// because GetTextToSearch advanced it after reading.
-						GridColumn column = ((ColumnView) MainView).Columns[this.currentPosition.column - searchDirection];
+						// The column that matched, in the view that was read, is one step behind
+						// currentPosition.column, because GetTextToSearch advanced it after reading.
+						GridColumn column = GetView(this.currentPosition.viewLocation).Columns[this.currentPosition.column - searchDirection];
 						// A hit counts only in a column listed in ColumnsToSearch, or in any
 						// column when that list is null. A cell with no hit keeps result false, so
 						// the loop moves on to the next cell.

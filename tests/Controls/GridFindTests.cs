@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text.RegularExpressions;
+using DevExpress.XtraGrid.Views.Grid;
 using Devart.Shell;
 using Devart.Shell.Controls;
 using Xunit;
@@ -115,6 +116,39 @@ namespace Program.Tests.Controls
 
 			List<ISearchResult> results = new List<ISearchResult>();
 			Assert.False(Searchable.FindAll("apple", TextSearchOptions.None, null, results));
+		}
+
+		[Fact]
+		public void DetailHitsAreCheckedAgainstTheDetailViewsOwnColumns()
+		{
+			DataSet data = new DataSet();
+			DataTable baskets = data.Tables.Add("Baskets");
+			baskets.Columns.Add("Name", typeof(string));
+			baskets.Columns.Add("Fruit", typeof(string));
+			DataTable notes = data.Tables.Add("Notes");
+			notes.Columns.Add("Owner", typeof(string));
+			notes.Columns.Add("Text", typeof(string));
+			data.Relations.Add("Notes", baskets.Columns["Name"], notes.Columns["Owner"]);
+			baskets.Rows.Add("one", "banana");
+			notes.Rows.Add("one", "banana split");
+			using (CustomGridControl master = new CustomGridControl())
+			{
+				GridView plainView = new GridView();
+				master.MainView = plainView;
+				master.DataSource = data;
+				master.DataMember = "Baskets";
+				master.CreateControl();
+				// Only the basket's Fruit is searched, not the note's Text, second like it.
+				master.ColumnsToSearch = new List<string> { plainView.Columns["Fruit"].Name };
+				ISearchable searchable = master;
+
+				List<ISearchResult> results = new List<ISearchResult>();
+				Assert.True(searchable.FindAll("banana", TextSearchOptions.None, null, results));
+				Assert.Single(results);
+
+				Assert.True(searchable.Find("banana", TextSearchOptions.None, null));
+				Assert.False(searchable.FindNext());
+			}
 		}
 
 		[Fact]
