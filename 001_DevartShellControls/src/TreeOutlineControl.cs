@@ -34,7 +34,6 @@ namespace Devart.Shell.Controls {
       }
       isUnderVs = ServiceManager.Shell.IdeType == IdeType.VisualStudio;
       SelectedNoFocusBackColor = SystemColors.InactiveCaption;
-      MouseDoubleClick += TreeOutlineControl_MouseDoubleClick;
     }
 
     public void RecreateHandle() {
@@ -587,12 +586,6 @@ namespace Devart.Shell.Controls {
     void OnTreeUpdated() {
       if (TreeUpdated != null)
         TreeUpdated(this, EventArgs.Empty);
-    }
-
-    private void TreeOutlineControl_MouseDoubleClick(object sender, MouseEventArgs e) {
-      Node node = GetNodeAt(e.Location);
-      if (node != null)
-        node.Expanded = !node.Expanded;
     }
 
   }// TreeOutlineControl

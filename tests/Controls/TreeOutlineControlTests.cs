@@ -1,6 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
 using Crownwood.DotNetMagic.Controls;
 using Devart.Shell;
 using Devart.Shell.Controls;
@@ -109,6 +112,46 @@ namespace Program.Tests.Controls
 			Assert.Equal(new[] { "Alpha", "alphaField" }, Texts(Top));
 		}
 
+		[Fact]
+		public void DoubleClickOpensOnlyANodeTheOutlineCannotGoTo()
+		{
+			control.UpdateTree();
+			using (Form form = new Form())
+			{
+				control.Dock = DockStyle.Fill;
+				form.Controls.Add(control);
+				form.Show();
+				Node node = Top[2];
+				Rectangle bounds = node.Bounds;
+				Point pt = new Point(bounds.X + 5, bounds.Y + bounds.Height / 2);
+				Cursor.Position = control.PointToScreen(pt);
+				bool expanded = node.Expanded;
+
+				// Gamma has a place in the document: the double-click goes there, the node stays.
+				DoubleClick(pt);
+				Assert.Equal(expanded, node.Expanded);
+
+				// With no place to go the node opens or closes, once.
+				outline.CanNavigate = false;
+				DoubleClick(pt);
+				Assert.Equal(!expanded, node.Expanded);
+			}
+		}
+
+		/// <summary>
+		/// Raises what a double-click raises: DoubleClick, then MouseDoubleClick.
+		/// </summary>
+		private void DoubleClick(Point pt)
+		{
+			Raise("OnDoubleClick", EventArgs.Empty);
+			Raise("OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, pt.X, pt.Y, 0));
+		}
+
+		private void Raise(string method, EventArgs e)
+		{
+			typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+		}
+
 		private static string[] Texts(NodeCollection nodes)
 		{
 			List<string> texts = new List<string>();
@@ -150,6 +193,7 @@ namespace Program.Tests.Controls
 		{
 			public Entry Root;
 			public IOutlineNode Active;
+			public bool CanNavigate = true;
 
 			public void RaiseChanged(bool buildDelay)
 			{
@@ -158,7 +202,7 @@ namespace Program.Tests.Controls
 
 			IOutlineNode IOutline.Root { get { return Root; } }
 			public IOutlineNode ActiveNode { get { return Active; } }
-			public bool Navigate(IOutlineNode node) { return true; }
+			public bool Navigate(IOutlineNode node) { return CanNavigate; }
 			public void Synchronize(IOutlineNode node) { }
 			public event OutlineChangedEventHandler OutlineChanged;
 			public event OutlineChangingEventHandler OutlineChanging { add { } remove { } }
